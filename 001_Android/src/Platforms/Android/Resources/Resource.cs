@@ -1,0 +1,5 @@
+namespace EZPhotos;
+
+public class Resource : _Microsoft.Android.Resource.Designer.Resource
+{
+}

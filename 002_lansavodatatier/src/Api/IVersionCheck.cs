@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+using LansaVo.Datatier;
+using LansaVo.Datatier.Messages;
+
+namespace LansaVo.API; 
+
+public interface IVersionCheck {
+	Task<GetSystemSettingsResponse> GetSystemSettings();
+}

@@ -1,0 +1,26 @@
+namespace LansaVo.Datatier; 
+
+public enum Command {
+	cancelQualityOrderWorkflowJob,
+	deleteQualityOrderWorkflowJobPhotos,
+	deleteQualityOrderWorkflowJobQuestionPhotos,
+	getAlternatePartsForWorkOrder,
+	getQualityAlternatePartReasonsForMobile,
+	getQualityDropLocationsForMobile,
+	getQualityOrder,
+	getQualityOrderWorkflow,
+	getQualityOrdersForSiteUser,
+	getQualityPartStatusesForMobile,
+	getRunnerProductReferences,
+	getSiteReferencesForShippingCompanies,
+	getSystemSettings,
+	signIn,
+	startQualityOrderWorkflowJob,
+	submitQualityOrderWorkflowJob,
+	updateQualityOrder,
+	updateQualityOrderWorkflowJob,
+	uploadFileData,
+	uploadQualityOrderWorkflowJobPhoto,
+	uploadQualityOrderWorkflowJobQuestionPhoto,
+	useAlternatePartForQualityOrder,
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Threading.Tasks;
+using Microsoft.Maui.Controls;
+
+namespace LansaVo
+{
+    public static class ActivityIndicatorExtensions
+    {
+        public static async Task ShowUntilDone(
+            this ActivityIndicator indicator,
+            Func<Task> work)
+        {
+            indicator.IsVisible = true;
+            indicator.IsRunning = true;
+            await work();
+            indicator.IsVisible = false;
+            indicator.IsRunning = false;
+        }
+    }
+}

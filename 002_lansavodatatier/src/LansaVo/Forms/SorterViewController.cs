@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+using LansaVo.Datatier.Maindefs;
+
+namespace LansaVo.Forms;
+
+public interface ISorterDelegate {
+	void sorterDidChangeSorts(List<IComparer<QualityOrder>> sorts);
+}

@@ -1,0 +1,8 @@
+namespace LansaVo.Forms.Login;
+
+public enum VersionCheckState {
+	None,
+	FailedToCheck,
+	NeedsUpdate,
+	UpdateToDate
+}

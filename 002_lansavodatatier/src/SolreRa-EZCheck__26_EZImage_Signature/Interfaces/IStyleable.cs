@@ -1,0 +1,7 @@
+using LansaVo.Styles;
+
+namespace LansaVo.Interfaces;
+public interface IStyleable
+{
+    void RefreshStyles(Theme theme);
+}

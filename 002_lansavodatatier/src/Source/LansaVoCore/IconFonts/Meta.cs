@@ -1,0 +1,10 @@
+namespace LansaVo.IconFonts
+{
+    public static class Meta
+    {
+        public static class FontAwesome
+        {
+            public static string FontFamily => "FontAwesome";
+        }
+    }
+}

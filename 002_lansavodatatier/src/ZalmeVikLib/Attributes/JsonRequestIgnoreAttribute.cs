@@ -1,0 +1,9 @@
+using System;
+
+namespace LansaVo
+{
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	public class JsonRequestIgnoreAttribute : Attribute
+	{
+	}
+}

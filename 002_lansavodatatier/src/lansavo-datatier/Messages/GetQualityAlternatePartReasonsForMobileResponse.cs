@@ -1,0 +1,12 @@
+using LansaVo.Datatier.Maindefs;
+using System.Collections.Generic;
+
+namespace LansaVo.Datatier.Messages
+{
+    public class GetQualityAlternatePartReasonsForMobileResponse : GetXxxsResponse {
+
+        public List<QualityAlternatePartReason> qualityAlternatePartReasons = new();
+
+        public override object GetValue() { return qualityAlternatePartReasons; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace LansaVo.Datatier.Messages {
+
+    public abstract class GetXxxsResponse : Response {
+
+        protected GetXxxsResponse() {
+        }
+
+        public abstract object GetValue();
+    }
+}
