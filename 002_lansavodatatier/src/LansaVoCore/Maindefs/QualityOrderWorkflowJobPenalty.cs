@@ -1,0 +1,4 @@
+namespace LansaVo.Datatier.Maindefs {
+	public class QualityOrderWorkflowJobPenalty {
+	}
+}

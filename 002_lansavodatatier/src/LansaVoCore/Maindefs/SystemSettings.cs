@@ -1,0 +1,6 @@
+namespace LansaVo.Datatier.Maindefs {
+	public class SystemSettings {
+		public string lansaVoAndroidVersion = "";
+		public string lansaVoIOSVersion = "";
+	}
+}

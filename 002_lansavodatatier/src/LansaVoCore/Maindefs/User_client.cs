@@ -1,0 +1,5 @@
+namespace LansaVo.Datatier.Maindefs {
+	public class User_client {
+		public string _id = Maindefs.NullID;
+	}
+}

@@ -1,0 +1,12 @@
+using LansaVo.Datatier.Maindefs;
+using System.Collections.Generic;
+
+namespace LansaVo.Datatier.Messages
+{
+    public class GetQualityPartStatusesForMobileResponse : GetXxxsResponse {
+
+        public List<QualityPartStatus> qualityPartStatuses = new();
+
+        public override object GetValue() { return qualityPartStatuses; }
+    }
+}

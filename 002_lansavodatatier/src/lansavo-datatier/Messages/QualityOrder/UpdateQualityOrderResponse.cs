@@ -1,0 +1,11 @@
+using LansaVo.Datatier.Maindefs;
+
+namespace LansaVo.Datatier.Messages {
+
+    public class UpdateQualityOrderResponse : UpdateXxxResponse {
+
+        public QualityOrder qualityOrder;
+
+        public override object GetValue() { return qualityOrder; }
+    }
+}

@@ -1,0 +1,10 @@
+using LansaVo.Datatier.Maindefs;
+
+namespace LansaVo.Datatier.Messages
+{
+    public class StartQualityOrderWorkflowJobResponse : Response
+    {
+        public QualityOrder qualityOrder;
+        public QualityOrderWorkflow qualityOrderWorkflow;
+    }
+}

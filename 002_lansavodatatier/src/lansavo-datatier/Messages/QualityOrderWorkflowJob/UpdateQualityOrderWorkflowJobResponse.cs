@@ -1,0 +1,11 @@
+using LansaVo.Datatier.Maindefs;
+
+namespace LansaVo.Datatier.Messages
+{
+    public class UpdateQualityOrderWorkflowJobResponse : UpdateXxxResponse
+    {
+        public QualityOrderWorkflowJob qualityOrderWorkflowJob;
+
+        public override object GetValue() { return qualityOrderWorkflowJob; }
+    }
+}

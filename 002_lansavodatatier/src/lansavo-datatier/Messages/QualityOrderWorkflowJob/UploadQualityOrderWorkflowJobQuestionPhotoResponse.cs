@@ -1,0 +1,6 @@
+namespace LansaVo.Datatier.Messages
+{
+    public class UploadQualityOrderWorkflowJobQuestionPhotoResponse : Response
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace LansaVo.Datatier.Notifications {
+
+    public class Notification {
+    }
+}

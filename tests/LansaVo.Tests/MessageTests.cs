@@ -1,0 +1,102 @@
+using LansaVo.Datatier.Maindefs;
+using LansaVo.Datatier.Messages;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace LansaVo.Tests;
+
+public class MessageTests
+{
+	static QualityOrderWorkflowJob Job()
+	{
+		var job = new QualityOrderWorkflowJob { _id = "job-1", notes = "scratched", photoFile_ids = { "f1", "f2" } };
+		job.qualityOrderWorkflowJobQuestions.Add(new QualityOrderWorkflowJobQuestion
+		{
+			_id = "q-1",
+			qualityOrderWorkflowJobQuestionAnswers = { new QualityOrderWorkflowJobQuestionAnswer { _id = "a-1", isSelected = true } }
+		});
+		job.Original = Utils.Clone(job);
+		job.FileNamesToUpload.Add("local.jpg");
+		job.PhotoFileIDsToRemove.Add("f2");
+		return job;
+	}
+
+	[Fact]
+	public void RequestGoesOutWithoutItsClientOnlyMembersAlsoWhenNested()
+	{
+		var request = new SubmitQualityOrderWorkflowJobRequest
+		{
+			siteUser_id = "su-1",
+			qualityOrder_id = "qo-1",
+			qualityOrderWorkflowJob = Job(),
+			qualityOrderApprovals = { new QualityOrderApproval { kind = QualityOrderApprovalKind.role } },
+			fileCountsToAllocateForPhotosMap = { { "job-1", 1 } },
+		};
+		request.IsQueued = true;
+
+		// as Api.MakeJsonRequest sends it
+		var sent = JObject.Parse(JsonConvert.SerializeObject(request, Formatting.None, new RequestConverter()));
+
+		Assert.Equal("submitQualityOrderWorkflowJob", (string)sent["command"]);
+		Assert.Equal("su-1", (string)sent["siteUser_id"]);
+		Assert.Equal(1L, (long)sent["fileCountsToAllocateForPhotosMap"]["job-1"]);
+		Assert.Equal("role", (string)sent["qualityOrderApprovals"][0]["kind"]);
+		foreach (var name in new[] { "ResponseType", "IsQueued", "QueuedTimestamp" })
+			Assert.Null(sent[name]);
+
+		var job = (JObject)sent["qualityOrderWorkflowJob"];
+		Assert.Equal("scratched", (string)job["notes"]);
+		Assert.Equal(2, job["photoFile_ids"].Count());
+		Assert.True((bool)job["qualityOrderWorkflowJobQuestions"][0]["qualityOrderWorkflowJobQuestionAnswers"][0]["isSelected"]);
+		foreach (var name in new[] { "FileNamesToUpload", "PhotoFileIDsToRemove", "Original", "HasPhotos", "IsComplete" })
+			Assert.Null(job[name]);
+	}
+
+	[Fact]
+	public void ClientOnlyMembersSurviveAJsonRoundTrip()
+	{
+		var job = Utils.Clone(Job());
+
+		Assert.Equal(["local.jpg"], job.FileNamesToUpload);
+		Assert.Equal(["f2"], job.PhotoFileIDsToRemove);
+		Assert.Equal("scratched", job.Original.notes);
+		Assert.True(job.IsComplete);
+		Assert.True(job.HasPhotos);
+		Assert.Equal("a-1", job.Original.qualityOrderWorkflowJobQuestions[0].SelectedAnswer._id);
+	}
+
+	[Fact]
+	public async Task QueuedUploadSurvivesSavingAndLoading()
+	{
+		var request = new UploadFileDataRequest { file_id = "file-1", fileData = new FormRequestFile { FileName = "file-1", FilePath = "file-1" } };
+		request.IsQueued = true;
+		request.QueuedTimestamp = 1700000000000;
+
+		var json = new AsyncPriorityQueue<Request>().SingleRequestToJson(request);
+		var queue = new AsyncPriorityQueue<Request>();
+		queue.SingleRequestFromJson(json);
+		var loaded = Assert.IsType<UploadFileDataRequest>(await queue.Dequeue());
+
+		Assert.Equal(request.requestID, loaded.requestID);
+		Assert.Equal("uploadFileData", loaded.command);
+		Assert.Equal(Datatier.Command.uploadFileData, loaded.Command);
+		Assert.Equal(typeof(UploadFileDataResponse), loaded.ResponseType);
+		Assert.True(loaded.IsQueued);
+		Assert.Equal(1700000000000, loaded.QueuedTimestamp);
+		Assert.Equal("file-1", loaded.file_id);
+		Assert.Equal("file-1", loaded.fileData.FileName);
+		// the multipart body leaves the file field out of its text parts
+		Assert.True(Utils.HasAttribute(loaded, "fileData", typeof(JsonRequestIgnoreAttribute)));
+		Assert.False(Utils.HasAttribute(loaded, "file_id", typeof(JsonRequestIgnoreAttribute)));
+	}
+
+	[Fact]
+	public void SignInCarriesTheClientClock()
+	{
+		var before = Utils.NowMilliseconds();
+		var sent = JObject.Parse(JsonConvert.SerializeObject(new SignInRequest { email = "a@b.c", password = "pw" }, new RequestConverter()));
+
+		Assert.Equal("signIn", (string)sent["command"]);
+		Assert.InRange((long)sent["timestamp"], before, Utils.NowMilliseconds());
+	}
+}

@@ -1,7 +1,0 @@
-namespace LansaVo.Tests;
-
-public class PlaceholderTest
-{
-	[Fact]
-	public void BuildRuns() => Assert.True(true);
-}
