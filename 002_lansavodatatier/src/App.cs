@@ -7,7 +7,6 @@ using LansaVo.Dialogs;
 using LansaVo.Forms;
 using LansaVo.Interfaces;
 using LansaVo.Modals;
-using LansaVo.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
@@ -143,6 +142,7 @@ public class App : Application
     Api.IsThrottlingRequestsChanged += HandleApiThrottlingRequestsChanged;
     Api.ProcessSaveRequestToDisk    += HandleSaveRequestToDisk;
     Api.ProcessLoadNext             += HandleProcessLoadNext;
+    CrossConnectivity.Current.ConnectivityChanged += HandleConnectivityChanged;
 
     ImageViewerOverlay                 = new ImageViewerOverlay
     {
@@ -188,6 +188,7 @@ public class App : Application
 
     RebuildRootGrid();
     await ShowForm( _loginForm );
+    await CheckAppVersion();
   }
 
   void InitForms()
@@ -247,12 +248,12 @@ public class App : Application
   {
     _forms.Add( _siteSelectionForm = new SiteSelectionForm() );
 
-    _siteSelectionForm.SiteSelected = HandleSiteSelectionFormSiteSelected;
+    _siteSelectionForm.SiteSelected += HandleSiteSelectionFormSiteSelected;
   }
 
   static void HandleApiIsProcessingQueueChanged( bool isProcessingQueue )
   {
-    Device.BeginInvokeOnMainThread( () => { } );
+    Device.BeginInvokeOnMainThread( () => { _contentGrid.FooterBar.RequestQueueBadge.IsBusy = isProcessingQueue; } );
   }
 
   static async Task HandleApiProcessQueueRequest( Request requestToQueue, AsyncPriorityQueue<Request> queue )
@@ -322,7 +323,7 @@ public class App : Application
     });
   }
 
-  static async void HandleConnectivityChanged( object sender, ConnectivityChangedEventArgs e )
+  static async void HandleConnectivityChanged( object sender, Plugin.Connectivity.Abstractions.ConnectivityChangedEventArgs e )
   {
     if ( !e.IsConnected ) return;
 
@@ -671,7 +672,7 @@ public class App : Application
     var submitResponse = await SubmitQualityOrderWorkflowJob( e.QualityOrder, e.QualityOrderWorkflow, e.QualityOrderWorkflowJob );
     if ( submitResponse == null ) return; // error already handled
 
-    var response = await Api.UseAlternatePartForQualityOrder( CurrentQualityOrderID, e.AlternatePartID, e.Reason, e.AlternatePartReasonID, CurrentUser._id );
+    var response = await Api.UseAlternatePartForQualityOrder( CurrentQualityOrderID, e.AlternatePartID, e.Reason, e.AlternatePartReasonID, CurrentSiteUser._id );
     if ( !response.ok )
     {
       LoadingOverlay.Hide();
@@ -1266,7 +1267,7 @@ public class App : Application
     {
       LoadingOverlay.Update( $"Deleting photo set {++photoDeleteIndex} of {photoSetsToDeleteCount}" );
 
-      var deleteJobPhotosResponse = await Api.DeleteQualityOrderWorkflowJobQuestionPhotos( job._id, job.PhotoFileIDsToRemove );
+      var deleteJobPhotosResponse = await Api.DeleteQualityOrderWorkflowJobPhotos( job._id, job.PhotoFileIDsToRemove );
 
       if ( !deleteJobPhotosResponse.ok )
       {

@@ -36,6 +36,14 @@ namespace LansaVo.Components
             Init(parent, parent, Vtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
         }
 
+        public Field(Grid parent, string labelText, T editableComponent)
+        {
+            var last = parent.Children.LastOrDefault() as BindableObject;
+            var column = last == null ? 0 : Grid.GetColumn(last) + 1;
+            var row = last == null ? 0 : Math.Max(0, Grid.GetRow(last) - 1);
+            Init(parent, new Point(column, row), new Point(column, row + 1), Vtils.LeftLabel(labelText), null, editableComponent);
+        }
+
         private void Init(Grid parent, Point labelPoint, Point viewableEditablePoint, View headerComponent, string viewablePlaceholderText, T editableComponent)
         {
             var standardLabelFontSize = Vtils.StandardLabelFontSize();

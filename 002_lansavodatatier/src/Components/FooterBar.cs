@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using LansaVo.Interfaces;
 using LansaVo.Forms;
-using LansaVo.Stacks;
 
 namespace LansaVo.Components
 {

@@ -3,10 +3,8 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using LansaVo.Interfaces;
 using LansaVo.IconFonts.Meta;
-using LansaVo.Pages;
 using Microsoft.Maui.Controls.Shapes;
 using LansaVo.Forms;
-using LansaVo.Stacks;
 
 namespace LansaVo.Components
 {

@@ -1,10 +1,9 @@
 using LansaVo.Components;
 using LansaVo.Interfaces;
-using LansaVo.Services;
 using Microsoft.Maui.Controls;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Sources;
-using Styles = LansaVo.Services.Styles;
+using Styles = LansaVo.Styles;
 
 namespace LansaVo.Dialogs
 {
@@ -223,6 +222,8 @@ namespace LansaVo.Dialogs
         
         protected virtual void Opened() => IsVisible = true;
         protected virtual void Opening() => CurrentDialog = this;
+
+        protected Task<Result> Show(string title, string negative) => Show(title, negative, null);
 
         protected Task<Result> Show(string title, string negative, string positive)
         {

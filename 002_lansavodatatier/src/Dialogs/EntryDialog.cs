@@ -1,9 +1,8 @@
 using LansaVo.Components;
 using LansaVo.Interfaces;
-using LansaVo.Services;
 using Microsoft.Maui.Controls;
 using System.Threading.Tasks;
-using Styles = LansaVo.Services.Styles;
+using Styles = LansaVo.Styles;
 
 namespace LansaVo.Dialogs
 {

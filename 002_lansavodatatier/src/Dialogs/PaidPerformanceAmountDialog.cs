@@ -1,11 +1,10 @@
 using LansaVo.Components;
 using LansaVo.Datatier;
 using LansaVo.Datatier.Maindefs;
-using LansaVo.Services;
 using Microsoft.Maui.Controls;
 using System;
 using System.Threading.Tasks;
-using Styles = LansaVo.Services.Styles;
+using Styles = LansaVo.Styles;
 
 namespace LansaVo.Dialogs
 {

@@ -6,7 +6,6 @@ using EZPhotos.Platforms.Android;
 using Firebase;
 using Maui.PDFView;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls.Hosting;
 using Microsoft.Maui.Controls.Platform;
 using Microsoft.Maui.Hosting;

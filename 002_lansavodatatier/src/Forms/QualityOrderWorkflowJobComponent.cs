@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using LansaVo.Datatier;
 using LansaVo.Datatier.Maindefs;
-using LansaVo.Datatier.Maindefs.Custom;
 using LansaVo.Modals;
 using LansaVo.Modals.Actions;
 
@@ -190,7 +189,7 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
         if (IsCurrent) _stackLayout.Children.Add(_buttonGrid);
 
         Styles.RegisterStylable(this);
-        _ = Styles.RefreshStyles(this);
+        Styles.RefreshStyles(this);
 
         UpdateIsComplete();
         UpdateSubmitBoxedLabel();

@@ -1,6 +1,5 @@
 using LansaVo.Components;
 using LansaVo.Datatier.Maindefs;
-using LansaVo.Datatier.Network;
 using LansaVo.Dialogs;
 using LansaVo.Interfaces;
 using LansaVo.Modals.Actions;

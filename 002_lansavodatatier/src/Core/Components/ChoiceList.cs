@@ -11,7 +11,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 
 using LansaVo.Dialogs;
-using LansaVo.Widgets;
 
 namespace LansaVo.Components
 {

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 
-using DC = DataConverters;
 using LansaVo.IconFonts.Meta;
 using LansaVo.Interfaces;
 

@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 
-using DC = DataConverters;
 using LansaVo.IconFonts.Meta;
 using LansaVo.Interfaces;
 using LansaVo.Datatier.Messages;

@@ -261,7 +261,7 @@ public partial class QualityOrderSelectionForm : Form, IStyleable, ISorterDelega
                             return viewCell;
                         }),
                     },
-                    Command = new Command(() =>
+                    Command = new Microsoft.Maui.Controls.Command(() =>
                     {
                         _refreshView.IsRefreshing = true;
                         UpdateQualityOrders?.Invoke(this, new UpdateQualityOrdersEventArgs

@@ -1,7 +1,7 @@
 using LansaVo.Components;
 using LansaVo.Datatier.Maindefs;
 using LansaVo.Interfaces;
-using Form = LansaVo.Components.Form;
+using Form = LansaVo.Forms.Form;
 
 namespace LansaVo.Forms;
 

@@ -1,4 +1,5 @@
 using LansaVo.Components;
+using LansaVo.Datatier.Maindefs;
 using LansaVo.Interfaces;
 
 namespace LansaVo.Forms;

@@ -1,4 +1,4 @@
-using LansaVo.Styles;
+using static LansaVo.Styles;
 
 namespace LansaVo.Interfaces;
 public interface IStyleable

@@ -57,6 +57,8 @@ namespace LansaVo
 
 		public abstract List<string> GetDeviceNames();
 		public abstract Task Connect(string deviceName);		
+		// the iOS branch connects without naming a device; an implementation that can do so overrides it
+		public virtual Task Connect() => Task.CompletedTask;
 		public abstract void Disconnect();
 	 }
 }

@@ -3,10 +3,7 @@ using System;
 using System.Threading.Tasks;
 using LansaVo.Forms;
 using LansaVo.Datatier;
-using LansaVo.Datatier.DB;
-using LansaVo.Datatier.Customers;
 using LansaVo.Datatier.Maindefs;
-using LansaVo.Datatier.Location;
 
 namespace LansaVo.Modals
 {
@@ -50,13 +47,13 @@ namespace LansaVo.Modals
                             Children =
                             {
                                 new Components.BoxedLabel { Label = { Text = "Suggested Commission" } },
-                                _suggestedCommissionBoxedLabel = new Components.BoxedLabel(),
+                                (_suggestedCommissionBoxedLabel = new Components.BoxedLabel()),
 
                                 new Components.BoxedLabel { Label = { Text = "Requested Commission" } },
-                                _requestedCommissionExtendedEntry = new Components.ExtendedEntry(),
+                                (_requestedCommissionExtendedEntry = new Components.ExtendedEntry()),
 
                                 new Components.BoxedLabel { Label = { Text = "Notes" } },
-                                _notesAutoHeightEditor = new Components.AutoHeightEditor(),
+                                (_notesAutoHeightEditor = new Components.AutoHeightEditor()),
                             }
                         },
 

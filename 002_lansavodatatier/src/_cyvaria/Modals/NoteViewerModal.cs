@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls;
 using System;
 using System.Threading.Tasks;
 using LansaVo.Forms;
-using LansaVo.Datatier.DB;
 using LansaVo.Datatier.Maindefs;
 
 namespace LansaVo.Modals

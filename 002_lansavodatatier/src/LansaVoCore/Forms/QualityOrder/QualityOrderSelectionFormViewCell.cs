@@ -129,6 +129,14 @@ namespace LansaVo.Forms
             }
         }
 
+        // the workflow header's form; notesTappable only keeps its signature apart from the list cell's
+        public QualityOrderSelectionFormViewCell(bool isViewLabelsStackLayoutVisible, bool isHeaderBoxedLabelsStackLayoutHidden, bool notesTappable = false)
+            : this(true, notesTappable)
+        {
+            ViewLabelsStackLayout.IsVisible = isViewLabelsStackLayoutVisible;
+            HeaderStackLayout.IsVisible = !isHeaderBoxedLabelsStackLayoutHidden;
+        }
+
         public QualityOrderSelectionFormViewCell(bool dropLocationTappable = false, bool notesTappable = false)
         {
             dropLocationTappable = true;

@@ -12,7 +12,7 @@ using Microsoft.Maui.Layouts;
 /// </summary>
 public static class Vtils
 {
-    public static T AbsoluteFill<T>(T view)
+    public static T AbsoluteFill<T>(this T view)
     {
         if (view is not View visualElement) return view;
 
@@ -56,7 +56,7 @@ public static class Vtils
     /// </summary>
     /// <param name="rootView"></param>
     /// <param name="callback"></param>
-    public static void EachView(VisualElement rootView, Action<VisualElement> callback)
+    public static void EachView(this VisualElement rootView, Action<VisualElement> callback)
     {
         EachView(rootView, (v) =>
         {
@@ -74,7 +74,7 @@ public static class Vtils
     /// </summary>
     /// <param name="rootView"></param>
     /// <param name="callback"></param>
-    public static void EachView(VisualElement rootView, Func<VisualElement, bool> callback)
+    public static void EachView(this VisualElement rootView, Func<VisualElement, bool> callback)
     {
         var stack = new Stack<Stack<VisualElement>>();
         stack.Push(new Stack<VisualElement>(new List<VisualElement> { rootView }));
@@ -156,7 +156,7 @@ public static class Vtils
         return view;
     }
 
-    public static T FillAndExpand<T>(T view)
+    public static T FillAndExpand<T>(this T view)
     {
         if (view is not View visualElement) return view;
 
@@ -200,13 +200,19 @@ public static class Vtils
         return picker.Items[picker.SelectedIndex];
     }
 
-    public static void GridAddRow(Grid grid, int index, params View[] views)
+    public static void GridAddRow(this Grid grid, int index, params View[] views)
     {
         for (var i = 0; i < views.Length; i++)
         {
             var view = views[i];
             grid.Add(view, i, index);
         }
+    }
+
+    public static void AddWithSpan(this Grid grid, View view, int row, int column, int rowSpan)
+    {
+        grid.Add(view, column, row);
+        Grid.SetRowSpan(view, rowSpan);
     }
 
     public static Label LeftLabel(string text)

@@ -2,12 +2,9 @@ using EZPhotos;
 using LansaVo.Components;
 using LansaVo.Forms;
 using LansaVo.Interfaces;
-using LansaVo.Services;
-using LansaVo.Utils;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
-using static LansaVo.View;
 
 namespace LansaVo.Modals.Actions;
 

@@ -196,7 +196,7 @@ namespace LansaVo.Modals
                 DragGestureRecognizer dragGestureRecognizer = new DragGestureRecognizer();
                 dragGestureRecognizer.DragStarting += (s, e) =>
                 {
-                    parent.DragGestureRecognizer_DragStarting(s, e);
+                    parent.DragGestureRecognizer_DragStarting(this, e);
                 };
                 dragGestureRecognizer.DropCompleted += (s, e) =>
                 {
@@ -207,7 +207,7 @@ namespace LansaVo.Modals
                 DropGestureRecognizer dropGestureRecognizer = new DropGestureRecognizer();
                 dropGestureRecognizer.Drop += (s, e) =>
                 {
-                    parent.DropGestureRecognizer_Drop(s, e);
+                    parent.DropGestureRecognizer_Drop(this, e);
                 };
                 this.GestureRecognizers.Add(dropGestureRecognizer);
 

@@ -1,10 +1,7 @@
-namespace LansaVo.IconFonts
+namespace LansaVo.IconFonts.Meta
 {
-    public static class Meta
-    {
         public static class FontAwesome
         {
             public static string FontFamily => "FontAwesome";
         }
-    }
 }

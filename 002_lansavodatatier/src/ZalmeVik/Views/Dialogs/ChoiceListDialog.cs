@@ -317,6 +317,11 @@ public class ChoiceListDialogShowOptions {
 	public ChoiceListDialogShowOptions() {
 	}
 
+	public ChoiceListDialogShowOptions(string titleText, string cancelText) {
+		TitleText = titleText;
+		CancelText = cancelText;
+	}
+
 	public ChoiceListDialogShowOptions(string titleText, string cancelText, string acceptText) {
 		TitleText = titleText;
 		CancelText = cancelText;
