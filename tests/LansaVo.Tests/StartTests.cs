@@ -1,0 +1,18 @@
+namespace LansaVo.Tests;
+
+public class StartTests
+{
+	[Fact]
+	public async Task StartShowsTheLoginScreenReady()
+	{
+		await using var run = await PhoneRun.StartAsync();
+		var phone = run.Phone;
+		Assert.True(phone.WaitFor(() => phone.Screen().Contains("< Login >"), TimeSpan.FromSeconds(20)), phone.Screen());
+		var screen = phone.Screen();
+		Assert.Contains("[Email: ]", screen);
+		Assert.Contains("[Password: ]", screen);
+		Assert.Contains("[ ] Remember Me", screen);
+		Assert.DoesNotContain("Try Again", screen);
+		Assert.Empty(phone.Errors);
+	}
+}
