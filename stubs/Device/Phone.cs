@@ -122,10 +122,10 @@ namespace StandInDevice
 		/// <summary>The visible screen, one line per element: text, [field: text], &lt; button &gt;, [x] check box, * list item, and each open dialog or overlay under a --- Name --- line.</summary>
 		public string Screen() => string.Join("\n", Run(Read).Where(l => !l.Hidden).Select(Render));
 
-		/// <summary>Taps the element with this text (exact, else containing it) on the top dialog/overlay or, if none is open, the page.</summary>
-		public void Tap(string text) => Input(lines =>
+		/// <summary>Taps the element with this text (exact, else containing it) on the top dialog/overlay or, if none is open, the page; with <paramref name="after"/>, the first such element below the line containing that text.</summary>
+		public void Tap(string text, string after = null) => Input(lines =>
 		{
-			var line = Find(lines, text, l => l.Kind != Kind.Header);
+			var line = Find(after == null ? lines : lines.SkipWhile(l => !Name(l.Label).Contains(after, StringComparison.OrdinalIgnoreCase)).Skip(1).ToList(), text, l => l.Kind != Kind.Header);
 			switch (line.Target)
 			{
 				case Button button:
@@ -163,6 +163,14 @@ namespace StandInDevice
 		{
 			var line = Find(lines, itemText, l => l.Kind == Kind.Item);
 			line.List.SendItemTapped(line.Item);
+		});
+
+		/// <summary>Pulls the shown list down: its RefreshView refreshes.</summary>
+		public void Pull() => Input(_ =>
+		{
+			static RefreshView Shown(Element e) => e is VisualElement { IsVisible: false } ? null
+				: e as RefreshView ?? e.GetVisualChildren().OfType<Element>().Select(Shown).FirstOrDefault(r => r != null);
+			(Shown((Application.Current?.MainPage as ContentPage)?.Content) ?? throw new InvalidOperationException("nothing to pull on the screen")).IsRefreshing = true;
 		});
 
 		/// <summary>Drags the element showing one text onto the element showing the other.</summary>

@@ -5,7 +5,7 @@ namespace StandInDevice
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | scan CODE | photo PATH | offline | online | screen | quit";
+		const string Usage = "commands: tap TEXT | tap ABOVE > TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | pull | scan CODE | photo PATH | offline | online | screen | quit";
 
 		public static int Main(string[] args)
 		{
@@ -27,9 +27,10 @@ namespace StandInDevice
 			StandInHost.UriOpened += uri => Console.WriteLine($"(the phone opens {uri})");
 			var commands = new Dictionary<string, Action<string>>
 			{
-				["tap"] = phone.Tap,
+				["tap"] = rest => { var at = rest.IndexOf(" > ", StringComparison.Ordinal); if (at < 0) phone.Tap(rest); else phone.Tap(rest[(at + 3)..].Trim(), rest[..at].Trim()); },
 				["type"] = rest => { var (field, text) = Split(rest, "="); phone.Type(field, text); },
 				["pick"] = phone.Pick,
+				["pull"] = _ => phone.Pull(),
 				["drag"] = rest => { var (from, to) = Split(rest, "->"); phone.Drag(from, to); },
 				["scan"] = phone.Scan,
 				["photo"] = phone.Photo,

@@ -356,12 +356,11 @@ public partial class QualityOrderSelectionForm : Form, IStyleable, ISorterDelega
     public override async Task Show()
     {
         QualityOrders = sorter.Sort(QualityOrders);
-        QualityOrders = FilterList(QualityOrders);
         var haveQualityOrders = QualityOrders.Count > 0;
         _noOrdersStackLayout.IsVisible = !haveQualityOrders;
         _filterEntry.IsVisible = haveQualityOrders;
         _listView.IsVisible = haveQualityOrders;
         _listView.ItemsSource = null;
-        _listView.ItemsSource = QualityOrders;
+        _listView.ItemsSource = FilterList(QualityOrders);
     }
 }
