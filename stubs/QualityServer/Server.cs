@@ -10,12 +10,13 @@ namespace QualityServer
 	{
 		public static Task Main(string[] args) => Build(args).RunAsync();
 
-		// A server with a fresh state from seed.json (or --seed FILE); address from --urls, default http://127.0.0.1:5080.
+		// A server with a fresh state from seed.json (or --seed FILE); address from --urls, default http://127.0.0.1:5080; --clockOffsetMinutes N sets its clock N minutes ahead.
 		public static WebApplication Build(string[] args)
 		{
 			var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
 			if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls("http://127.0.0.1:5080");
 			builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+			State.ClockOffset = (long)(double.Parse(builder.Configuration["clockOffsetMinutes"] ?? "0") * 60000);
 			var state = new State(builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
 			var app = builder.Build();
 			app.MapPost("/request", context => Request(state, context));

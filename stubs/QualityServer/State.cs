@@ -80,7 +80,10 @@ namespace QualityServer
 
 		public static string NewID() => Guid.NewGuid().ToString();
 
-		public static long Now() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		// the server's clock ahead of the phone's by this much (--clockOffsetMinutes)
+		public static long ClockOffset;
+
+		public static long Now() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockOffset;
 
 		public static string S(JToken o, string key) => (string)o?[key] ?? "";
 

@@ -15,14 +15,22 @@ public sealed class PhoneRun : IAsyncDisposable
 	public Phone Phone { get; private set; }
 	public string ServerAddress { get; private set; }
 
-	public static async Task<PhoneRun> StartAsync()
+	public static async Task<PhoneRun> StartAsync(params string[] serverArgs)
 	{
 		var run = new PhoneRun { _folder = Path.Combine(Path.GetTempPath(), "lansavo-test-" + Guid.NewGuid().ToString("N")) };
-		run._server = QualityServer.Server.Build(["--urls", "http://127.0.0.1:0"]);
+		run._server = QualityServer.Server.Build(["--urls", "http://127.0.0.1:0", .. serverArgs]);
 		run.ServerAddress = await QualityServer.Server.StartAsync(run._server);
 		run.Phone = new Phone(Path.Combine(run._folder, "files"), Path.Combine(run._folder, "cache"));
 		run.Phone.Start(run.ServerAddress);
 		return run;
+	}
+
+	/// <summary>Stops the app and starts it again on the same phone folders.</summary>
+	public void Restart()
+	{
+		Phone.Stop();
+		Phone = new Phone(Path.Combine(_folder, "files"), Path.Combine(_folder, "cache"));
+		Phone.Start();
 	}
 
 	public async ValueTask DisposeAsync()
