@@ -165,13 +165,15 @@ namespace StandInDevice
 			line.List.SendItemTapped(line.Item);
 		});
 
-		/// <summary>Pulls the shown list down: its RefreshView refreshes.</summary>
-		public void Pull() => Input(_ =>
+		/// <summary>Pulls the shown list down: its RefreshView refreshes; waits until it stops refreshing.</summary>
+		public void Pull()
 		{
 			static RefreshView Shown(Element e) => e is VisualElement { IsVisible: false } ? null
 				: e as RefreshView ?? e.GetVisualChildren().OfType<Element>().Select(Shown).FirstOrDefault(r => r != null);
-			(Shown((Application.Current?.MainPage as ContentPage)?.Content) ?? throw new InvalidOperationException("nothing to pull on the screen")).IsRefreshing = true;
-		});
+			RefreshView refresh = null;
+			Input(_ => (refresh = Shown((Application.Current?.MainPage as ContentPage)?.Content) ?? throw new InvalidOperationException("nothing to pull on the screen")).IsRefreshing = true);
+			WaitFor(() => !refresh.IsRefreshing, TimeSpan.FromSeconds(30));
+		}
 
 		/// <summary>Drags the element showing one text onto the element showing the other.</summary>
 		public void Drag(string fromText, string toText) => Input(lines =>

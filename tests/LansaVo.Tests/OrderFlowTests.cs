@@ -1,4 +1,5 @@
 using System.Text;
+using LansaVo.Datatier.Maindefs;
 using Newtonsoft.Json.Linq;
 using StandInDevice;
 
@@ -11,7 +12,25 @@ public class OrderFlowTests
 	const string Order1001 = "01000000-0000-4000-8000-000000001001", Order1006 = "01000000-0000-4000-8000-000000001006", Order2001 = "01000000-0000-4000-8000-000000002001";
 	const string New = "e1ea1108-1f0c-4dea-abcb-7e566b4f26f1", Paused = "f1b3d0d6-caf5-4ae8-bb21-a62bca07bb56";
 
-	static void See(Phone phone, string text) => Assert.True(phone.WaitFor(() => phone.Screen().Contains(text), TimeSpan.FromSeconds(20)), phone.Screen());
+	// the text is shown and no loading overlay is up
+	static void See(Phone phone, string text) => Assert.True(phone.WaitFor(() => phone.Screen() is var s && s.Contains(text) && !s.Contains("--- LoadingOverlay ---"), TimeSpan.FromSeconds(20)), phone.Screen());
+
+	static void Menu(Phone phone, string choice)
+	{
+		phone.Tap("Menu");
+		See(phone, "--- ChoiceListDialog ---");
+		phone.Pick(choice);
+	}
+
+	static async Task Saved(Func<QualityOrderWorkflow, bool> holds)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!holds(await App.PersistedQualityOrderWorkflow))
+		{
+			Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "the work in progress was not saved as expected");
+			await Task.Delay(50);
+		}
+	}
 
 	static List<string> Orders(Phone phone) => phone.Screen().Split('\n').Where(l => l.StartsWith("* ")).Select(l => l.Split(" | ")[0][2..]).ToList();
 
@@ -81,8 +100,7 @@ public class OrderFlowTests
 		See(phone, "Select Order");
 		Assert.Equal(["Part Check #2001"], Orders(phone));
 		Assert.Contains("Status | Available", phone.Screen());
-		phone.Tap("Menu");
-		phone.Pick("Change Site");
+		Menu(phone, "Change Site");
 		See(phone, "Select Site");
 		Assert.Equal(["North Yard", "South Yard"], Orders(phone));
 		phone.Pick("North Yard");
@@ -109,8 +127,8 @@ public class OrderFlowTests
 			phone.Tap("Login");
 			See(phone, "--- AlertDialog ---\n" + title + "\n" + message);
 			phone.Tap("OK");
+			Assert.True(phone.WaitFor(() => !phone.Screen().Contains("AlertDialog"), TimeSpan.FromSeconds(20)), phone.Screen());
 			See(phone, "< Login >");
-			Assert.DoesNotContain("AlertDialog", phone.Screen());
 		}
 		Assert.Empty(phone.Errors);
 	}
@@ -137,13 +155,12 @@ public class OrderFlowTests
 		phone.Tap("Remember Me");
 		phone.Tap("Login");
 		See(phone, "Select Order");
-		phone.Tap("Menu");
-		phone.Pick("Logout");
+		Menu(phone, "Logout");
 		See(phone, "Confirm Logout\nAre you sure you'd like to log out?");
 		phone.Tap("NO");
 		Assert.Contains("Select Order", phone.Screen());
-		phone.Tap("Menu");
-		phone.Pick("Logout");
+		Menu(phone, "Logout");
+		See(phone, "Confirm Logout");
 		phone.Tap("YES");
 		See(phone, "[Email: ann]\n[Password: ]\n[x] Remember Me");
 		run.Restart();
@@ -225,15 +242,14 @@ public class OrderFlowTests
 		Assert.DoesNotContain("Viewing Notes", phone.Screen());
 		phone.Tap("Yes", "Is the part free of damage?");
 		See(phone, "< Cancel >\n< Pause >");
-		var saved = await App.PersistedQualityOrderWorkflow;
-		Assert.True(saved.qualityOrderWorkflowJobs[0].qualityOrderWorkflowJobQuestions[0].qualityOrderWorkflowJobQuestionAnswers[0].isSelected);
+		await Saved(w => w?.qualityOrderWorkflowJobs[0].qualityOrderWorkflowJobQuestions[0].qualityOrderWorkflowJobQuestionAnswers[0].isSelected == true);
 		phone.Tap("Yes", "Does the part match the order?");
 		See(phone, "< Cancel >\n< Complete >");
 		phone.Tap("Yes", "Does the part match the order?");
 		See(phone, "< Cancel >\n< Pause >");
 		phone.Tap("Pause");
 		See(phone, "Select Order");
-		Assert.Null(await App.PersistedQualityOrderWorkflow);
+		await Saved(w => w == null);
 		Assert.Equal(Paused, (string)(await ServerOrder(run, Order1001))["status_id"]);
 		phone.Pick("Order #1001");
 		See(phone, "Updated by Ann Archer");
@@ -247,10 +263,12 @@ public class OrderFlowTests
 		phone.Pick("Special Project #1006");
 		See(phone, "Part Check Workflow");
 		phone.Tap("Yes", "Is the part in stock condition?");
+		See(phone, "< Complete >");
 		phone.Tap("Complete");
 		See(phone, "Completed by Bob Baker");
 		See(phone, "Is the label correct?\n< Yes >\n< No >\n< Cancel >\n< Pause >");
 		phone.Tap("Yes", "Is the label correct?");
+		See(phone, "< Complete >");
 		phone.Tap("Complete");
 		See(phone, "Select Order");
 		Assert.Equal(["Order #1005"], Orders(phone));
@@ -265,6 +283,7 @@ public class OrderFlowTests
 		phone.Pick("Special Project #1006");
 		See(phone, "Part Check Workflow");
 		phone.Tap("Yes");
+		See(phone, "< Complete >");
 		phone.Tap("Complete");
 		See(phone, "Select Order");
 		Assert.DoesNotContain("Special Project #1006", Orders(phone));
@@ -287,9 +306,10 @@ public class OrderFlowTests
 		phone.Tap("NO");
 		Assert.Contains("Pull and Inspect Workflow", phone.Screen());
 		phone.Tap("Cancel");
+		See(phone, "Confirm Cancel");
 		phone.Tap("YES");
 		See(phone, "Select Order");
-		Assert.Null(await App.PersistedQualityOrderWorkflow);
+		await Saved(w => w == null);
 		Assert.Equal(New, (string)(await ServerOrder(run, Order1001))["status_id"]);
 	}
 
@@ -301,8 +321,7 @@ public class OrderFlowTests
 		phone.Pick("Order #1001");
 		See(phone, "< Cancel >");
 		phone.Tap("Yes", "Is the part free of damage?");
-		phone.Tap("Menu");
-		phone.Pick("Logout");
+		Menu(phone, "Logout");
 		See(phone, "Confirm Logout\nAre you sure you'd like to log out? Your 1 change will be discarded.");
 		phone.Tap("YES");
 		See(phone, "< Login >");
