@@ -16,7 +16,7 @@ namespace QualityServer
 			var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
 			if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls("http://127.0.0.1:5080");
 			builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-			State.ClockOffset = (long)(double.Parse(builder.Configuration["clockOffsetMinutes"] ?? "0") * 60000);
+			State.ClockOffset = long.Parse(builder.Configuration["clockOffsetMinutes"] ?? "0") * 60000;
 			var state = new State(builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
 			var app = builder.Build();
 			app.MapPost("/request", context => Request(state, context));
