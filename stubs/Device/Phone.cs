@@ -122,7 +122,7 @@ namespace StandInDevice
 		/// <summary>The visible screen, one line per element: text, [field: text], &lt; button &gt;, [x] check box, * list item, and each open dialog or overlay under a --- Name --- line.</summary>
 		public string Screen() => string.Join("\n", Run(Read).Where(l => !l.Hidden).Select(Render));
 
-		/// <summary>Taps the element with this text (exact, else containing it) on the top dialog/overlay or, if none is open, the page.</summary>
+		/// <summary>Taps the element with this text (exact, else containing it; "TEXT #2": the second one named TEXT) on the top dialog/overlay or, if none is open, the page.</summary>
 		public void Tap(string text) => Input(lines =>
 		{
 			var line = Find(lines, text, l => l.Kind != Kind.Header);
@@ -236,7 +236,7 @@ namespace StandInDevice
 		// icon-font glyphs (private use area) show as {f02a}
 		static string Show(string text) => Regex.Replace(text.Trim(), @"[\uE000-\uF8FF]", m => $"{{{(int)m.Value[0]:x4}}}");
 
-		// the matching line of the topmost layer: exact name first, else one containing the text
+		// the matching line of the topmost layer: exact name first, else one containing the text, else for "TEXT #N" the N-th named TEXT
 		static Line Find(List<Line> lines, string text, Func<Line, bool> fits, Func<Line, string> alias = null)
 		{
 			var top = lines.Count == 0 ? 0 : lines.Max(l => l.Layer);
@@ -244,6 +244,8 @@ namespace StandInDevice
 			var names = candidates.Select(l => (Line: l, Names: new[] { Name(l.Label), Name(alias?.Invoke(l)) })).ToList();
 			return names.FirstOrDefault(n => n.Names.Any(s => s.Equals(text, StringComparison.OrdinalIgnoreCase))).Line
 				?? names.FirstOrDefault(n => n.Names.Any(s => s.Length > 0 && s.Contains(text, StringComparison.OrdinalIgnoreCase))).Line
+				?? (Regex.Match(text, @"^(.+) #(\d+)$") is { Success: true } m
+					? names.Where(n => n.Names.Any(s => s.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase))).Select(n => n.Line).ElementAtOrDefault(int.Parse(m.Groups[2].Value) - 1) : null)
 				?? throw new InvalidOperationException($"nothing called \"{text}\" on the screen");
 		}
 
@@ -304,6 +306,8 @@ namespace StandInDevice
 				Microsoft.Maui.Controls.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsChecked, Target = box }],
 				LansaVo.Components.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsToggled, Target = box, Disabled = !box.IsEnabled }],
 				ActivityIndicator { IsRunning: true } spinner => [new Line { Kind = Kind.Text, Label = "(busy)", Target = spinner }],
+				Image image => [new Line { Kind = Kind.Text, Label = Picture(image.Source), Target = image }],
+				Maui.PDFView.PdfView pdf => Document(pdf),
 				ItemsView list => Items(list),
 				_ => Merge(element.GetVisualChildren().OfType<Element>().Select(Walk).ToList()),
 			};
@@ -314,6 +318,22 @@ namespace StandInDevice
 				lines[0].Disabled = !view.IsEnabled;
 			}
 			return lines;
+		}
+
+		// a picture shows as its pixel size, e.g. "(image 280x210)"; "(image)" while it loads (files: in the app package)
+		static string Picture(ImageSource source)
+		{
+			using var stream = (source as StreamImageSource)?.Stream?.Invoke() ?? (source is FileImageSource { File: var file } && File.Exists(file = Path.Combine(AppContext.BaseDirectory, file)) ? File.OpenRead(file) : null);
+			using var codec = stream == null ? null : SkiaSharp.SKCodec.Create(stream);
+			return codec == null ? "(image)" : $"(image {codec.Info.Width}x{codec.Info.Height})";
+		}
+
+		// a PDF shows as "(pdf)" and the lines of text its page draws; "(pdf)" alone while it loads
+		static List<Line> Document(Maui.PDFView.PdfView pdf)
+		{
+			var text = File.Exists(pdf.Uri ?? "") ? File.ReadAllText(pdf.Uri, System.Text.Encoding.Latin1) : "";
+			return new[] { "(pdf)" }.Concat(Regex.Matches(text, @"\(((?:\\.|[^\\)])*)\)\s*Tj").Select(m => Regex.Replace(m.Groups[1].Value, @"\\(.)", "$1")))
+				.Select(t => new Line { Kind = Kind.Text, Label = t, Target = pdf }).ToList();
 		}
 
 		// a field's header label joins its entry or check box; a switch joins the label beside it

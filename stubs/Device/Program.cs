@@ -5,7 +5,7 @@ namespace StandInDevice
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | scan CODE | photo PATH | offline | online | screen | quit";
+		const string Usage = "commands: tap TEXT (TEXT #N: the N-th) | type FIELD = TEXT | pick TEXT | drag A -> B | scan CODE | photo PATH | offline | online | screen | quit";
 
 		public static int Main(string[] args)
 		{

@@ -7,6 +7,8 @@ namespace QualityServer
 	static class Commands
 	{
 		const long ClockTolerance = 5 * 60 * 1000;
+		// getApprovalRoleAndPause, getApprovalSalespersonAndPause
+		static readonly string[] PauseKinds = { "45c216e8-2b06-4405-8141-fab05125471d", "e3d4798b-4d74-41fa-8c6e-0d333ce7052d" };
 
 		public static JObject Run(State s, JObject req, Dictionary<string, byte[]> files)
 		{
@@ -23,8 +25,8 @@ namespace QualityServer
 				case "startQualityOrderWorkflowJob": return Start(s, req, MySiteUser(s, user, S(req, "siteUser_id")));
 				case "cancelQualityOrderWorkflowJob": return Cancel(s, req, user);
 				case "submitQualityOrderWorkflowJob": return Submit(s, req, user, MySiteUser(s, user, S(req, "siteUser_id")));
-				case "deleteQualityOrderWorkflowJobPhotos": return DeletePhotos(s, S(req, "qualityOrderWorkflowJob_id"), req);
-				case "deleteQualityOrderWorkflowJobQuestionPhotos": return DeletePhotos(s, S(req, "qualityOrderWorkflowJobQuestion_id"), req);
+				case "deleteQualityOrderWorkflowJobPhotos": return DeletePhotos(s, S(req, "qualityOrderWorkflowJob_id"), req, true);
+				case "deleteQualityOrderWorkflowJobQuestionPhotos": return DeletePhotos(s, S(req, "qualityOrderWorkflowJobQuestion_id"), req, false);
 				case "uploadFileData": return UploadFileData(s, req, files);
 				case "uploadQualityOrderWorkflowJobPhoto": return UploadPhoto(s, S(req, "qualityOrderWorkflowJob_id"), files, "qualityOrderWorkflowJobPhotoData");
 				case "uploadQualityOrderWorkflowJobQuestionPhoto": return UploadPhoto(s, S(req, "qualityOrderWorkflowJobQuestion_id"), files, "qualityOrderWorkflowJobQuestionPhotoData");
@@ -198,16 +200,20 @@ namespace QualityServer
 			}
 			else
 			{
-				var pending = approvals.Any(a => S(a, "qualityOrder_id") == S(order, "_id") && S(a, "status") == "Pending");
-				order["status_id"] = pending ? Stalled : Paused;
+				// an approval asked for by an "...AndPause" answer holds the order until it is given; others wait on the paused job
+				var held = approvals.Where(a => S(a, "qualityOrder_id") == S(order, "_id") && S(a, "status") == "Pending").SelectMany(a => a["qualityOrderWorkflowJobQuestion_ids"])
+					.Any(id => Questions(job).Any(q => S(q, "_id") == (string)id && q["qualityOrderWorkflowJobQuestionAnswers"].Any(answer => (bool)answer["isSelected"]
+						&& answer["QualityOrderWorkflowJobQuestionAnswerActions"].Any(action => PauseKinds.Contains(S(action, "qualityResponseActionKind_id"))))));
+				order["status_id"] = held ? Stalled : Paused;
 			}
 			Touch(workflow);
 			return new JObject { ["qualityOrder"] = order, ["qualityOrderWorkflow"] = workflow, ["allocatedFileIDsMap"] = allocated };
 		}
 
-		static JObject DeletePhotos(State s, string setID, JObject req)
+		static JObject DeletePhotos(State s, string setID, JObject req, bool ofJob)
 		{
-			var set = s.PhotoSet(setID) ?? throw new Fail("The photo set doesn't exist.");
+			var set = s.PhotoSet(setID);
+			if (set == null || set.ContainsKey("qualityOrderWorkflowJobQuestions") != ofJob) throw new Fail("The photo set doesn't exist.");
 			foreach (var id in (req["photoFile_ids"] ?? new JArray()).Select(i => (string)i))
 			{
 				set["photoFile_ids"].Where(i => (string)i == id).ToList().ForEach(i => i.Remove());
@@ -257,9 +263,7 @@ namespace QualityServer
 		{
 			var (order, workflow) = OrderAndWorkflow(s, req);
 			var part = s.ByID("alternateParts", S(req, "alternatePart_id"));
-			var given = S(req, "siteUser_id");
-			var siteUser = s.List("siteUsers").FirstOrDefault(su => S(su, "user_id") == S(user, "_id")
-				&& (S(su, "_id") == given || S(su, "user_id") == given && S(su, "site_id") == S(order, "site_id"))) ?? throw new Fail("Unknown site user.");
+			var siteUser = MySiteUser(s, user, S(req, "siteUser_id"));
 			JObject Refused(string message)
 			{
 				var copy = (JObject)order.DeepClone();
