@@ -1,5 +1,6 @@
 // Stand-in for the phone LansaVo runs on: starts the app the way Android does on one UI thread, waits until it is idle, reads the screen as text and sends taps, typing, list picks, drags, scans, camera photos and network changes.
 using System.Diagnostics;
+using System.Reflection;
 using System.Reactive.Linq;
 using System.Runtime.ExceptionServices;
 using System.Text.RegularExpressions;
@@ -18,6 +19,7 @@ namespace StandInDevice
 	{
 		static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
 		static int _requests;
+		static bool _startedBefore;
 
 		readonly string _appDataDirectory, _cacheDirectory;
 		readonly UIThread _ui;
@@ -51,6 +53,16 @@ namespace StandInDevice
 		{
 			StandInHost.UIThread = _ui;
 			StandInHost.Setup(_appDataDirectory, _cacheDirectory);
+			if (_startedBefore)
+			{
+				// a start is a new process: what an earlier app's Init hooked into process-wide statics goes, so each handler runs once
+				Api.IsProcessingQueueChanged = Api.IsThrottlingRequestsChanged = null;
+				(Api.ProcessQueueRequest, Api.ProcessQueuedRequestCompleted, Api.ProcessSaveRequestToDisk) = (null, null, null);
+				Api.ProcessQueueChanged = Api.ProcessLoadNext = null;
+				LansaVo.Preferences.Changed = null;
+				typeof(Plugin.Connectivity.Abstractions.ConnectivityImplementation).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Plugin.Connectivity.CrossConnectivity.Current, null);
+			}
+			_startedBefore = true;
 			if (serverAddress != null)
 			{
 				BlobCache.Secure.InsertObject("Api.ServerAddress", serverAddress).Wait();

@@ -9,7 +9,7 @@ namespace LansaVo.Datatier.Maindefs {
 		public string site_id = Maindefs.NullID;
 		public string role_id = Maindefs.NullID;
 		public string kind = "";
-		public string status = "";
+		public string status = "Pending";
 		public string message = "";
 		public long timestamp;
 		public long completionTimestamp = Maindefs.NullTimestamp;
