@@ -1,5 +1,6 @@
 // Stand-in for the phone LansaVo runs on: starts the app the way Android does on one UI thread, waits until it is idle, reads the screen as text and sends taps, typing, list picks, drags, scans, camera photos and network changes.
 using System.Diagnostics;
+using System.Reflection;
 using System.Reactive.Linq;
 using System.Runtime.ExceptionServices;
 using System.Text.RegularExpressions;
@@ -18,6 +19,7 @@ namespace StandInDevice
 	{
 		static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
 		static int _requests;
+		static bool _startedBefore;
 
 		readonly string _appDataDirectory, _cacheDirectory;
 		readonly UIThread _ui;
@@ -51,6 +53,16 @@ namespace StandInDevice
 		{
 			StandInHost.UIThread = _ui;
 			StandInHost.Setup(_appDataDirectory, _cacheDirectory);
+			if (_startedBefore)
+			{
+				// a start is a new process: what an earlier app's Init hooked into process-wide statics goes, so each handler runs once
+				Api.IsProcessingQueueChanged = Api.IsThrottlingRequestsChanged = null;
+				(Api.ProcessQueueRequest, Api.ProcessQueuedRequestCompleted, Api.ProcessSaveRequestToDisk) = (null, null, null);
+				Api.ProcessQueueChanged = Api.ProcessLoadNext = null;
+				LansaVo.Preferences.Changed = null;
+				typeof(Plugin.Connectivity.Abstractions.ConnectivityImplementation).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Plugin.Connectivity.CrossConnectivity.Current, null);
+			}
+			_startedBefore = true;
 			if (serverAddress != null)
 			{
 				BlobCache.Secure.InsertObject("Api.ServerAddress", serverAddress).Wait();
@@ -122,7 +134,7 @@ namespace StandInDevice
 		/// <summary>The visible screen, one line per element: text, [field: text], &lt; button &gt;, [x] check box, * list item, and each open dialog or overlay under a --- Name --- line.</summary>
 		public string Screen() => string.Join("\n", Run(Read).Where(l => !l.Hidden).Select(Render));
 
-		/// <summary>Taps the element with this text (exact, else containing it) on the top dialog/overlay or, if none is open, the page; with <paramref name="after"/>, the first such element below the line containing that text.</summary>
+		/// <summary>Taps the element with this text (exact, else containing it; "TEXT #2": the second one named TEXT) on the top dialog/overlay or, if none is open, the page; with <paramref name="after"/>, the first such element below the line containing that text.</summary>
 		public void Tap(string text, string after = null) => Input(lines =>
 		{
 			var line = Find(after == null ? lines : lines.SkipWhile(l => !Name(l.Label).Contains(after, StringComparison.OrdinalIgnoreCase)).Skip(1).ToList(), text, l => l.Kind != Kind.Header);
@@ -246,7 +258,7 @@ namespace StandInDevice
 		// icon-font glyphs (private use area) show as {f02a}
 		static string Show(string text) => Regex.Replace(text.Trim(), @"[\uE000-\uF8FF]", m => $"{{{(int)m.Value[0]:x4}}}");
 
-		// the matching line of the topmost layer: exact name first, else one containing the text
+		// the matching line of the topmost layer: exact name first, else one containing the text, else for "TEXT #N" the N-th named TEXT
 		static Line Find(List<Line> lines, string text, Func<Line, bool> fits, Func<Line, string> alias = null)
 		{
 			var top = lines.Count == 0 ? 0 : lines.Max(l => l.Layer);
@@ -254,6 +266,8 @@ namespace StandInDevice
 			var names = candidates.Select(l => (Line: l, Names: new[] { Name(l.Label), Name(alias?.Invoke(l)) })).ToList();
 			return names.FirstOrDefault(n => n.Names.Any(s => s.Equals(text, StringComparison.OrdinalIgnoreCase))).Line
 				?? names.FirstOrDefault(n => n.Names.Any(s => s.Length > 0 && s.Contains(text, StringComparison.OrdinalIgnoreCase))).Line
+				?? (Regex.Match(text, @"^(.+) #(\d+)$") is { Success: true } m
+					? names.Where(n => n.Names.Any(s => s.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase))).Select(n => n.Line).ElementAtOrDefault(int.Parse(m.Groups[2].Value) - 1) : null)
 				?? throw new InvalidOperationException($"nothing called \"{text}\" on the screen");
 		}
 
@@ -314,6 +328,8 @@ namespace StandInDevice
 				Microsoft.Maui.Controls.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsChecked, Target = box }],
 				LansaVo.Components.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsToggled, Target = box, Disabled = !box.IsEnabled }],
 				ActivityIndicator { IsRunning: true } spinner => [new Line { Kind = Kind.Text, Label = "(busy)", Target = spinner }],
+				Image image => [new Line { Kind = Kind.Text, Label = Picture(image.Source), Target = image }],
+				Maui.PDFView.PdfView pdf => Document(pdf),
 				ItemsView list => Items(list),
 				_ => Merge(element.GetVisualChildren().OfType<Element>().Select(Walk).ToList()),
 			};
@@ -324,6 +340,22 @@ namespace StandInDevice
 				lines[0].Disabled = !view.IsEnabled;
 			}
 			return lines;
+		}
+
+		// a picture shows as its pixel size, e.g. "(image 280x210)"; "(image)" while it loads (files: in the app package)
+		static string Picture(ImageSource source)
+		{
+			using var stream = (source as StreamImageSource)?.Stream?.Invoke() ?? (source is FileImageSource { File: var file } && File.Exists(file = Path.Combine(AppContext.BaseDirectory, file)) ? File.OpenRead(file) : null);
+			using var codec = stream == null ? null : SkiaSharp.SKCodec.Create(stream);
+			return codec == null ? "(image)" : $"(image {codec.Info.Width}x{codec.Info.Height})";
+		}
+
+		// a PDF shows as "(pdf)" and the lines of text its page draws; "(pdf)" alone while it loads
+		static List<Line> Document(Maui.PDFView.PdfView pdf)
+		{
+			var text = File.Exists(pdf.Uri ?? "") ? File.ReadAllText(pdf.Uri, System.Text.Encoding.Latin1) : "";
+			return new[] { "(pdf)" }.Concat(Regex.Matches(text, @"\(((?:\\.|[^\\)])*)\)\s*Tj").Select(m => Regex.Replace(m.Groups[1].Value, @"\\(.)", "$1")))
+				.Select(t => new Line { Kind = Kind.Text, Label = t, Target = pdf }).ToList();
 		}
 
 		// a field's header label joins its entry or check box; a switch joins the label beside it

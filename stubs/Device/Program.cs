@@ -5,7 +5,7 @@ namespace StandInDevice
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap TEXT | tap ABOVE > TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | pull | scan CODE | photo PATH | offline | online | screen | quit";
+		const string Usage = "commands: tap TEXT (TEXT #N: the N-th) | tap ABOVE > TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | pull | scan CODE | photo PATH | offline | online | screen | quit";
 
 		public static int Main(string[] args)
 		{
