@@ -384,7 +384,7 @@ public class App : Application
 
   static async void HandleFooterBarRequestBadgeTapped( object sender, EventArgs e )
   {
-    var pendingCount = Api.RequestQueue.Count;
+    var pendingCount = await CrossStorage.LocalMachine.GetObject<int>( "Api.RequestQueue.Length", () => 0 );
     var s = pendingCount == 1 ? "" : "s";
     var msg = $"You currently have {pendingCount} unsynced change{s}.\n\nThe change{s} will be synced once a WiFi or cell network connection has been established.";
 
@@ -585,6 +585,8 @@ public class App : Application
   {
     await CrossStorage.Secure.InsertObject( "Preferences", e.PreferencesStruct );
     await CrossStorage.Secure.Flush();
+
+    if ( _contentGrid != null ) _contentGrid.FooterBar.SimulateScanIconButton.IsVisible = Preferences.IsDeveloperMode;
 
     if ( Styles.CurrentThemeName != Preferences.ThemeName )
     {
@@ -956,6 +958,8 @@ public class App : Application
 
     var length = await CrossStorage.LocalMachine.GetObject<int>( "Api.RequestQueue.Length", () => 0 );
 
+    Device.BeginInvokeOnMainThread( () => _contentGrid.FooterBar.RequestQueueBadge.Count = length );
+
     if ( length == 0 )
     {
       Api.RequestQueueSemaphore.Release();
@@ -1081,6 +1085,8 @@ public class App : Application
     await CrossStorage.LocalMachine.InsertObject<int>( "Api.RequestQueue.End",    end    );
 
     await CrossStorage.Flush();
+
+    Device.BeginInvokeOnMainThread( () => _contentGrid.FooterBar.RequestQueueBadge.Count = length );
 
     Console.WriteLine($"We wrote and saved the end: {end} and length: {length}");
 

@@ -17,7 +17,7 @@ namespace StandInDevice
 	public sealed class Phone
 	{
 		static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
-		static int _requests;
+		static int _requests, _dropOnAnswer;
 
 		readonly string _appDataDirectory, _cacheDirectory;
 		readonly UIThread _ui;
@@ -31,7 +31,11 @@ namespace StandInDevice
 				ShouldListenTo = source => source.Name == "System.Net.Http",
 				Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
 				ActivityStarted = _ => Interlocked.Increment(ref _requests),
-				ActivityStopped = _ => Interlocked.Decrement(ref _requests),
+				ActivityStopped = _ =>
+				{
+					if (Interlocked.Exchange(ref _dropOnAnswer, 0) == 1) StandInHost.IsOnline = false;
+					Interlocked.Decrement(ref _requests);
+				},
 			});
 		}
 
@@ -201,6 +205,9 @@ namespace StandInDevice
 		public void Online() => Input(_ => StandInHost.IsOnline = true);
 
 		public void Offline() => Input(_ => StandInHost.IsOnline = false);
+
+		/// <summary>The network drops as the answer to the app's next HTTP request arrives (the app gets that answer, then is offline).</summary>
+		public void OfflineOnNextAnswer() => Interlocked.Exchange(ref _dropOnAnswer, 1);
 
 		void Input(Action<List<Line>> action)
 		{

@@ -1,11 +1,12 @@
 // Stand-in for the phone's screen and fingers: the console that starts LansaVo on a Phone, prints the screen after each input and reads commands from stdin.
+using Android.Bluetooth;
 using Microsoft.Maui.Hosting;
 
 namespace StandInDevice
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | scan CODE | photo PATH | offline | online | screen | quit";
+		const string Usage = "commands: tap TEXT | type FIELD = TEXT | pick TEXT | drag A -> B | scan CODE | photo PATH | offline [next] | online | bluetooth on|off|missing|fails | screen | quit";
 
 		public static int Main(string[] args)
 		{
@@ -24,6 +25,7 @@ namespace StandInDevice
 			}
 
 			var phone = new Phone(Path.Combine(data, "files"), Path.Combine(data, "cache"));
+			System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 			StandInHost.UriOpened += uri => Console.WriteLine($"(the phone opens {uri})");
 			var commands = new Dictionary<string, Action<string>>
 			{
@@ -33,8 +35,9 @@ namespace StandInDevice
 				["drag"] = rest => { var (from, to) = Split(rest, "->"); phone.Drag(from, to); },
 				["scan"] = phone.Scan,
 				["photo"] = phone.Photo,
-				["offline"] = _ => phone.Offline(),
+				["offline"] = rest => { if (rest == "next") phone.OfflineOnNextAnswer(); else phone.Offline(); },
 				["online"] = _ => phone.Online(),
+				["bluetooth"] = rest => { Bluetooth(rest); phone.WaitIdle(); },
 				["screen"] = _ => phone.WaitIdle(),
 			};
 
@@ -59,6 +62,15 @@ namespace StandInDevice
 			}
 			phone.Stop();
 			return 0;
+		}
+
+		// the radio: on (working), off (switched off), missing (no adapter), fails (the scanner does not answer)
+		static void Bluetooth(string state)
+		{
+			if (state is not ("on" or "off" or "missing" or "fails")) throw new FormatException(Usage);
+			BluetoothAdapter.StandIn.AdapterDisabled = state == "off";
+			BluetoothAdapter.StandIn.AdapterMissing = state == "missing";
+			BluetoothAdapter.StandIn.ConnectFails = state == "fails";
 		}
 
 		static (string, string) Split(string text, string separator)

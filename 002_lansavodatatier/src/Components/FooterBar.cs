@@ -131,11 +131,11 @@ namespace LansaVo.Components
 
             var now = Utils.NowMilliseconds();
 
-            ++_labelTaps;
             if (now - _lastTapTime > 5000)
             {
                 _labelTaps = 0;
             }
+            ++_labelTaps;
 
             _lastTapTime = now;
 
