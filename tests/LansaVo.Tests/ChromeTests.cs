@@ -20,37 +20,36 @@ public class ChromeTests
 		rig.Login("ann");
 		phone.Tap("Menu");
 		rig.Shows("* Refresh Orders\n* Change Sorting\n* Preferences\n* Logout\n< Cancel >");
-		phone.Pick("Change Sorting");
+		rig.Pick("Change Sorting");
 		phone.Drag("By Customer Ranking", "By Priority");
 		rig.Shows("* By Customer Ranking | {f0c9}\n* By Priority | {f0c9}");
 		phone.Tap("Save");
 		rig.Shows("[Filter Quality Orders...: ]\n* Order #1002");
 		var fetches = rig.Commands.Count(c => c == "getQualityOrdersForSiteUser");
-		phone.Tap("Menu");
-		phone.Pick("Refresh Orders");
+		rig.Menu("Refresh Orders");
 		Assert.True(phone.WaitFor(() => rig.Commands.Count(c => c == "getQualityOrdersForSiteUser") > fetches, Wait));
 		rig.Shows("[Filter Quality Orders...: ]\n* Order #1002");
 
 		rig.Open("Order #1001");
 		phone.Tap("Menu");
 		rig.Shows("* Update Drop Location\n* Clear Barcode\n* Preferences\n* Logout\n< Cancel >");
-		phone.Pick("Update Drop Location");
+		rig.Pick("Update Drop Location");
 		rig.Shows("* Dock B");
-		phone.Pick("Dock B");
+		rig.Pick("Dock B");
 		rig.Shows("< Drop >\n< Dock B >");
-		phone.Tap("Menu");
-		phone.Pick("Clear Barcode");
+		rig.Menu("Clear Barcode");
 		rig.Shows("Are you sure you'd like to clear the current barcode?");
 		phone.Tap("YES");
 		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("BC1001"), Wait), phone.Screen());
 		phone.Tap("Menu");
 		rig.Shows("--- ChoiceListDialog ---\n* Update Drop Location\n* Preferences\n* Logout");
-		phone.Pick("Logout");
+		rig.Pick("Logout");
+		rig.Shows("Are you sure you'd like to log out?");
 		phone.Tap("YES");
 		rig.Shows("< Login >");
 
 		rig.Login("bob");
-		phone.Pick("North Yard");
+		rig.Pick("North Yard");
 		rig.Shows("[Filter Quality Orders...: ]");
 		phone.Tap("Menu");
 		rig.Shows("* Refresh Orders\n* Change Sorting\n* Change Site\n* Preferences\n* Logout");
@@ -65,10 +64,10 @@ public class ChromeTests
 		var dark = Styles.Themes.Find(t => t.Name == "Dark");
 		rig.Login("ann");
 		Assert.DoesNotContain("{f02a}", phone.Screen());
-		phone.Tap("Menu");
-		phone.Pick("Preferences");
+		rig.Menu("Preferences");
+		rig.Shows("< Light >");
 		phone.Tap("Light");
-		phone.Pick("Dark");
+		rig.Pick("Dark");
 		phone.Tap("Developer Mode");
 		phone.Tap("Scanner Disabled");
 		phone.Tap("Save");
@@ -77,6 +76,7 @@ public class ChromeTests
 		Assert.Equal(dark.PrimaryColor, rig.Find<HeaderBar>().BackgroundColor);
 
 		phone.Tap("{f02a}");
+		rig.Shows("[Simulate Scan: ");
 		phone.Type("Simulate Scan", "4242");
 		phone.Tap("Accept");
 		rig.Shows("The order with number 4242 is not currently in your list.");
@@ -89,8 +89,7 @@ public class ChromeTests
 		rig.Login("ann");
 		rig.Shows("[Filter Quality Orders...: ]");
 		Assert.DoesNotContain("Scanner not connected", phone.Screen());
-		phone.Tap("Menu");
-		phone.Pick("Preferences");
+		rig.Menu("Preferences");
 		rig.Shows("< Dracula >\n[x]\n< Developer Mode >\n[x]\n< Scanner Disabled >");
 	}
 
@@ -102,17 +101,16 @@ public class ChromeTests
 		rig.Login("ann");
 		phone.Tap("Scanner not connected, tap to connect");
 		rig.Shows("Select Scanner\n* Classic Scanner\n* LE Scanner");
-		phone.Pick("LE Scanner");
+		rig.Pick("LE Scanner");
 		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("Scanner not connected"), Wait), phone.Screen());
 		phone.Scan("BC-77");
 		rig.Shows("Order Not Found\nThe order with number 77 is not currently in your list.");
 		phone.Tap("OK");
-		phone.Tap("Menu");
-		phone.Pick("Disconnect Scanner");
+		rig.Menu("Disconnect Scanner");
 		rig.Shows("Scanner not connected, tap to connect");
 
 		phone.Tap("Scanner not connected, tap to connect");
-		phone.Pick("Classic Scanner");
+		rig.Pick("Classic Scanner");
 		phone = rig.Restart();
 		rig.Login("ann");
 		rig.Shows("[Filter Quality Orders...: ]");
@@ -139,7 +137,7 @@ public class ChromeTests
 		BluetoothAdapter.StandIn.AdapterMissing = false;
 		BluetoothAdapter.StandIn.ConnectFails = true;
 		phone.Tap("Scanner not connected, tap to connect");
-		phone.Pick("Classic Scanner");
+		rig.Pick("Classic Scanner");
 		rig.Shows("Failed to connect to 'Classic Scanner'.");
 		BluetoothAdapter.StandIn.ConnectFails = false;
 		phone.Tap("YES");
@@ -172,40 +170,46 @@ public class ChromeTests
 	}
 
 	[Fact]
-	public async Task OfflineRequestsFailUploadsWaitInTheQueueAcrossARestartUntilSignedIn()
+	public async Task OfflineRequestsFailUploadsWaitInTheQueueUntilOnlineAndSignedInAlsoAcrossARestart()
 	{
 		await using var rig = await Issue8Rig.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
 		phone.Tap("{f1eb}");
-		phone.Tap("Menu");
-		phone.Pick("Refresh Orders");
+		rig.Menu("Refresh Orders");
 		rig.Shows("Unable to connect to remote host, please check your internet connection.");
 		phone.Tap("OK");
 		phone.Tap("{f1eb}");
+		void PauseWithAPhotoAsTheNetworkDrops()
+		{
+			rig.Open("Order #1001");
+			rig.AddPhoto();
+			phone.OfflineOnNextAnswer();
+			phone.Tap("Pause");
+			rig.Shows("Error\nUnable to connect to remote host, please check your internet connection.");
+			phone.Tap("OK");
+			rig.Shows("{f111}\n1");
+		}
+		int Uploads() => rig.Commands.Count(c => c == "uploadFileData");
 
-		rig.Open("Order #1001");
-		phone.Tap("{f030}");
-		phone.Tap("{f030}");
-		phone.Tap("Continue");
-		rig.Shows("< 1 photo >");
-		phone.OfflineOnNextAnswer();
-		phone.Tap("Pause");
-		rig.Shows("Error\nUnable to connect to remote host, please check your internet connection.");
-		phone.Tap("OK");
-		rig.Shows("{f111}\n1");
+		PauseWithAPhotoAsTheNetworkDrops();
 		phone.Tap("{f111}");
 		rig.Shows("Unsynced Changes\nYou currently have 1 unsynced change.");
 		phone.Tap("OK");
+		phone.Online();
+		Assert.True(phone.WaitFor(() => Uploads() == 1, Wait));
+		rig.Shows("< {f058} >");
+		phone.Tap("Cancel");
 
+		PauseWithAPhotoAsTheNetworkDrops();
 		phone = rig.Restart();
 		rig.Shows("{f111}\n1");
 		phone.Online();
 		phone.Tap("Try Again");
-		rig.Shows("< Login >");
-		Assert.DoesNotContain("uploadFileData", rig.Commands);
+		rig.Shows("[Email: ");
+		Assert.Equal(1, Uploads());
 		rig.Login("ann");
-		Assert.True(phone.WaitFor(() => rig.Commands.Contains("uploadFileData"), Wait));
+		Assert.True(phone.WaitFor(() => Uploads() == 2, Wait));
 		rig.Shows("< {f058} >");
 	}
 
@@ -216,9 +220,7 @@ public class ChromeTests
 		var phone = rig.Phone;
 		rig.Login("ann");
 		rig.Open("Order #1001");
-		phone.Tap("{f030}");
-		phone.Tap("{f030}");
-		phone.Tap("Continue");
+		rig.AddPhoto();
 		rig.Shows("< 1 photo >");
 		phone = rig.Restart();
 		rig.Login("ann");
@@ -251,9 +253,7 @@ public class ChromeTests
 		FirebaseAnalyticsImplementation.LoggedEvents.Clear();
 		rig.Login("ann");
 		rig.Open("Order #1001");
-		phone.Tap("{f030}");
-		phone.Tap("{f030}");
-		phone.Tap("Continue");
+		rig.AddPhoto();
 		phone.Tap("Pause");
 		rig.Shows("[Filter Quality Orders...: ]");
 		rig.Open("Order #1005");

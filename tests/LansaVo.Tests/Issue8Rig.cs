@@ -90,14 +90,38 @@ public sealed class Issue8Rig : IAsyncDisposable
 		Phone.Type("Email", user);
 		Phone.Type("Password", user + "123");
 		Phone.Tap("Login");
-		Assert.True(Phone.WaitFor(() => !Phone.Screen().Contains("< Login >"), TimeSpan.FromSeconds(20)), Phone.Screen());
+		Assert.True(Phone.WaitFor(() => Phone.Screen() is var s && !s.Contains("< Login >") && !s.Contains("--- "), TimeSpan.FromSeconds(20)), Phone.Screen());
+	}
+
+	/// <summary>Picks the list item or choice that starts with this text, once it shows.</summary>
+	public void Pick(string item)
+	{
+		Shows("* " + item);
+		Phone.Pick(item);
+	}
+
+	/// <summary>Picks this entry of the header's menu.</summary>
+	public void Menu(string entry)
+	{
+		Phone.Tap("Menu");
+		Pick(entry);
 	}
 
 	/// <summary>Opens an order from the list (the order's workflow shows).</summary>
 	public void Open(string order)
 	{
-		Phone.Pick(order);
+		Pick(order);
 		Shows("< Pause >");
+	}
+
+	/// <summary>Takes a photo for the current job (camera icon, then the notes and photos modal's camera) and continues.</summary>
+	public void AddPhoto()
+	{
+		Phone.Tap("{f030}");
+		Shows("Add note and photos");
+		Phone.Tap("{f030}");
+		Assert.True(Phone.WaitFor(() => !Phone.Screen().Contains("--- "), TimeSpan.FromSeconds(20)), Phone.Screen());
+		Phone.Tap("Continue");
 	}
 
 	/// <summary>The first element of this type on the page.</summary>
