@@ -18,7 +18,7 @@ namespace StandInDevice
 	public sealed class Phone
 	{
 		static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
-		static int _requests;
+		static int _requests, _dropOnAnswer;
 		static bool _startedBefore;
 
 		readonly string _appDataDirectory, _cacheDirectory;
@@ -33,7 +33,11 @@ namespace StandInDevice
 				ShouldListenTo = source => source.Name == "System.Net.Http",
 				Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
 				ActivityStarted = _ => Interlocked.Increment(ref _requests),
-				ActivityStopped = _ => Interlocked.Decrement(ref _requests),
+				ActivityStopped = _ =>
+				{
+					if (Interlocked.Exchange(ref _dropOnAnswer, 0) == 1) StandInHost.IsOnline = false;
+					Interlocked.Decrement(ref _requests);
+				},
 			});
 		}
 
@@ -223,6 +227,9 @@ namespace StandInDevice
 		public void Online() => Input(_ => StandInHost.IsOnline = true);
 
 		public void Offline() => Input(_ => StandInHost.IsOnline = false);
+
+		/// <summary>The network drops as the answer to the app's next HTTP request arrives (the app gets that answer, then is offline).</summary>
+		public void OfflineOnNextAnswer() => Interlocked.Exchange(ref _dropOnAnswer, 1);
 
 		void Input(Action<List<Line>> action)
 		{
