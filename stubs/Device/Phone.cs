@@ -59,11 +59,18 @@ namespace StandInDevice
 			StandInHost.Setup(_appDataDirectory, _cacheDirectory);
 			if (_startedBefore)
 			{
-				// a start is a new process: what an earlier app's Init hooked into process-wide statics goes, so each handler runs once
-				Api.IsProcessingQueueChanged = Api.IsThrottlingRequestsChanged = null;
-				(Api.ProcessQueueRequest, Api.ProcessQueuedRequestCompleted, Api.ProcessSaveRequestToDisk) = (null, null, null);
-				Api.ProcessQueueChanged = Api.ProcessLoadNext = null;
+				// a start is a new process: the app's process-wide statics as before its first start, so each handler runs once (no-op Api hooks: an earlier app's request loop never meets a null)
+				Api.ProcessQueuedRequestCompleted = (_, _) => Task.FromResult(false);
+				Api.ProcessQueueRequest = (_, _) => Task.CompletedTask;
+				Api.ProcessSaveRequestToDisk = _ => Task.CompletedTask;
+				Api.ProcessQueueChanged = Api.ProcessLoadNext = () => Task.CompletedTask;
+				Api.IsProcessingQueueChanged = Api.IsThrottlingRequestsChanged = _ => { };
+				Api.RequestQueue.Clear();
+				Api.ClearSessionToken();
+				App.CurrentUser = null;
 				LansaVo.Preferences.Changed = null;
+				LansaVo.Preferences.CurrentPreferencesStruct = new() { ThemeName = "Light" };
+				Styles.CurrentThemeName = "Light";
 				typeof(Plugin.Connectivity.Abstractions.ConnectivityImplementation).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Plugin.Connectivity.CrossConnectivity.Current, null);
 			}
 			_startedBefore = true;

@@ -12,7 +12,7 @@ public class ChromeTests
 	[Fact]
 	public async Task MenuOffersItsEntriesPerScreenAndChangeSortingReordersTheList()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		phone.Tap("Menu");
 		rig.Shows("--- ChoiceListDialog ---\n* Preferences\n< Cancel >");
@@ -40,7 +40,7 @@ public class ChromeTests
 		rig.Menu("Clear Barcode");
 		rig.Shows("Are you sure you'd like to clear the current barcode?");
 		phone.Tap("YES");
-		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("BC1001"), Wait), phone.Screen());
+		rig.Gone("BC1001");
 		phone.Tap("Menu");
 		rig.Shows("--- ChoiceListDialog ---\n* Update Drop Location\n* Preferences\n* Logout");
 		rig.Pick("Logout");
@@ -59,7 +59,7 @@ public class ChromeTests
 	[Fact]
 	public async Task PreferencesChangeTheAppAtOnceAndSurviveARestart()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		var dark = Styles.Themes.Find(t => t.Name == "Dark");
 		rig.Login("ann");
@@ -96,13 +96,13 @@ public class ChromeTests
 	[Fact]
 	public async Task ScannerConnectsRemembersItsDeviceAndOpensScannedOrders()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
 		phone.Tap("Scanner not connected, tap to connect");
 		rig.Shows("Select Scanner\n* Classic Scanner\n* LE Scanner");
 		rig.Pick("LE Scanner");
-		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("Scanner not connected"), Wait), phone.Screen());
+		rig.Gone("Scanner not connected");
 		phone.Scan("BC-77");
 		rig.Shows("Order Not Found\nThe order with number 77 is not currently in your list.");
 		phone.Tap("OK");
@@ -122,7 +122,7 @@ public class ChromeTests
 	[Fact]
 	public async Task ScannerFailuresSayWhy()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
 		BluetoothAdapter.StandIn.AdapterDisabled = true;
@@ -141,13 +141,13 @@ public class ChromeTests
 		rig.Shows("Failed to connect to 'Classic Scanner'.");
 		BluetoothAdapter.StandIn.ConnectFails = false;
 		phone.Tap("YES");
-		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("Scanner not connected"), Wait), phone.Screen());
+		rig.Gone("Scanner not connected");
 	}
 
 	[Fact]
 	public async Task ServerAddressIsAskedByEightTapsOnTheLoginScreenOnly()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		for (var i = 0; i < 8; i++) phone.Tap("Version");
 		rig.Shows("[Enter Server Address: " + rig.ServerAddress + "]");
@@ -172,7 +172,7 @@ public class ChromeTests
 	[Fact]
 	public async Task OfflineRequestsFailUploadsWaitInTheQueueUntilOnlineAndSignedInAlsoAcrossARestart()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
 		phone.Tap("{f1eb}");
@@ -216,7 +216,7 @@ public class ChromeTests
 	[Fact]
 	public async Task WorkInProgressIsOfferedAgainAfterSigningInUnlessTheServersCopyIsNewer()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
 		rig.Open("Order #1001");
@@ -248,7 +248,7 @@ public class ChromeTests
 	[Fact]
 	public async Task CancelSubmitAndPhotoEventsReachAnalyticsWithTheirParameters()
 	{
-		await using var rig = await Issue8Rig.StartAsync();
+		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		FirebaseAnalyticsImplementation.LoggedEvents.Clear();
 		rig.Login("ann");

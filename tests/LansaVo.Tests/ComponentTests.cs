@@ -12,7 +12,7 @@ public class ComponentTests
 	static async Task<PhoneRun> StartAtLoginAsync()
 	{
 		var run = await PhoneRun.StartAsync();
-		Assert.True(run.Phone.WaitFor(() => run.Phone.Screen().Contains("< Login >"), Wait), run.Phone.Screen());
+		run.Shows("< Login >");
 		return run;
 	}
 

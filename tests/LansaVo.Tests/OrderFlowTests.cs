@@ -1,4 +1,3 @@
-using System.Text;
 using LansaVo.Datatier.Maindefs;
 using Newtonsoft.Json.Linq;
 using StandInDevice;
@@ -12,16 +11,6 @@ public class OrderFlowTests
 	const string Order1001 = "01000000-0000-4000-8000-000000001001", Order1006 = "01000000-0000-4000-8000-000000001006", Order2001 = "01000000-0000-4000-8000-000000002001";
 	const string New = "e1ea1108-1f0c-4dea-abcb-7e566b4f26f1", Paused = "f1b3d0d6-caf5-4ae8-bb21-a62bca07bb56";
 
-	// the text is shown and no loading overlay is up
-	static void See(Phone phone, string text) => Assert.True(phone.WaitFor(() => phone.Screen() is var s && s.Contains(text) && !s.Contains("--- LoadingOverlay ---"), TimeSpan.FromSeconds(20)), phone.Screen());
-
-	static void Menu(Phone phone, string choice)
-	{
-		phone.Tap("Menu");
-		See(phone, "--- ChoiceListDialog ---");
-		phone.Pick(choice);
-	}
-
 	static async Task Saved(Func<QualityOrderWorkflow, bool> holds)
 	{
 		var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -34,18 +23,14 @@ public class OrderFlowTests
 
 	static List<string> Orders(Phone phone) => phone.Screen().Split('\n').Where(l => l.StartsWith("* ")).Select(l => l.Split(" | ")[0][2..]).ToList();
 
-	static async Task<PhoneRun> Login(string user, string site = null, params string[] serverArgs)
+	static async Task<PhoneRun> Login(string user, string site = null)
 	{
-		var run = await PhoneRun.StartAsync(serverArgs);
-		var phone = run.Phone;
-		See(phone, "< Login >");
-		phone.Type("Email", user);
-		phone.Type("Password", user + "123");
-		phone.Tap("Login");
+		var run = await PhoneRun.StartAsync();
+		run.Login(user);
 		if (site != null)
 		{
-			See(phone, site);
-			phone.Pick(site);
+			run.See(site);
+			run.Phone.Pick(site);
 		}
 		return run;
 	}
@@ -53,9 +38,7 @@ public class OrderFlowTests
 	// another worker's phone: plain requests to the server
 	static async Task<JObject> Post(PhoneRun run, JObject request)
 	{
-		using var http = new HttpClient();
-		var answer = await http.PostAsync(run.ServerAddress + "/request", new StringContent(request.ToString(), Encoding.UTF8, "application/json"));
-		var json = JObject.Parse(await answer.Content.ReadAsStringAsync());
+		var json = await run.Post(request);
 		Assert.True((bool)json["ok"], (string)json["message"]);
 		return json;
 	}
@@ -85,7 +68,7 @@ public class OrderFlowTests
 	{
 		await using var run = await Login("ann");
 		var phone = run.Phone;
-		See(phone, "Select Order");
+		run.See("Select Order");
 		var order1002 = phone.Screen().Split('\n').Single(l => l.StartsWith("* Order #1002"));
 		Assert.Contains("Status | Available", order1002);
 		Assert.Contains("< Dock A >", order1002);
@@ -97,14 +80,14 @@ public class OrderFlowTests
 	{
 		await using var run = await Login("bob", "South Yard");
 		var phone = run.Phone;
-		See(phone, "Select Order");
+		run.See("Select Order");
 		Assert.Equal(["Part Check #2001"], Orders(phone));
 		Assert.Contains("Status | Available", phone.Screen());
-		Menu(phone, "Change Site");
-		See(phone, "Select Site");
+		run.Menu("Change Site");
+		run.See("Select Site");
 		Assert.Equal(["North Yard", "South Yard"], Orders(phone));
 		phone.Pick("North Yard");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		Assert.Equal(["Special Project #1006", "Order #1005"], Orders(phone));
 		Assert.Empty(phone.Errors);
 	}
@@ -114,7 +97,7 @@ public class OrderFlowTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 		var phone = run.Phone;
-		See(phone, "< Login >");
+		run.See("< Login >");
 		foreach (var (email, password, title, message) in new[]
 		{
 			("ann", "wrong", "Login Failed", "Incorrect email or password."),
@@ -125,10 +108,10 @@ public class OrderFlowTests
 			phone.Type("Email", email);
 			phone.Type("Password", password);
 			phone.Tap("Login");
-			See(phone, "--- AlertDialog ---\n" + title + "\n" + message);
+			run.See("--- AlertDialog ---\n" + title + "\n" + message);
 			phone.Tap("OK");
-			Assert.True(phone.WaitFor(() => !phone.Screen().Contains("AlertDialog"), TimeSpan.FromSeconds(20)), phone.Screen());
-			See(phone, "< Login >");
+			run.Gone("AlertDialog");
+			run.See("< Login >");
 		}
 		Assert.Empty(phone.Errors);
 	}
@@ -136,11 +119,12 @@ public class OrderFlowTests
 	[Fact]
 	public async Task LoginWithTheClockOffAsksAboutTheDateAndTime()
 	{
-		await using var run = await Login("ann", null, "--clockOffsetMinutes", "10");
+		await using var run = await PhoneRun.StartAsync("--clockOffsetMinutes", "10");
 		var phone = run.Phone;
-		See(phone, "Login Failed\nYour device's date and time differ from the server's by more than five minutes.\n\nWould you like to open the date and time settings to adjust this?");
+		run.Login("ann", false);
+		run.See("Login Failed\nYour device's date and time differ from the server's by more than five minutes.\n\nWould you like to open the date and time settings to adjust this?");
 		phone.Tap("NO");
-		See(phone, "< Login >");
+		run.See("< Login >");
 		Assert.DoesNotContain("Select Order", phone.Screen());
 	}
 
@@ -149,22 +133,22 @@ public class OrderFlowTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 		var phone = run.Phone;
-		See(phone, "< Login >");
+		run.See("< Login >");
 		phone.Type("Email", "ann");
 		phone.Type("Password", "ann123");
 		phone.Tap("Remember Me");
 		phone.Tap("Login");
-		See(phone, "Select Order");
-		Menu(phone, "Logout");
-		See(phone, "Confirm Logout\nAre you sure you'd like to log out?");
+		run.See("Select Order");
+		run.Menu("Logout");
+		run.See("Confirm Logout\nAre you sure you'd like to log out?");
 		phone.Tap("NO");
 		Assert.Contains("Select Order", phone.Screen());
-		Menu(phone, "Logout");
-		See(phone, "Confirm Logout");
+		run.Menu("Logout");
+		run.See("Confirm Logout");
 		phone.Tap("YES");
-		See(phone, "[Email: ann]\n[Password: ]\n[x] Remember Me");
+		run.See("[Email: ann]\n[Password: ]\n[x] Remember Me");
 		run.Restart();
-		See(run.Phone, "[Email: ann]\n[Password: ]\n[x] Remember Me");
+		run.See("[Email: ann]\n[Password: ]\n[x] Remember Me");
 	}
 
 	[Fact]
@@ -172,7 +156,7 @@ public class OrderFlowTests
 	{
 		await using var run = await Login("ann");
 		var phone = run.Phone;
-		See(phone, "Select Order");
+		run.See("Select Order");
 		// by priority, then location
 		Assert.Equal(["Special Project #1006", "Order #1001", "Order #1002", "Order #1003", "Order #1005"], Orders(phone));
 		phone.Type("Filter Quality Orders...", "1002");
@@ -187,14 +171,14 @@ public class OrderFlowTests
 	{
 		await using var run = await Login("bob", "South Yard");
 		var phone = run.Phone;
-		See(phone, "Part Check #2001");
+		run.See("Part Check #2001");
 		await CompleteCurrentJob(run, "bob", BobSouth, Order2001);
 		phone.Pull();
-		See(phone, "No Orders\nTap to refresh");
+		run.See("No Orders\nTap to refresh");
 		Assert.Empty(Orders(phone));
 		Assert.DoesNotContain("Filter Quality Orders", phone.Screen());
 		phone.Tap("Tap to refresh");
-		See(phone, "No Orders\nTap to refresh");
+		run.See("No Orders\nTap to refresh");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -203,15 +187,15 @@ public class OrderFlowTests
 	{
 		await using var run = await Login("ann");
 		var phone = run.Phone;
-		See(phone, "Special Project #1006");
+		run.See("Special Project #1006");
 		await CompleteCurrentJob(run, "bob", BobNorth, Order1006);
 		await CompleteCurrentJob(run, "bob", BobNorth, Order1006);
 		foreach (var (order, notice) in new[] { ("Special Project #1006", "The requested Order is no longer startable."), ("Order #1003", "This Order is currently pending approval.") })
 		{
 			phone.Pick(order);
-			See(phone, "Notice\n" + notice);
+			run.See("Notice\n" + notice);
 			phone.Tap("OK");
-			See(phone, "Select Order");
+			run.See("Select Order");
 		}
 		Assert.DoesNotContain("Special Project #1006", Orders(phone));
 	}
@@ -222,9 +206,9 @@ public class OrderFlowTests
 		await using var run = await Login("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1002");
-		See(phone, "Viewing Notes for Order #1002");
+		run.See("Viewing Notes for Order #1002");
 		phone.Tap("Close");
-		See(phone, "Pull and Inspect Workflow");
+		run.See("Pull and Inspect Workflow");
 		var screen = phone.Screen();
 		Assert.Contains("Order #1002\nPull\n[2] 2015 F-150 Transmission", screen);
 		Assert.Matches(@"(?s)\nPull\nUpdated by Ann Archer.*\nInspect\nIs the grade as ordered\?\nYes\nNo\n.*\nShip\n", screen);
@@ -238,21 +222,21 @@ public class OrderFlowTests
 		await using var run = await Login("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
-		See(phone, "Pull and Inspect Workflow");
+		run.See("Pull and Inspect Workflow");
 		Assert.DoesNotContain("Viewing Notes", phone.Screen());
 		phone.Tap("Yes", "Is the part free of damage?");
-		See(phone, "< Cancel >\n< Pause >");
+		run.See("< Cancel >\n< Pause >");
 		await Saved(w => w?.qualityOrderWorkflowJobs[0].qualityOrderWorkflowJobQuestions[0].qualityOrderWorkflowJobQuestionAnswers[0].isSelected == true);
 		phone.Tap("Yes", "Does the part match the order?");
-		See(phone, "< Cancel >\n< Complete >");
+		run.See("< Cancel >\n< Complete >");
 		phone.Tap("Yes", "Does the part match the order?");
-		See(phone, "< Cancel >\n< Pause >");
+		run.See("< Cancel >\n< Pause >");
 		phone.Tap("Pause");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		await Saved(w => w == null);
 		Assert.Equal(Paused, (string)(await ServerOrder(run, Order1001))["status_id"]);
 		phone.Pick("Order #1001");
-		See(phone, "Updated by Ann Archer");
+		run.See("Updated by Ann Archer");
 	}
 
 	[Fact]
@@ -261,16 +245,16 @@ public class OrderFlowTests
 		await using var run = await Login("bob", "North Yard");
 		var phone = run.Phone;
 		phone.Pick("Special Project #1006");
-		See(phone, "Part Check Workflow");
+		run.See("Part Check Workflow");
 		phone.Tap("Yes", "Is the part in stock condition?");
-		See(phone, "< Complete >");
+		run.See("< Complete >");
 		phone.Tap("Complete");
-		See(phone, "Completed by Bob Baker");
-		See(phone, "Is the label correct?\n< Yes >\n< No >\n< Cancel >\n< Pause >");
+		run.See("Completed by Bob Baker");
+		run.See("Is the label correct?\n< Yes >\n< No >\n< Cancel >\n< Pause >");
 		phone.Tap("Yes", "Is the label correct?");
-		See(phone, "< Complete >");
+		run.See("< Complete >");
 		phone.Tap("Complete");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		Assert.Equal(["Order #1005"], Orders(phone));
 		Assert.Equal("da949223-9a81-44af-9c41-7aaa3740a0ca", (string)(await ServerOrder(run, Order1006))["status_id"]);
 	}
@@ -281,11 +265,11 @@ public class OrderFlowTests
 		await using var run = await Login("ann");
 		var phone = run.Phone;
 		phone.Pick("Special Project #1006");
-		See(phone, "Part Check Workflow");
+		run.See("Part Check Workflow");
 		phone.Tap("Yes");
-		See(phone, "< Complete >");
+		run.See("< Complete >");
 		phone.Tap("Complete");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		Assert.DoesNotContain("Special Project #1006", Orders(phone));
 	}
 
@@ -295,20 +279,20 @@ public class OrderFlowTests
 		await using var run = await Login("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
-		See(phone, "< Cancel >");
+		run.See("< Cancel >");
 		phone.Tap("Cancel");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		phone.Pick("Order #1001");
-		See(phone, "< Cancel >");
+		run.See("< Cancel >");
 		phone.Tap("Yes", "Is the part free of damage?");
 		phone.Tap("Cancel");
-		See(phone, "Confirm Cancel\nAre you sure you'd like to discard 1 change?");
+		run.See("Confirm Cancel\nAre you sure you'd like to discard 1 change?");
 		phone.Tap("NO");
 		Assert.Contains("Pull and Inspect Workflow", phone.Screen());
 		phone.Tap("Cancel");
-		See(phone, "Confirm Cancel");
+		run.See("Confirm Cancel");
 		phone.Tap("YES");
-		See(phone, "Select Order");
+		run.See("Select Order");
 		await Saved(w => w == null);
 		Assert.Equal(New, (string)(await ServerOrder(run, Order1001))["status_id"]);
 	}
@@ -319,12 +303,12 @@ public class OrderFlowTests
 		await using var run = await Login("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
-		See(phone, "< Cancel >");
+		run.See("< Cancel >");
 		phone.Tap("Yes", "Is the part free of damage?");
-		Menu(phone, "Logout");
-		See(phone, "Confirm Logout\nAre you sure you'd like to log out? Your 1 change will be discarded.");
+		run.Menu("Logout");
+		run.See("Confirm Logout\nAre you sure you'd like to log out? Your 1 change will be discarded.");
 		phone.Tap("YES");
-		See(phone, "< Login >");
+		run.See("< Login >");
 		Assert.Equal(New, (string)(await ServerOrder(run, Order1001))["status_id"]);
 	}
 }

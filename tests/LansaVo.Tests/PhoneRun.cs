@@ -1,5 +1,12 @@
-// Test helper: QualityServer in-process on a free loopback port and the app started on the stand-in Phone with a fresh temp folder.
+// Test helper: QualityServer in-process on a free loopback port (recording each command it gets) and the app on the stand-in Phone with a fresh temp folder, restartable on the same folders; the waits, menu, sign-in and requests the tests share.
+using System.Collections.Concurrent;
+using System.Text;
+using Android.Bluetooth;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Maui.Controls;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using StandInDevice;
 
 // the app keeps static state: one test at a time
@@ -9,34 +16,133 @@ namespace LansaVo.Tests;
 
 public sealed class PhoneRun : IAsyncDisposable
 {
+	static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+	public static readonly HttpClient Http = new();
 	WebApplication _server;
 	string _folder;
 
 	public Phone Phone { get; private set; }
 	public string ServerAddress { get; private set; }
+	public ConcurrentQueue<string> Commands { get; } = new();
 
 	public static async Task<PhoneRun> StartAsync(params string[] serverArgs)
 	{
 		var run = new PhoneRun { _folder = Path.Combine(Path.GetTempPath(), "lansavo-test-" + Guid.NewGuid().ToString("N")) };
 		run._server = QualityServer.Server.Build(["--urls", "http://127.0.0.1:0", .. serverArgs]);
+		run._server.Use(async (context, next) =>
+		{
+			var request = context.Request;
+			if (request.Path == "/request")
+			{
+				string command;
+				if (request.HasFormContentType) command = (await request.ReadFormAsync())["command"].FirstOrDefault(c => !long.TryParse(c, out _));
+				else
+				{
+					request.EnableBuffering();
+					command = (string)JObject.Parse(await new StreamReader(request.Body, leaveOpen: true).ReadToEndAsync())["command"];
+					request.Body.Position = 0;
+				}
+				run.Commands.Enqueue(command);
+			}
+			await next();
+		});
 		run.ServerAddress = await QualityServer.Server.StartAsync(run._server);
-		run.Phone = new Phone(Path.Combine(run._folder, "files"), Path.Combine(run._folder, "cache"));
-		run.Phone.Start(run.ServerAddress);
+		run.Launch(run.ServerAddress);
 		return run;
 	}
 
-	/// <summary>Stops the app and starts it again on the same phone folders.</summary>
-	public void Restart()
+	// a new process on the phone's folders (Phone.Start resets the app's statics); the version check is done: the sign-in fields or Try Again, no overlay
+	void Launch(string serverAddress)
 	{
-		Phone.Stop();
 		Phone = new Phone(Path.Combine(_folder, "files"), Path.Combine(_folder, "cache"));
-		Phone.Start();
+		Phone.Start(serverAddress);
+		Until(s => (s.Contains("[Email: ") || s.Contains("< Try Again >")) && !s.Contains("--- "));
 	}
+
+	/// <summary>Leaves the app (OnSleep), the process ends (the scanner link with it), and the app starts again on the same phone folders: the new phone.</summary>
+	public Phone Restart()
+	{
+		Phone.Run(() => App.CrossBarcode?.Disconnect());
+		Phone.Stop();
+		Launch(null);
+		return Phone;
+	}
+
+	/// <summary>Waits until the screen meets the condition.</summary>
+	public void Until(Func<string, bool> holds) => Assert.True(Phone.WaitFor(() => holds(Phone.Screen()), Wait), Phone.Screen());
+
+	public void Shows(params string[] texts) => Assert.True(Phone.WaitFor(() => texts.All(Phone.Screen().Contains), Wait), $"no \"{string.Join("\", \"", texts)}\" on\n{Phone.Screen()}");
+
+	/// <summary>The text shows and no loading overlay is up.</summary>
+	public void See(string text) => Until(s => s.Contains(text) && !s.Contains("--- LoadingOverlay ---"));
+
+	public void Gone(string text) => Until(s => !s.Contains(text));
+
+	/// <summary>Signs in as this user (password: the name and 123) once the login screen is ready; then, if <paramref name="signedIn"/>, waits until the login screen and every overlay and dialog are gone.</summary>
+	public void Login(string user, bool signedIn = true)
+	{
+		Until(s => s.Contains("[Email: ") && s.Contains("< Login >") && !s.Contains("--- LoadingOverlay ---"));
+		Phone.Type("Email", user);
+		Phone.Type("Password", user + "123");
+		Phone.Tap("Login");
+		if (signedIn) Until(s => !s.Contains("< Login >") && !s.Contains("--- "));
+	}
+
+	/// <summary>Picks the list item or choice that starts with this text, once it shows.</summary>
+	public void Pick(string item)
+	{
+		Shows("* " + item);
+		Phone.Pick(item);
+	}
+
+	/// <summary>Picks this entry of the header's menu.</summary>
+	public void Menu(string entry)
+	{
+		Phone.Tap("Menu");
+		See("--- ChoiceListDialog ---");
+		Pick(entry);
+	}
+
+	/// <summary>Opens an order from the list (the order's workflow shows).</summary>
+	public void Open(string order)
+	{
+		Pick(order);
+		Shows("< Pause >");
+	}
+
+	/// <summary>Takes a photo for the current job (camera icon, then the notes and photos modal's camera) and continues.</summary>
+	public void AddPhoto()
+	{
+		Phone.Tap("{f030}");
+		Shows("Add note and photos");
+		Phone.Tap("{f030}");
+		Gone("--- ");
+		Phone.Tap("Continue");
+	}
+
+	/// <summary>The first element of this type on the page.</summary>
+	public T Find<T>() => Phone.Run(() => All(Application.Current.MainPage).OfType<T>().First());
+
+	static IEnumerable<Element> All(Element element) => element.GetVisualChildren().OfType<Element>().SelectMany(All).Prepend(element);
+
+	/// <summary>A request to QualityServer from another client.</summary>
+	public async Task<JObject> Post(object request) =>
+		JObject.Parse(await (await Http.PostAsync(ServerAddress + "/request", new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
 
 	public async ValueTask DisposeAsync()
 	{
-		Phone?.Stop();
-		await _server.DisposeAsync();
-		Directory.Delete(_folder, true);
+		try
+		{
+			// online again while the app still hears it
+			Phone.Online();
+			Phone.Run(() => App.CrossBarcode?.Disconnect());
+			Phone.Stop();
+		}
+		finally
+		{
+			BluetoothAdapter.StandIn.AdapterDisabled = BluetoothAdapter.StandIn.AdapterMissing = BluetoothAdapter.StandIn.ConnectFails = false;
+			await _server.DisposeAsync();
+			Directory.Delete(_folder, true);
+		}
 	}
 }

@@ -7,7 +7,7 @@ public class StartTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 		var phone = run.Phone;
-		Assert.True(phone.WaitFor(() => phone.Screen().Contains("< Login >"), TimeSpan.FromSeconds(20)), phone.Screen());
+		run.Shows("< Login >");
 		var screen = phone.Screen();
 		Assert.Contains("[Email: ]", screen);
 		Assert.Contains("[Password: ]", screen);

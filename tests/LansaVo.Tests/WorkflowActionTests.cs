@@ -1,7 +1,5 @@
-using System.Text;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
-using StandInDevice;
 
 namespace LansaVo.Tests;
 
@@ -10,34 +8,23 @@ public class WorkflowActionTests
 {
 	const string Stalled = "e5a7e5b9-0932-482b-8f7b-70732ecc3305";
 	const string Order1001 = "01000000-0000-4000-8000-000000001001", Order1002 = "01000000-0000-4000-8000-000000001002", Order1005 = "01000000-0000-4000-8000-000000001005";
-	static readonly HttpClient Http = new HttpClient();
-
-	static void See(Phone phone, params string[] texts) =>
-		Assert.True(phone.WaitFor(() => texts.All(phone.Screen().Contains), TimeSpan.FromSeconds(20)), string.Join(", ", texts) + " not on\n" + phone.Screen());
 
 	static async Task<PhoneRun> SignIn(string user)
 	{
 		var run = await PhoneRun.StartAsync();
-		var phone = run.Phone;
-		See(phone, "< Login >");
-		phone.Type("Email", user);
-		phone.Type("Password", user + "123");
-		phone.Tap("Login");
-		if (user == "bob")
-		{
-			See(phone, "North Yard");
-			phone.Pick("North Yard");
-		}
-		See(phone, "Select Order");
+		run.Login(user);
+		if (user == "bob") run.Pick("North Yard");
+		run.Shows("Select Order");
 		return run;
 	}
 
-	static void Open(Phone phone, string order, string shows)
+	static void Open(PhoneRun run, string order, string shows)
 	{
+		var phone = run.Phone;
 		phone.Pick(order);
-		Assert.True(phone.WaitFor(() => phone.Screen().Contains(shows) || phone.Screen().Contains("Viewing Notes"), TimeSpan.FromSeconds(20)), phone.Screen());
+		run.Until(s => s.Contains(shows) || s.Contains("Viewing Notes"));
 		if (phone.Screen().Contains("Viewing Notes")) phone.Tap("Close");
-		See(phone, shows);
+		run.Shows(shows);
 	}
 
 	// A camera picture of this size with this EXIF orientation (1: none).
@@ -56,12 +43,10 @@ public class WorkflowActionTests
 	// What the server holds, asked as that user.
 	static async Task<JObject> Ask(PhoneRun run, string user, string command, JObject fields)
 	{
-		async Task<JObject> Post(JObject body) =>
-			JObject.Parse(await (await Http.PostAsync(run.ServerAddress + "/request", new StringContent(body.ToString(), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
-		var signIn = await Post(new JObject { ["command"] = "signIn", ["email"] = user, ["password"] = user + "123", ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+		var signIn = await run.Post(new JObject { ["command"] = "signIn", ["email"] = user, ["password"] = user + "123", ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
 		fields["command"] = command;
 		fields["sessionToken"] = signIn["sessionToken"];
-		return await Post(fields);
+		return await run.Post(fields);
 	}
 
 	static async Task<JObject> Workflow(PhoneRun run, string user, string order) =>
@@ -75,7 +60,7 @@ public class WorkflowActionTests
 	{
 		for (var i = 0; i < 200; i++)
 		{
-			var response = await Http.GetAsync($"{run.ServerAddress}/file/{id}");
+			var response = await PhoneRun.Http.GetAsync($"{run.ServerAddress}/file/{id}");
 			if (response.IsSuccessStatusCode)
 			{
 				using var codec = SKCodec.Create(new MemoryStream(await response.Content.ReadAsByteArrayAsync()));
@@ -91,34 +76,34 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("ann");
 		var phone = run.Phone;
-		Open(phone, "Order #1002", "Bin was blocked, resumed later");
+		Open(run, "Order #1002", "Bin was blocked, resumed later");
 		phone.Tap("{f030}");
-		See(phone, "Add note and photos", "1 photo");
+		run.Shows("Add note and photos", "1 photo");
 		phone.Photo(Jpeg(2000, 1500, 6));
 		phone.Tap("{f030}");
 		phone.Photo(Jpeg(2000, 1500, 1));
 		phone.Tap("{f030}");
-		See(phone, "(image 157x210)", "(image 279x210)", "3 photos");
+		run.Shows("(image 157x210)", "(image 279x210)", "3 photos");
 		phone.Tap("(image 210x210)");
-		See(phone, "Are you sure you'd like to delete this photo?");
+		run.Shows("Are you sure you'd like to delete this photo?");
 		phone.Tap("YES");
 		phone.Type("Notes", "Bin cleared, part pulled");
-		See(phone, "2 photos");
+		run.Shows("2 photos");
 		phone.Tap("Continue");
-		See(phone, "< Bin cleared, part pulled >", "< 2 photos >");
+		run.Shows("< Bin cleared, part pulled >", "< 2 photos >");
 
 		phone.Tap("Scratch on the case");
-		See(phone, "Add note and photos");
+		run.Shows("Add note and photos");
 		phone.Tap("(image 210x210)");
 		phone.Tap("YES");
 		phone.Tap("{f030}");
 		phone.Type("Notes", "Deep scratch");
-		See(phone, "(image 279x210)");
+		run.Shows("(image 279x210)");
 		phone.Tap("Continue");
-		See(phone, "< Deep scratch >");
+		run.Shows("< Deep scratch >");
 		Assert.DoesNotContain("(image 210x210)", phone.Screen());
 		phone.Tap("Pause");
-		See(phone, "Select Order");
+		run.Shows("Select Order");
 
 		var job = (JObject)(await Workflow(run, "ann", Order1002))["qualityOrderWorkflowJobs"][0];
 		var question = job["qualityOrderWorkflowJobQuestions"][0];
@@ -132,10 +117,10 @@ public class WorkflowActionTests
 		Assert.Equal(["1080x1440", "1440x1080", "1440x1080"], sizes.Order());
 		foreach (var removed in new[] { "03000000-0000-4000-8000-000000000001", "03000000-0000-4000-8000-000000000002" })
 		{
-			Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Http.GetAsync($"{run.ServerAddress}/file/{removed}")).StatusCode);
+			Assert.Equal(System.Net.HttpStatusCode.NotFound, (await PhoneRun.Http.GetAsync($"{run.ServerAddress}/file/{removed}")).StatusCode);
 		}
-		Open(phone, "Order #1002", "< Deep scratch >");
-		See(phone, "(image 157x210)", "(image 279x210)");
+		Open(run, "Order #1002", "< Deep scratch >");
+		run.Shows("(image 157x210)", "(image 279x210)");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -144,26 +129,26 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("ann");
 		var phone = run.Phone;
-		Open(phone, "Order #1001", "3 alternate parts available");
+		Open(run, "Order #1001", "3 alternate parts available");
 		phone.Tap("No");
-		See(phone, "Add note and photos");
+		run.Shows("Add note and photos");
 		phone.Type("Notes", "Cracked housing");
 		phone.Tap("Continue");
-		See(phone, "Stop Action", "Would you like to use an alternate part? 3 are available.");
+		run.Shows("Stop Action", "Would you like to use an alternate part? 3 are available.");
 		phone.Tap("NO");
-		See(phone, "< Cracked housing >");
+		run.Shows("< Cracked housing >");
 
 		phone.Tap("No #2");
-		See(phone, "Notify Salesperson");
+		run.Shows("Notify Salesperson");
 		phone.Type("Notes", "Color differs");
 		phone.Tap("Continue");
-		See(phone, "< Color differs >");
+		run.Shows("< Color differs >");
 
 		phone.Tap("Not sure");
-		See(phone, "1 answer requires immediate approval.");
+		run.Shows("1 answer requires immediate approval.");
 		phone.Type("Internal Notes", "Check the shade");
 		phone.Tap("Continue");
-		See(phone, "Select Order");
+		run.Shows("Select Order");
 
 		var workflow = await Workflow(run, "ann", Order1001);
 		var questions = workflow["qualityOrderWorkflowJobs"][0]["qualityOrderWorkflowJobQuestions"];
@@ -174,7 +159,7 @@ public class WorkflowActionTests
 		Assert.Equal(["salesperson", "Pending", "Check the shade"], new[] { "kind", "status", "message" }.Select(k => (string)approval[k]));
 		Assert.Equal(Stalled, (string)(await Order(run, Order1001))["status_id"]);
 		phone.Pick("Order #1001");
-		See(phone, "This Order is currently pending approval.");
+		run.Shows("This Order is currently pending approval.");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -183,33 +168,33 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("bob");
 		var phone = run.Phone;
-		Open(phone, "Order #1005", "Approved by Sam Sales");
-		See(phone, "Was awaiting salesperson approval", "Internal Notes: Bracket missing", "Completion Notes: Customer accepts");
+		Open(run, "Order #1005", "Approved by Sam Sales");
+		run.Shows("Was awaiting salesperson approval", "Internal Notes: Bracket missing", "Completion Notes: Customer accepts");
 		phone.Tap("Yes #3");
 		phone.Tap("Skip");
 		phone.Tap("Complete #2");
-		See(phone, "You have commissions that need updated. Would you like to continue anyways?");
+		run.Shows("You have commissions that need updated. Would you like to continue anyways?");
 		phone.Tap("YES");
-		See(phone, "Completed by Bob Baker", "Is the part packed and labeled?");
+		run.Shows("Completed by Bob Baker", "Is the part packed and labeled?");
 
 		phone.Tap("No #4");
 		phone.Tap("Pause");
 		phone.Tap("YES");
-		See(phone, "1 answer requires approval.");
+		run.Shows("1 answer requires approval.");
 		phone.Photo(Jpeg(800, 600, 1));
 		phone.Tap("{f030}");
 		phone.Type("Internal Notes", "Label printer down");
-		See(phone, "1 photo");
+		run.Shows("1 photo");
 		phone.Tap("Continue");
-		See(phone, "Select Order");
+		run.Shows("Select Order");
 
 		var workflow = await Workflow(run, "bob", Order1005);
 		var ship = workflow["qualityOrderWorkflowJobs"][2];
 		var approval = workflow["qualityOrderApprovals"].Single(a => (string)a["qualityOrderWorkflowJob_id"] == (string)ship["_id"]);
 		Assert.Equal(["Pending", "Label printer down"], new[] { "status", "message" }.Select(k => (string)approval[k]));
 		Assert.Equal("800x600", await ServedPhoto(run, (string)ship["photoFile_ids"].Single()));
-		Open(phone, "Order #1005", "Awaiting salesperson approval");
-		See(phone, "Internal Notes: Label printer down");
+		Open(run, "Order #1005", "Awaiting salesperson approval");
+		run.Shows("Internal Notes: Label printer down");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -218,22 +203,22 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("bob");
 		var phone = run.Phone;
-		Open(phone, "Order #1005", "[Approved: 0]");
-		See(phone, "Suggested\n$5.00\nRequested\n$6.00", "[Notes: Stuck bolts: ]");
+		Open(run, "Order #1005", "[Approved: 0]");
+		run.Shows("Suggested\n$5.00\nRequested\n$6.00", "[Notes: Stuck bolts: ]");
 		phone.Tap("Yes #3");
 		phone.Tap("Skip");
 		phone.Tap("Complete #2");
-		See(phone, "You have commissions that need updated.");
+		run.Shows("You have commissions that need updated.");
 		phone.Tap("NO");
-		See(phone, "< Complete >");
+		run.Shows("< Complete >");
 
 		phone.Type("Approved", "6");
 		phone.Type("Penalty", "1.5");
 		phone.Tap("Complete");
 		phone.Type("Notes: Stuck bolts", "Slow pull");
-		See(phone, "Payout\n$4.50", "[x] Complete");
+		run.Shows("Payout\n$4.50", "[x] Complete");
 		phone.Tap("Update");
-		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("Updating Commission"), TimeSpan.FromSeconds(20)));
+		run.Gone("Updating Commission");
 		var pull = (await Workflow(run, "bob", Order1005))["qualityOrderWorkflowJobs"][0];
 		Assert.Equal([60000L, 15000L, 45000L], new[] { "finalCommissionApproved", "finalCommissionPenalty", "finalCommission" }.Select(k => (long)pull[k]));
 		Assert.Equal("Slow pull", (string)pull["finalCommissionNotes"]);
@@ -241,13 +226,13 @@ public class WorkflowActionTests
 		Assert.NotEqual(999999999999999L, (long)pull["finalCommissionTimestamp"]);
 
 		phone.Type("Approved", "9");
-		See(phone, "Payout\n$7.50");
+		run.Shows("Payout\n$7.50");
 		phone.Tap("Reset");
 		phone.Tap("YES");
-		See(phone, "[Approved: 6]", "Payout\n$4.50");
+		run.Shows("[Approved: 6]", "Payout\n$4.50");
 
 		phone.Tap("Complete #2");
-		See(phone, "Completed by Bob Baker");
+		run.Shows("Completed by Bob Baker");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -256,22 +241,22 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("ann");
 		var phone = run.Phone;
-		Open(phone, "Order #1001", "3 alternate parts available");
+		Open(run, "Order #1001", "3 alternate parts available");
 		phone.Tap("Yes");
 		phone.Tap("Yes #2");
 		phone.Tap("Complete");
-		See(phone, "Suggested Commission\n$5.00", "[Requested Commission: 0]");
+		run.Shows("Suggested Commission\n$5.00", "[Requested Commission: 0]");
 		foreach (var (typed, error) in new[] { ("abc", "Please enter a valid number."), ("-2", "Amount must be positive.") })
 		{
 			phone.Type("Requested Commission", typed);
 			phone.Tap("Continue");
-			See(phone, error);
+			run.Shows(error);
 			phone.Tap("OK");
 		}
 		phone.Type("Requested Commission", "7.5");
 		phone.Type("Notes", "Two stuck bolts");
 		phone.Tap("Continue");
-		See(phone, "Completed by Ann Archer", "Is the grade as ordered?");
+		run.Shows("Completed by Ann Archer", "Is the grade as ordered?");
 		var pull = (await Workflow(run, "ann", Order1001))["qualityOrderWorkflowJobs"][0];
 		Assert.Equal(75000L, (long)pull["requestedCommission"]);
 		Assert.Equal("Two stuck bolts", (string)pull["commissionNotes"]);
@@ -285,33 +270,32 @@ public class WorkflowActionTests
 		var phone = run.Phone;
 		void Use(string part, string outcome)
 		{
-			See(phone, "Alternate Parts for #1001");
+			run.Shows("Alternate Parts for #1001");
 			phone.Pick(part);
 			phone.Tap("Tap to select a reason");
-			See(phone, "* Wrong part");
-			phone.Pick("Wrong part");
+			run.Pick("Wrong part");
 			phone.Type("Reason", "customer asked");
 			phone.Tap("Use Part");
-			See(phone, outcome);
+			run.Shows(outcome);
 			phone.Tap("OK");
 		}
-		Open(phone, "Order #1001", "3 alternate parts available");
+		Open(run, "Order #1001", "3 alternate parts available");
 		phone.Tap("3 alternate parts available");
 		Use("INV-7101", "The alternate part has been attached, and the new job has been started.");
-		See(phone, "INV-7101", "2 alternate parts available");
+		run.Shows("INV-7101", "2 alternate parts available");
 		Assert.Equal("INV-7101", (string)(await Order(run, Order1001))["inventoryNumber"]);
 
 		phone.Tap("2 alternate parts available");
 		Use("INV-7103", "Alternate part INV-7103 is on hold: reserved for a counter sale.");
-		See(phone, "Select Order");
+		run.Shows("Select Order");
 
-		Open(phone, "Order #1001", "2 alternate parts available");
+		Open(run, "Order #1001", "2 alternate parts available");
 		phone.Tap("No");
 		phone.Tap("Continue");
-		See(phone, "Would you like to use an alternate part? 2 are available.");
+		run.Shows("Would you like to use an alternate part? 2 are available.");
 		phone.Tap("YES");
 		Use("INV-7102", "Your request to use an alternate part has been submitted.");
-		See(phone, "Select Order");
+		run.Shows("Select Order");
 		Assert.Equal(Stalled, (string)(await Order(run, Order1001))["status_id"]);
 		Assert.Contains("INV-7102", (string)(await Workflow(run, "ann", Order1001))["qualityOrderApprovals"].Single()["message"]);
 		Assert.Empty(phone.Errors);
@@ -322,35 +306,32 @@ public class WorkflowActionTests
 	{
 		await using var run = await SignIn("ann");
 		var phone = run.Phone;
-		Open(phone, "Order #1001", "BC1001");
-		phone.Tap("Menu");
-		phone.Pick("Update Drop Location");
-		See(phone, "* Dock B");
-		phone.Pick("Dock B");
-		See(phone, "< Dock B >");
-		phone.Tap("Menu");
-		phone.Pick("Clear Barcode");
-		See(phone, "Are you sure you'd like to clear the current barcode?");
+		Open(run, "Order #1001", "BC1001");
+		run.Menu("Update Drop Location");
+		run.Pick("Dock B");
+		run.Shows("< Dock B >");
+		run.Menu("Clear Barcode");
+		run.Shows("Are you sure you'd like to clear the current barcode?");
 		phone.Tap("YES");
-		Assert.True(phone.WaitFor(() => !phone.Screen().Contains("BC1001"), TimeSpan.FromSeconds(20)), phone.Screen());
+		run.Gone("BC1001");
 		var order = await Order(run, Order1001);
 		Assert.Equal(["07000000-0000-4000-8000-000000000012", ""], new[] { "qualityDropLocation_id", "barcode" }.Select(k => (string)order[k]));
 		phone.Tap("Menu");
-		See(phone, "* Update Drop Location");
+		run.Shows("* Update Drop Location");
 		Assert.DoesNotContain("Clear Barcode", phone.Screen());
 		phone.Tap("Cancel");
 
 		foreach (var (link, title) in new[] { ("View work order", "Work Order WO-5001"), ("View cut sheet", "Cut Sheet - Order 1001"), ("View order", "Quality Order 1001") })
 		{
 			phone.Tap(link);
-			See(phone, "(pdf)\n" + title);
+			run.Shows("(pdf)\n" + title);
 			phone.Tap("Close");
-			See(phone, link);
+			run.Shows(link);
 		}
 		phone.Tap("Cancel");
-		Open(phone, "Order #1002", "View cut sheet");
+		Open(run, "Order #1002", "View cut sheet");
 		phone.Tap("View cut sheet");
-		See(phone, "(image 24x32)\n< Close >");
+		run.Shows("(image 24x32)\n< Close >");
 		Assert.Empty(phone.Errors);
 	}
 }
