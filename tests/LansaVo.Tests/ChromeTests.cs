@@ -229,7 +229,7 @@ public class ChromeTests
 
 		phone = rig.Restart();
 		// meanwhile ann pauses the job from another device
-		var signIn = await rig.Post(new { command = "signIn", email = "ann", password = "ann123", timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+		var signIn = await rig.SignIn("ann");
 		var token = (string)signIn["sessionToken"];
 		const string order = "01000000-0000-4000-8000-000000001001";
 		var workflow = (await rig.Post(new { command = "getQualityOrderWorkflow", sessionToken = token, qualityOrder_id = order }))["qualityOrderWorkflow"];

@@ -45,7 +45,7 @@ public class OrderFlowTests
 
 	static async Task<Func<string, JObject>> SignIn(PhoneRun run, string user, string siteUserID, string orderID)
 	{
-		var token = (string)(await Post(run, new JObject { ["command"] = "signIn", ["email"] = user, ["password"] = user + "123", ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }))["sessionToken"];
+		var token = (string)(await run.SignIn(user))["sessionToken"];
 		return command => new JObject { ["command"] = command, ["sessionToken"] = token, ["siteUser_id"] = siteUserID, ["qualityOrder_id"] = orderID };
 	}
 

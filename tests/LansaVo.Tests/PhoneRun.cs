@@ -129,6 +129,14 @@ public sealed class PhoneRun : IAsyncDisposable
 	public async Task<JObject> Post(object request) =>
 		JObject.Parse(await (await Http.PostAsync(ServerAddress + "/request", new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
 
+	/// <summary>Another client signs in as this user (password: the name and 123): the server's answer, with its session token.</summary>
+	public async Task<JObject> SignIn(string user)
+	{
+		var answer = await Post(new { command = "signIn", email = user, password = user + "123", timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+		Assert.True((bool)answer["ok"], (string)answer["message"]);
+		return answer;
+	}
+
 	public async ValueTask DisposeAsync()
 	{
 		try

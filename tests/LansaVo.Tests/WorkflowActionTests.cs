@@ -43,7 +43,7 @@ public class WorkflowActionTests
 	// What the server holds, asked as that user.
 	static async Task<JObject> Ask(PhoneRun run, string user, string command, JObject fields)
 	{
-		var signIn = await run.Post(new JObject { ["command"] = "signIn", ["email"] = user, ["password"] = user + "123", ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+		var signIn = await run.SignIn(user);
 		fields["command"] = command;
 		fields["sessionToken"] = signIn["sessionToken"];
 		return await run.Post(fields);
