@@ -214,6 +214,8 @@ public class OrderFlowTests
 		Assert.Matches(@"(?s)\nPull\nUpdated by Ann Archer.*\nInspect\nIs the grade as ordered\?\nYes\nNo\n.*\nShip\n", screen);
 		Assert.Contains("Does the part match the order?\n< Yes >\n< No >\n< Not sure >\n< Cancel >\n< Pause >", screen);
 		Assert.Equal("d7cd26b4-eb48-4d5f-9ed5-ff1d6cc40e7f", (string)(await ServerOrder(run, "01000000-0000-4000-8000-000000001002"))["status_id"]);
+		phone.Tap("Notes");
+		run.See("Viewing Notes for Order #1002");
 	}
 
 	[Fact]

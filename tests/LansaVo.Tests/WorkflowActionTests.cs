@@ -121,6 +121,8 @@ public class WorkflowActionTests
 		}
 		Open(run, "Order #1002", "< Deep scratch >");
 		run.Shows("(image 157x210)", "(image 279x210)");
+		phone.Tap("No", "Is the part free of damage?");
+		phone.Tap("Deep scratch");
 		Assert.Empty(phone.Errors);
 	}
 

@@ -232,7 +232,7 @@ namespace LansaVo.Forms
 
         private async Task<(bool, bool)> DoActions(QualityOrderWorkflowJobQuestionAnswer selectedAnswer)
         {
-            if (!selectedAnswer.HasActions)
+            if (selectedAnswer?.HasActions != true)
             {
                 return (true, false);
             }

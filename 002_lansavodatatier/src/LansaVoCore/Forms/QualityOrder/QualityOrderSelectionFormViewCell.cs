@@ -129,8 +129,8 @@ namespace LansaVo.Forms
             }
         }
 
-        // the workflow header's form; notesTappable only keeps its signature apart from the list cell's
-        public QualityOrderSelectionFormViewCell(bool isViewLabelsStackLayoutVisible, bool isHeaderBoxedLabelsStackLayoutHidden, bool notesTappable = false)
+        // the workflow header's form, whose notes open the note viewer; the third parameter keeps its signature apart from the list cell's
+        public QualityOrderSelectionFormViewCell(bool isViewLabelsStackLayoutVisible, bool isHeaderBoxedLabelsStackLayoutHidden, bool notesTappable = true)
             : this(true, notesTappable)
         {
             ViewLabelsStackLayout.IsVisible = isViewLabelsStackLayoutVisible;
