@@ -160,9 +160,6 @@ namespace StandInDevice
 				case Switch toggle:
 					toggle.IsToggled = !toggle.IsToggled;
 					break;
-				case Microsoft.Maui.Controls.CheckBox box:
-					box.IsChecked = !box.IsChecked;
-					break;
 				case View view when line.List != null && !Up(view).TakeWhile(v => v != line.List).Any(HasTap):
 					line.List.SendItemTapped(line.Item);
 					break;
@@ -181,7 +178,7 @@ namespace StandInDevice
 			input.Text = text;
 		});
 
-		/// <summary>Taps the list item (CollectionView/ListView row, or a choice of a choice dialog) that shows this text.</summary>
+		/// <summary>Taps the list item (CollectionView row, or a choice of a choice dialog) that shows this text.</summary>
 		public void Pick(string itemText) => Input(lines =>
 		{
 			var line = Find(lines, itemText, l => l.Kind == Kind.Item);
@@ -339,7 +336,6 @@ namespace StandInDevice
 				}],
 				Button button => [new Line { Kind = Kind.Button, Label = Show(button.Text ?? ""), Target = button, Disabled = !button.IsEnabled }],
 				Switch toggle => [new Line { Kind = Kind.Toggle, On = toggle.IsToggled, Target = toggle }],
-				Microsoft.Maui.Controls.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsChecked, Target = box }],
 				LansaVo.Components.CheckBox box => [new Line { Kind = Kind.Toggle, On = box.IsToggled, Target = box, Disabled = !box.IsEnabled }],
 				ActivityIndicator { IsRunning: true } spinner => [new Line { Kind = Kind.Text, Label = "(busy)", Target = spinner }],
 				Image image => [new Line { Kind = Kind.Text, Label = Picture(image.Source), Target = image }],

@@ -1,7 +1,6 @@
 // Plain stand-in of MAUI's bindable core: BindableObject, BindableProperty, path bindings, Element and the visual tree.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Microsoft.Maui.Dispatching;
 
 namespace Microsoft.Maui
 {
@@ -64,13 +63,12 @@ namespace Microsoft.Maui.Controls
 
 		public string PropertyName { get; private init; }
 		public Type ReturnType { get; private init; }
-		public Type DeclaringType { get; private init; }
 		public object DefaultValue { get; private init; }
 		public BindingMode DefaultBindingMode { get; private init; }
 
 		public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null) => new()
 		{
-			PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultBindingMode = defaultBindingMode,
+			PropertyName = propertyName, ReturnType = returnType, DefaultBindingMode = defaultBindingMode,
 			DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null),
 			Validate = validateValue, Changed = propertyChanged,
 		};
@@ -87,10 +85,6 @@ namespace Microsoft.Maui.Controls
 		bool _contextSet;
 
 		public event PropertyChangedEventHandler PropertyChanged;
-		public event PropertyChangingEventHandler PropertyChanging;
-		public event EventHandler BindingContextChanged;
-
-		public IDispatcher Dispatcher => Dispatching.Dispatcher.Main;
 
 		public object BindingContext
 		{
@@ -106,18 +100,15 @@ namespace Microsoft.Maui.Controls
 		void SetContext(object value)
 		{
 			if (ReferenceEquals(value, _context)) return;
-			OnPropertyChanging(nameof(BindingContext));
 			_context = value;
 			foreach (var binding in _bindings.Values.ToList()) binding.Attach();
 			OnBindingContextChanged();
 			OnPropertyChanged(nameof(BindingContext));
 		}
 
-		protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+		protected virtual void OnBindingContextChanged() { }
 
 		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-		protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
 
 		public object GetValue(BindableProperty property) => _values.TryGetValue(property, out var value) ? value : property.DefaultValue;
 
@@ -127,7 +118,6 @@ namespace Microsoft.Maui.Controls
 				throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
 			var old = GetValue(property);
 			if (Equals(old, value)) return;
-			OnPropertyChanging(property.PropertyName);
 			_values[property] = value;
 			OnPropertyChanged(property.PropertyName);
 			property.Changed?.Invoke(this, old, value);
@@ -142,13 +132,12 @@ namespace Microsoft.Maui.Controls
 			binding.Attach();
 		}
 
-		// plain properties that still raise PropertyChanging/PropertyChanged
+		// plain properties that still raise PropertyChanged
 		internal T Get<T>(T fallback = default, [CallerMemberName] string name = null) => _values.TryGetValue(name, out var value) ? (T)value : fallback;
 
 		internal void Set<T>(T value, [CallerMemberName] string name = null)
 		{
 			if (_values.TryGetValue(name, out var old) && Equals(old, value)) return;
-			OnPropertyChanging(name);
 			_values[name] = value;
 			OnPropertyChanged(name);
 		}

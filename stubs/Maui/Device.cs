@@ -1,38 +1,12 @@
-// Plain stand-in of MAUI's Device, Dispatcher and animations: work is posted to the one UI thread (StandInHost.UIThread); animations set their end value at once.
+// Plain stand-in of MAUI's Device and animations: work is posted to the one UI thread (StandInHost.UIThread); animations set their end value at once.
 using Microsoft.Maui.Devices;
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Hosting;
 
+// the namespace of one of the global usings a MAUI app gets; the app calls nothing in it
 namespace Microsoft.Maui.Dispatching
 {
 	public interface IDispatcher
 	{
-		bool IsDispatchRequired { get; }
-		bool Dispatch(Action action);
-		bool DispatchDelayed(TimeSpan delay, Action action);
-	}
-
-	public sealed class Dispatcher : IDispatcher
-	{
-		internal static readonly Dispatcher Main = new();
-
-		Dispatcher() { }
-
-		public static IDispatcher GetForCurrentThread() => Main;
-
-		public bool IsDispatchRequired => !StandInHost.OnUIThread;
-
-		public bool Dispatch(Action action)
-		{
-			StandInHost.Post(action);
-			return true;
-		}
-
-		public bool DispatchDelayed(TimeSpan delay, Action action)
-		{
-			Task.Delay(delay).ContinueWith(_ => StandInHost.Post(action));
-			return true;
-		}
 	}
 }
 
@@ -45,12 +19,6 @@ namespace Microsoft.Maui.Controls
 		public static TargetIdiom Idiom => DeviceInfo.Idiom == DeviceIdiom.Tablet ? TargetIdiom.Tablet : TargetIdiom.Phone;
 
 		public static void BeginInvokeOnMainThread(Action action) => StandInHost.Post(action);
-
-		public static void StartTimer(TimeSpan interval, Func<bool> callback)
-		{
-			void Next() => Task.Delay(interval).ContinueWith(_ => StandInHost.Post(() => { if (callback()) Next(); }));
-			Next();
-		}
 
 		// Android's named text sizes
 		public static double GetNamedSize(NamedSize size, Type targetElementType) => size switch
@@ -99,11 +67,5 @@ namespace Microsoft.Maui.Controls
 
 		public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
 			=> StandInHost.Run(() => { view.TranslationX = x; view.TranslationY = y; return false; });
-
-		public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-			=> StandInHost.Run(() => { view.Scale = scale; return false; });
-
-		public static Task<bool> LayoutTo(this VisualElement view, Rect bounds, uint length = 250, Easing easing = null)
-			=> StandInHost.Run(() => { view.Layout(bounds); return false; });
 	}
 }

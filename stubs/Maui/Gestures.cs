@@ -13,9 +13,6 @@ namespace Microsoft.Maui.Controls
 
 	public class TappedEventArgs : EventArgs
 	{
-		public TappedEventArgs(object parameter) => Parameter = parameter;
-
-		public object Parameter { get; }
 	}
 
 	public sealed class TapGestureRecognizer : GestureRecognizer
@@ -29,7 +26,7 @@ namespace Microsoft.Maui.Controls
 		public void SendTapped(View sender)
 		{
 			if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-			Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+			Tapped?.Invoke(sender, new TappedEventArgs());
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Plain stand-in of MAUI Controls' item views (CollectionView, ListView, DataTemplate, ViewCell): one item view per ItemsSource item, kept in step with the source; selection raises its events.
+// Plain stand-in of MAUI Controls' item views (CollectionView, DataTemplate, ViewCell; ListView only as TrackedListView's base): one item view per ItemsSource item, kept in step with the source; selection raises its events.
 using System.Collections;
 using System.Collections.Specialized;
 
@@ -49,15 +49,13 @@ namespace Microsoft.Maui.Controls
 			set { _itemTemplate = value; Rebuild(); OnPropertyChanged(); }
 		}
 
-		/// <summary>Host: the view made for each item, in ItemsSource order (a ViewCell's View for a ListView); its BindingContext is the item.</summary>
+		/// <summary>Host: the view made for each item, in ItemsSource order (a ViewCell's View); its BindingContext is the item.</summary>
 		public IReadOnlyList<View> ItemViews => _items.Select(e => e as View ?? (e as ViewCell)?.View).ToList();
 
 		/// <summary>Host: a finger tap on the row of <paramref name="item"/>.</summary>
 		public abstract void SendItemTapped(object item);
 
 		internal override IEnumerable<Element> Kids() => _items;
-
-		internal int IndexOf(object item) => _itemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1;
 
 		Element Make(object item)
 		{
@@ -120,39 +118,8 @@ namespace Microsoft.Maui.Controls
 	{
 	}
 
-	public class SelectedItemChangedEventArgs : EventArgs
+	public class ListView : View
 	{
-		public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-
-		public object SelectedItem { get; }
-		public int SelectedItemIndex { get; }
-	}
-
-	public class ItemTappedEventArgs : EventArgs
-	{
-		public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-
-		public object Group { get; }
-		public object Item { get; }
-		public int ItemIndex { get; }
-	}
-
-	public class ListView : ItemsView
-	{
-		public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-			propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, ((ListView)b).IndexOf(n))));
-
 		public ListView(ListViewCachingStrategy cachingStrategy) { }
-
-		public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-
-		public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-		public event EventHandler<ItemTappedEventArgs> ItemTapped;
-
-		public override void SendItemTapped(object item)
-		{
-			SelectedItem = item;
-			ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, IndexOf(item)));
-		}
 	}
 }

@@ -75,13 +75,7 @@ namespace Microsoft.Maui
 
 	public class Easing
 	{
-		readonly Func<double, double> _ease;
-
-		public static readonly Easing Linear = new(x => x);
-
-		public Easing(Func<double, double> easingFunc) => _ease = easingFunc;
-
-		public double Ease(double v) => _ease(v);
+		public static readonly Easing Linear = new();
 	}
 
 	public enum TextAlignment { Start, Center, End, Justify }

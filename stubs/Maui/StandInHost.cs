@@ -14,7 +14,7 @@ namespace Microsoft.Maui.Hosting
 		static bool _online = true;
 		static HarmonyLib.Harmony _fileOpener;
 
-		/// <summary>The UI thread's context; MAUI posts (Device, Dispatcher, MainThread, animations) go here. Captured at app start if the host set none.</summary>
+		/// <summary>The UI thread's context; MAUI posts (Device, MainThread, animations) go here. Captured at app start if the host set none.</summary>
 		public static SynchronizationContext UIThread { get; set; }
 
 		/// <summary>JPEG file the camera takes next (MediaPicker.CapturePhotoAsync returns a copy in the cache folder); null: a plain grey picture.</summary>

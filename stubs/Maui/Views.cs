@@ -11,8 +11,6 @@ namespace Microsoft.Maui.Controls
 
 	public class VisualElement : Element, IView, IAnimatable
 	{
-		static VisualElement _focused;
-
 		public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
 
 		public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -29,7 +27,6 @@ namespace Microsoft.Maui.Controls
 		public double TranslationY { get => Get(0d); set => Set(value); }
 		public double Width { get => Get(-1d); private set => Set(value); }
 		public double Height { get => Get(-1d); private set => Set(value); }
-		public bool IsFocused { get => Get(false); private set => Set(value); }
 
 		public event EventHandler SizeChanged;
 
@@ -42,19 +39,9 @@ namespace Microsoft.Maui.Controls
 			SizeChanged?.Invoke(this, EventArgs.Empty);
 		}
 
-		public bool Focus()
-		{
-			if (_focused != this) _focused?.Unfocus();
-			_focused = this;
-			IsFocused = true;
-			return true;
-		}
+		public bool Focus() => true;
 
-		public void Unfocus()
-		{
-			if (_focused == this) _focused = null;
-			IsFocused = false;
-		}
+		public void Unfocus() { }
 
 		protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new(new Size(WidthRequest, HeightRequest));
 	}
@@ -124,16 +111,15 @@ namespace Microsoft.Maui.Controls
 
 	public class TextChangedEventArgs : EventArgs
 	{
-		public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
+		public TextChangedEventArgs(string newTextValue) => NewTextValue = newTextValue;
 
-		public string OldTextValue { get; }
 		public string NewTextValue { get; }
 	}
 
 	public class InputView : View
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
-			propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+			propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)n)));
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public Color TextColor { get => Get<Color>(); set => Set(value); }
@@ -151,9 +137,6 @@ namespace Microsoft.Maui.Controls
 		public bool IsPassword { get => Get(false); set => Set(value); }
 
 		public event EventHandler Completed;
-
-		/// <summary>Host: the user pressed the keyboard's return key.</summary>
-		public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class Editor : InputView
@@ -194,23 +177,6 @@ namespace Microsoft.Maui.Controls
 		public event EventHandler<ToggledEventArgs> Toggled;
 	}
 
-	public class CheckedChangedEventArgs : EventArgs
-	{
-		public CheckedChangedEventArgs(bool value) => Value = value;
-
-		public bool Value { get; }
-	}
-
-	public class CheckBox : View
-	{
-		public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay,
-			propertyChanged: (b, o, n) => ((CheckBox)b).CheckedChanged?.Invoke(b, new CheckedChangedEventArgs((bool)n)));
-
-		public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
-
-		public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
-	}
-
 	public class ActivityIndicator : View
 	{
 		public bool IsRunning { get => Get(false); set => Set(value); }
@@ -229,21 +195,14 @@ namespace Microsoft.Maui.Controls
 	public abstract class ImageSource : Element
 	{
 		public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-		public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
 		public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = stream };
 
-		public static implicit operator ImageSource(string source)
-			=> Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
+		public static implicit operator ImageSource(string source) => FromFile(source);
 	}
 
 	public sealed class FileImageSource : ImageSource
 	{
 		public string File { get; set; }
-	}
-
-	public sealed class UriImageSource : ImageSource
-	{
-		public Uri Uri { get; set; }
 	}
 
 	public sealed class StreamImageSource : ImageSource

@@ -44,11 +44,8 @@ namespace Plugin.Firebase.Analytics
 		/// <summary>Every event logged, in order (for tests).</summary>
 		public static readonly ConcurrentQueue<(string Name, IDictionary<string, object> Parameters)> LoggedEvents = new ConcurrentQueue<(string, IDictionary<string, object>)>();
 
-		public static bool IsInitialized { get; private set; }
-
 		public static void Initialize(Activity activity)
 		{
-			IsInitialized = true;
 		}
 
 		public void LogEvent(string eventName, IDictionary<string, object> parameters)

@@ -43,8 +43,6 @@ namespace QualityServer
 				case "getQualityDropLocationsForMobile": return ForSites(s, req, "qualityDropLocations");
 				case "getQualityAlternatePartReasonsForMobile": return ForSites(s, req, "qualityAlternatePartReasons");
 				case "getRunnerProductReferences": return new JObject { ["references"] = s.Seed["products"] };
-				case "getSiteReferencesForShippingCompanies":
-					return new JObject { ["references"] = new JArray(s.List("sites").Select(i => new JObject { ["_id"] = i["_id"], ["name"] = i["name"] })) };
 			}
 			throw new Fail($"Unknown command '{command}'.");
 		}

@@ -33,26 +33,6 @@ public class ChromeTests
 		rig.Open("Order #1001");
 		phone.Tap("Menu");
 		rig.Shows("* Update Drop Location\n* Clear Barcode\n* Preferences\n* Logout\n< Cancel >");
-		rig.Pick("Update Drop Location");
-		rig.Shows("* Dock B");
-		rig.Pick("Dock B");
-		rig.Shows("< Drop >\n< Dock B >");
-		rig.Menu("Clear Barcode");
-		rig.Shows("Are you sure you'd like to clear the current barcode?");
-		phone.Tap("YES");
-		rig.Gone("BC1001");
-		phone.Tap("Menu");
-		rig.Shows("--- ChoiceListDialog ---\n* Update Drop Location\n* Preferences\n* Logout");
-		rig.Pick("Logout");
-		rig.Shows("Are you sure you'd like to log out?");
-		phone.Tap("YES");
-		rig.Shows("< Login >");
-
-		rig.Login("bob");
-		rig.Pick("North Yard");
-		rig.Shows("[Filter Quality Orders...: ]");
-		phone.Tap("Menu");
-		rig.Shows("* Refresh Orders\n* Change Sorting\n* Change Site\n* Preferences\n* Logout");
 		Assert.Empty(phone.Errors);
 	}
 

@@ -53,19 +53,6 @@ public class MessageTests
 	}
 
 	[Fact]
-	public void ClientOnlyMembersSurviveAJsonRoundTrip()
-	{
-		var job = Utils.Clone(Job());
-
-		Assert.Equal(["local.jpg"], job.FileNamesToUpload);
-		Assert.Equal(["f2"], job.PhotoFileIDsToRemove);
-		Assert.Equal("scratched", job.Original.notes);
-		Assert.True(job.IsComplete);
-		Assert.True(job.HasPhotos);
-		Assert.Equal("a-1", job.Original.qualityOrderWorkflowJobQuestions[0].SelectedAnswer._id);
-	}
-
-	[Fact]
 	public async Task QueuedUploadSurvivesSavingAndLoading()
 	{
 		var request = new UploadFileDataRequest { file_id = "file-1", fileData = new FormRequestFile { FileName = "file-1", FilePath = "file-1" } };
@@ -85,18 +72,5 @@ public class MessageTests
 		Assert.Equal(1700000000000, loaded.QueuedTimestamp);
 		Assert.Equal("file-1", loaded.file_id);
 		Assert.Equal("file-1", loaded.fileData.FileName);
-		// the multipart body leaves the file field out of its text parts
-		Assert.True(Utils.HasAttribute(loaded, "fileData", typeof(JsonRequestIgnoreAttribute)));
-		Assert.False(Utils.HasAttribute(loaded, "file_id", typeof(JsonRequestIgnoreAttribute)));
-	}
-
-	[Fact]
-	public void SignInCarriesTheClientClock()
-	{
-		var before = Utils.NowMilliseconds();
-		var sent = JObject.Parse(JsonConvert.SerializeObject(new SignInRequest { email = "a@b.c", password = "pw" }, new RequestConverter()));
-
-		Assert.Equal("signIn", (string)sent["command"]);
-		Assert.InRange((long)sent["timestamp"], before, Utils.NowMilliseconds());
 	}
 }

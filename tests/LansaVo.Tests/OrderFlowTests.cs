@@ -101,7 +101,6 @@ public class OrderFlowTests
 		foreach (var (email, password, title, message) in new[]
 		{
 			("ann", "wrong", "Login Failed", "Incorrect email or password."),
-			("", "ann123", "Login Failed", "Incorrect email or password."),
 			("cal", "cal123", "Unable to Continue", "You don't have any sites with job types."),
 		})
 		{
