@@ -213,7 +213,7 @@ public class ChromeTests
 		var token = (string)signIn["sessionToken"];
 		const string order = "01000000-0000-4000-8000-000000001001";
 		var workflow = (await rig.Post(new { command = "getQualityOrderWorkflow", sessionToken = token, qualityOrder_id = order }))["qualityOrderWorkflow"];
-		var current = (string)(await rig.Post(new { command = "getQualityOrder", sessionToken = token, qualityOrder_id = order }))["qualityOrder"]["currentQualityOrderWorkflowJob_id"];
+		var current = (string)(await rig.Order(order))["currentQualityOrderWorkflowJob_id"];
 		var paused = await rig.Post(new
 		{
 			command = "submitQualityOrderWorkflowJob", sessionToken = token, siteUser_id = (string)signIn["siteUsers"][0]["_id"], qualityOrder_id = order,

@@ -7,7 +7,7 @@ namespace LansaVo.Tests;
 // Sign in, site, order list and the workflow's main path, through the app on the stand-in phone against QualityServer.
 public class OrderFlowTests
 {
-	const string AnnNorth = "0b000000-0000-4000-8000-000000000011", BobNorth = "0b000000-0000-4000-8000-000000000021", BobSouth = "0b000000-0000-4000-8000-000000000022";
+	const string BobNorth = "0b000000-0000-4000-8000-000000000021", BobSouth = "0b000000-0000-4000-8000-000000000022";
 	const string Order1001 = "01000000-0000-4000-8000-000000001001", Order1006 = "01000000-0000-4000-8000-000000001006", Order2001 = "01000000-0000-4000-8000-000000002001";
 	const string New = "e1ea1108-1f0c-4dea-abcb-7e566b4f26f1", Paused = "f1b3d0d6-caf5-4ae8-bb21-a62bca07bb56";
 
@@ -23,18 +23,6 @@ public class OrderFlowTests
 
 	static List<string> Orders(Phone phone) => phone.Screen().Split('\n').Where(l => l.StartsWith("* ")).Select(l => l.Split(" | ")[0][2..]).ToList();
 
-	static async Task<PhoneRun> Login(string user, string site = null)
-	{
-		var run = await PhoneRun.StartAsync();
-		run.Login(user);
-		if (site != null)
-		{
-			run.See(site);
-			run.Phone.Pick(site);
-		}
-		return run;
-	}
-
 	// another worker's phone: plain requests to the server
 	static async Task<JObject> Post(PhoneRun run, JObject request)
 	{
@@ -43,17 +31,10 @@ public class OrderFlowTests
 		return json;
 	}
 
-	static async Task<Func<string, JObject>> SignIn(PhoneRun run, string user, string siteUserID, string orderID)
-	{
-		var token = (string)(await run.SignIn(user))["sessionToken"];
-		return command => new JObject { ["command"] = command, ["sessionToken"] = token, ["siteUser_id"] = siteUserID, ["qualityOrder_id"] = orderID };
-	}
-
-	static async Task<JObject> ServerOrder(PhoneRun run, string orderID) => (JObject)(await Post(run, (await SignIn(run, "ann", AnnNorth, orderID))("getQualityOrder")))["qualityOrder"];
-
 	static async Task CompleteCurrentJob(PhoneRun run, string user, string siteUserID, string orderID)
 	{
-		var request = await SignIn(run, user, siteUserID, orderID);
+		var token = (string)(await run.SignIn(user))["sessionToken"];
+		JObject request(string command) => new JObject { ["command"] = command, ["sessionToken"] = token, ["siteUser_id"] = siteUserID, ["qualityOrder_id"] = orderID };
 		var jobID = (await Post(run, request("getQualityOrder")))["qualityOrder"]["currentQualityOrderWorkflowJob_id"];
 		var start = request("startQualityOrderWorkflowJob");
 		start["qualityOrderWorkflowJob_id"] = jobID;
@@ -66,7 +47,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task LoginWithOneSiteLoadsReferencesAndShowsItsOrders()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		run.See("Select Order");
 		var order1002 = phone.Screen().Split('\n').Single(l => l.StartsWith("* Order #1002"));
@@ -78,7 +59,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task LoginWithTwoSitesShowsTheSitesAndChangeSiteComesBackToThem()
 	{
-		await using var run = await Login("bob", "South Yard");
+		await using var run = await PhoneRun.SignedInAsync("bob", "South Yard");
 		var phone = run.Phone;
 		run.See("Select Order");
 		Assert.Equal(["Part Check #2001"], Orders(phone));
@@ -153,7 +134,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task OrderListIsSortedAndFilteredByNumber()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		run.See("Select Order");
 		// by priority, then location
@@ -168,7 +149,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task PullToRefreshThenNoOrdersTapToRefresh()
 	{
-		await using var run = await Login("bob", "South Yard");
+		await using var run = await PhoneRun.SignedInAsync("bob", "South Yard");
 		var phone = run.Phone;
 		run.See("Part Check #2001");
 		await CompleteCurrentJob(run, "bob", BobSouth, Order2001);
@@ -184,7 +165,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task OpeningPendingApprovalOrNoLongerStartableOrdersShowsANotice()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		run.See("Special Project #1006");
 		await CompleteCurrentJob(run, "bob", BobNorth, Order1006);
@@ -202,7 +183,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task OpeningAnOrderShowsItsNotesThenTheWorkflowWithTheCurrentJobEditable()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1002");
 		run.See("Viewing Notes for Order #1002");
@@ -212,7 +193,7 @@ public class OrderFlowTests
 		Assert.Contains("Order #1002\nPull\n[2] 2015 F-150 Transmission", screen);
 		Assert.Matches(@"(?s)\nPull\nUpdated by Ann Archer.*\nInspect\nIs the grade as ordered\?\nYes\nNo\n.*\nShip\n", screen);
 		Assert.Contains("Does the part match the order?\n< Yes >\n< No >\n< Not sure >\n< Cancel >\n< Pause >", screen);
-		Assert.Equal("d7cd26b4-eb48-4d5f-9ed5-ff1d6cc40e7f", (string)(await ServerOrder(run, "01000000-0000-4000-8000-000000001002"))["status_id"]);
+		Assert.Equal("d7cd26b4-eb48-4d5f-9ed5-ff1d6cc40e7f", (string)(await run.Order("01000000-0000-4000-8000-000000001002"))["status_id"]);
 		phone.Tap("Notes");
 		run.See("Viewing Notes for Order #1002");
 	}
@@ -220,7 +201,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task AnsweringFollowsCompletenessAndPauseSubmitsTheWorkInProgress()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
 		run.See("Pull and Inspect Workflow");
@@ -235,7 +216,7 @@ public class OrderFlowTests
 		phone.Tap("Pause");
 		run.See("Select Order");
 		await Saved(w => w == null);
-		Assert.Equal(Paused, (string)(await ServerOrder(run, Order1001))["status_id"]);
+		Assert.Equal(Paused, (string)(await run.Order(Order1001))["status_id"]);
 		phone.Pick("Order #1001");
 		run.See("Updated by Ann Archer");
 	}
@@ -243,7 +224,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task CompletingOpensTheNextJobOfTheUsersKindsAndAFinishedWorkflowGoesBackToTheList()
 	{
-		await using var run = await Login("bob", "North Yard");
+		await using var run = await PhoneRun.SignedInAsync("bob", "North Yard");
 		var phone = run.Phone;
 		phone.Pick("Special Project #1006");
 		run.See("Part Check Workflow");
@@ -257,13 +238,13 @@ public class OrderFlowTests
 		phone.Tap("Complete");
 		run.See("Select Order");
 		Assert.Equal(["Order #1005"], Orders(phone));
-		Assert.Equal("da949223-9a81-44af-9c41-7aaa3740a0ca", (string)(await ServerOrder(run, Order1006))["status_id"]);
+		Assert.Equal("da949223-9a81-44af-9c41-7aaa3740a0ca", (string)(await run.Order(Order1006))["status_id"]);
 	}
 
 	[Fact]
 	public async Task CompletingAJobWhoseNextKindTheUserLacksGoesBackToTheList()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		phone.Pick("Special Project #1006");
 		run.See("Part Check Workflow");
@@ -277,7 +258,7 @@ public class OrderFlowTests
 	[Fact]
 	public async Task CancelAsksBeforeDiscardingChangesAndReleasesTheJob()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
 		run.See("< Cancel >");
@@ -295,13 +276,13 @@ public class OrderFlowTests
 		phone.Tap("YES");
 		run.See("Select Order");
 		await Saved(w => w == null);
-		Assert.Equal(New, (string)(await ServerOrder(run, Order1001))["status_id"]);
+		Assert.Equal(New, (string)(await run.Order(Order1001))["status_id"]);
 	}
 
 	[Fact]
 	public async Task LogoutFromAWorkflowCancelsTheJobFirst()
 	{
-		await using var run = await Login("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		phone.Pick("Order #1001");
 		run.See("< Cancel >");
@@ -310,6 +291,6 @@ public class OrderFlowTests
 		run.See("Confirm Logout\nAre you sure you'd like to log out? Your 1 change will be discarded.");
 		phone.Tap("YES");
 		run.See("< Login >");
-		Assert.Equal(New, (string)(await ServerOrder(run, Order1001))["status_id"]);
+		Assert.Equal(New, (string)(await run.Order(Order1001))["status_id"]);
 	}
 }

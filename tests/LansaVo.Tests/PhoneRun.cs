@@ -51,6 +51,16 @@ public sealed class PhoneRun : IAsyncDisposable
 		return run;
 	}
 
+	/// <summary>A new run signed in as this user (on this site, for a user with several), at the order list.</summary>
+	public static async Task<PhoneRun> SignedInAsync(string user, string site = null)
+	{
+		var run = await StartAsync();
+		run.Login(user);
+		if (site != null) run.Pick(site);
+		run.Shows("Select Order");
+		return run;
+	}
+
 	// a new process on the phone's folders (Phone.Start resets the app's statics); the version check is done: the sign-in fields or Try Again, no overlay
 	void Launch(string serverAddress)
 	{
@@ -103,11 +113,13 @@ public sealed class PhoneRun : IAsyncDisposable
 		Pick(entry);
 	}
 
-	/// <summary>Opens an order from the list (the order's workflow shows).</summary>
-	public void Open(string order)
+	/// <summary>Opens an order from the list, closing its notes viewer if that opens first, until the workflow shows this text.</summary>
+	public void Open(string order, string shows = "< Pause >")
 	{
 		Pick(order);
-		Shows("< Pause >");
+		Until(s => s.Contains(shows) || s.Contains("Viewing Notes"));
+		if (Phone.Screen().Contains("Viewing Notes")) Phone.Tap("Close");
+		Shows(shows);
 	}
 
 	/// <summary>Takes a photo for the current job (camera icon, then the notes and photos modal's camera) and continues.</summary>
@@ -135,6 +147,23 @@ public sealed class PhoneRun : IAsyncDisposable
 		var answer = await Post(new { command = "signIn", email = user, password = user + "123", timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
 		Assert.True((bool)answer["ok"], (string)answer["message"]);
 		return answer;
+	}
+
+	/// <summary>Another client asks the server as this user: the command with these fields and the user's session token.</summary>
+	public async Task<JObject> Ask(string user, string command, JObject fields)
+	{
+		var signIn = await SignIn(user);
+		fields["command"] = command;
+		fields["sessionToken"] = signIn["sessionToken"];
+		return await Post(fields);
+	}
+
+	/// <summary>The order as the server holds it.</summary>
+	public async Task<JObject> Order(string id)
+	{
+		var answer = await Ask("ann", "getQualityOrder", new JObject { ["qualityOrder_id"] = id });
+		Assert.True((bool)answer["ok"], (string)answer["message"]);
+		return (JObject)answer["qualityOrder"];
 	}
 
 	public async ValueTask DisposeAsync()

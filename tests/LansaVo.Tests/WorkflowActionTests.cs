@@ -9,24 +9,6 @@ public class WorkflowActionTests
 	const string Stalled = "e5a7e5b9-0932-482b-8f7b-70732ecc3305";
 	const string Order1001 = "01000000-0000-4000-8000-000000001001", Order1002 = "01000000-0000-4000-8000-000000001002", Order1005 = "01000000-0000-4000-8000-000000001005";
 
-	static async Task<PhoneRun> SignIn(string user)
-	{
-		var run = await PhoneRun.StartAsync();
-		run.Login(user);
-		if (user == "bob") run.Pick("North Yard");
-		run.Shows("Select Order");
-		return run;
-	}
-
-	static void Open(PhoneRun run, string order, string shows)
-	{
-		var phone = run.Phone;
-		phone.Pick(order);
-		run.Until(s => s.Contains(shows) || s.Contains("Viewing Notes"));
-		if (phone.Screen().Contains("Viewing Notes")) phone.Tap("Close");
-		run.Shows(shows);
-	}
-
 	// A camera picture of this size with this EXIF orientation (1: none).
 	static string Jpeg(int width, int height, int orientation)
 	{
@@ -40,20 +22,8 @@ public class WorkflowActionTests
 		return path;
 	}
 
-	// What the server holds, asked as that user.
-	static async Task<JObject> Ask(PhoneRun run, string user, string command, JObject fields)
-	{
-		var signIn = await run.SignIn(user);
-		fields["command"] = command;
-		fields["sessionToken"] = signIn["sessionToken"];
-		return await run.Post(fields);
-	}
-
 	static async Task<JObject> Workflow(PhoneRun run, string user, string order) =>
-		(JObject)(await Ask(run, user, "getQualityOrderWorkflow", new JObject { ["qualityOrder_id"] = order }))["qualityOrderWorkflow"];
-
-	static async Task<JObject> Order(PhoneRun run, string order) =>
-		(JObject)(await Ask(run, "ann", "getQualityOrder", new JObject { ["qualityOrder_id"] = order }))["qualityOrder"];
+		(JObject)(await run.Ask(user, "getQualityOrderWorkflow", new JObject { ["qualityOrder_id"] = order }))["qualityOrderWorkflow"];
 
 	// Pixel size of the photo the server serves, once the queued upload has come in.
 	static async Task<string> ServedPhoto(PhoneRun run, string id)
@@ -74,9 +44,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task NotesAndPhotosOnTheJobAndAQuestionReachTheServer()
 	{
-		await using var run = await SignIn("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
-		Open(run, "Order #1002", "Bin was blocked, resumed later");
+		run.Open("Order #1002", "Bin was blocked, resumed later");
 		phone.Tap("{f030}");
 		run.Shows("Add note and photos", "1 photo");
 		phone.Photo(Jpeg(2000, 1500, 6));
@@ -119,7 +89,7 @@ public class WorkflowActionTests
 		{
 			Assert.Equal(System.Net.HttpStatusCode.NotFound, (await PhoneRun.Http.GetAsync($"{run.ServerAddress}/file/{removed}")).StatusCode);
 		}
-		Open(run, "Order #1002", "< Deep scratch >");
+		run.Open("Order #1002", "< Deep scratch >");
 		run.Shows("(image 157x210)", "(image 279x210)");
 		phone.Tap("No", "Is the part free of damage?");
 		phone.Tap("Deep scratch");
@@ -129,9 +99,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task AnswerActionsAddNotesNotifySalesOfferThePartAndPauseForApproval()
 	{
-		await using var run = await SignIn("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
-		Open(run, "Order #1001", "3 alternate parts available");
+		run.Open("Order #1001", "3 alternate parts available");
 		phone.Tap("No");
 		run.Shows("Add note and photos");
 		phone.Type("Notes", "Cracked housing");
@@ -159,7 +129,7 @@ public class WorkflowActionTests
 		Assert.True((bool)questions[1]["notifySales"]);
 		var approval = Assert.Single(workflow["qualityOrderApprovals"]);
 		Assert.Equal(["salesperson", "Pending", "Check the shade"], new[] { "kind", "status", "message" }.Select(k => (string)approval[k]));
-		Assert.Equal(Stalled, (string)(await Order(run, Order1001))["status_id"]);
+		Assert.Equal(Stalled, (string)(await run.Order(Order1001))["status_id"]);
 		phone.Pick("Order #1001");
 		run.Shows("This Order is currently pending approval.");
 		Assert.Empty(phone.Errors);
@@ -168,9 +138,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task ApprovalsAreGatheredAtSubmitAndShownOnTheirJob()
 	{
-		await using var run = await SignIn("bob");
+		await using var run = await PhoneRun.SignedInAsync("bob", "North Yard");
 		var phone = run.Phone;
-		Open(run, "Order #1005", "Approved by Sam Sales");
+		run.Open("Order #1005", "Approved by Sam Sales");
 		run.Shows("Was awaiting salesperson approval", "Internal Notes: Bracket missing", "Completion Notes: Customer accepts");
 		phone.Tap("Yes #3");
 		phone.Tap("Skip");
@@ -195,7 +165,7 @@ public class WorkflowActionTests
 		var approval = workflow["qualityOrderApprovals"].Single(a => (string)a["qualityOrderWorkflowJob_id"] == (string)ship["_id"]);
 		Assert.Equal(["Pending", "Label printer down"], new[] { "status", "message" }.Select(k => (string)approval[k]));
 		Assert.Equal("800x600", await ServedPhoto(run, (string)ship["photoFile_ids"].Single()));
-		Open(run, "Order #1005", "Awaiting salesperson approval");
+		run.Open("Order #1005", "Awaiting salesperson approval");
 		run.Shows("Internal Notes: Label printer down");
 		Assert.Empty(phone.Errors);
 	}
@@ -203,9 +173,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task CommissionsPermissionUpdatesResetsAndCompletesTheCommission()
 	{
-		await using var run = await SignIn("bob");
+		await using var run = await PhoneRun.SignedInAsync("bob", "North Yard");
 		var phone = run.Phone;
-		Open(run, "Order #1005", "[Approved: 0]");
+		run.Open("Order #1005", "[Approved: 0]");
 		run.Shows("Suggested\n$5.00\nRequested\n$6.00", "[Notes: Stuck bolts: ]");
 		phone.Tap("Yes #3");
 		phone.Tap("Skip");
@@ -241,9 +211,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task CompletingAPaidJobAsksForTheCommission()
 	{
-		await using var run = await SignIn("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
-		Open(run, "Order #1001", "3 alternate parts available");
+		run.Open("Order #1001", "3 alternate parts available");
 		phone.Tap("Yes");
 		phone.Tap("Yes #2");
 		phone.Tap("Complete");
@@ -268,7 +238,7 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task AlternatePartIsAttachedRefusedOrSentForApproval()
 	{
-		await using var run = await SignIn("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
 		void Use(string part, string outcome)
 		{
@@ -281,24 +251,24 @@ public class WorkflowActionTests
 			run.Shows(outcome);
 			phone.Tap("OK");
 		}
-		Open(run, "Order #1001", "3 alternate parts available");
+		run.Open("Order #1001", "3 alternate parts available");
 		phone.Tap("3 alternate parts available");
 		Use("INV-7101", "The alternate part has been attached, and the new job has been started.");
 		run.Shows("INV-7101", "2 alternate parts available");
-		Assert.Equal("INV-7101", (string)(await Order(run, Order1001))["inventoryNumber"]);
+		Assert.Equal("INV-7101", (string)(await run.Order(Order1001))["inventoryNumber"]);
 
 		phone.Tap("2 alternate parts available");
 		Use("INV-7103", "Alternate part INV-7103 is on hold: reserved for a counter sale.");
 		run.Shows("Select Order");
 
-		Open(run, "Order #1001", "2 alternate parts available");
+		run.Open("Order #1001", "2 alternate parts available");
 		phone.Tap("No");
 		phone.Tap("Continue");
 		run.Shows("Would you like to use an alternate part? 2 are available.");
 		phone.Tap("YES");
 		Use("INV-7102", "Your request to use an alternate part has been submitted.");
 		run.Shows("Select Order");
-		Assert.Equal(Stalled, (string)(await Order(run, Order1001))["status_id"]);
+		Assert.Equal(Stalled, (string)(await run.Order(Order1001))["status_id"]);
 		Assert.Contains("INV-7102", (string)(await Workflow(run, "ann", Order1001))["qualityOrderApprovals"].Single()["message"]);
 		Assert.Empty(phone.Errors);
 	}
@@ -306,9 +276,9 @@ public class WorkflowActionTests
 	[Fact]
 	public async Task OrderHeaderDropLocationBarcodeAndDocuments()
 	{
-		await using var run = await SignIn("ann");
+		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
-		Open(run, "Order #1001", "BC1001");
+		run.Open("Order #1001", "BC1001");
 		run.Menu("Update Drop Location");
 		run.Pick("Dock B");
 		run.Shows("< Dock B >");
@@ -316,7 +286,7 @@ public class WorkflowActionTests
 		run.Shows("Are you sure you'd like to clear the current barcode?");
 		phone.Tap("YES");
 		run.Gone("BC1001");
-		var order = await Order(run, Order1001);
+		var order = await run.Order(Order1001);
 		Assert.Equal(["07000000-0000-4000-8000-000000000012", ""], new[] { "qualityDropLocation_id", "barcode" }.Select(k => (string)order[k]));
 		phone.Tap("Menu");
 		run.Shows("* Update Drop Location");
@@ -331,7 +301,7 @@ public class WorkflowActionTests
 			run.Shows(link);
 		}
 		phone.Tap("Cancel");
-		Open(run, "Order #1002", "View cut sheet");
+		run.Open("Order #1002", "View cut sheet");
 		phone.Tap("View cut sheet");
 		run.Shows("(image 24x32)\n< Close >");
 		Assert.Empty(phone.Errors);
