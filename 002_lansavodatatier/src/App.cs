@@ -533,7 +533,7 @@ public class App : Application
     if ( ( await CrossStorage.Secure.GetObject<string>( "App.ScannerDeviceName", () => null ) ) != null || DeviceInfo.Platform == DevicePlatform.iOS )
       await ConnectCrossBarcode();
 
-    if ( siteUsersWithJobKinds.Count == 1 ) await GetReferences();
+    if ( siteUsersWithJobKinds.Count == 1 && !await GetReferences() ) return;
 
     if ( await TryToShowPersistedQualityWorkflow() )
     {
@@ -754,7 +754,7 @@ public class App : Application
     CurrentUserSiteIDs.Clear();
     CurrentUserSiteIDs.Add( e.SiteUser.site_id );
 
-    await GetReferences();
+    if ( !await GetReferences() ) return;
     await ShowQualityOrderSelectionForm();
   }
 
@@ -971,15 +971,22 @@ public class App : Application
 
     Console.WriteLine($"We're adding {begin}, which is {requestJson} to the request queue.");
 
+    var unreadable = false;
     try
     {
       Api.RequestQueue.SingleRequestFromJson( requestJson );
     }
-    catch ( Exception )
+    catch ( Exception e )
     {
+      // a request that can't be read back is dropped, so the ones behind it are sent
+      Console.WriteLine($"We dropped {begin}, which we couldn't read: {e.Message}");
+      await HandleApiProcessQueueChanged();
+      unreadable = true;
     }
 
     Api.RequestQueueSemaphore.Release();
+
+    if ( unreadable ) await LoadRequestQueue();
   }
 
   public static async void Logout( bool confirm=true )

@@ -10,7 +10,7 @@ namespace QualityServer
 	{
 		public static Task Main(string[] args) => Build(args).RunAsync();
 
-		// A server with a fresh state from seed.json (or --seed FILE); address from --urls, default http://127.0.0.1:5080; --clockOffsetMinutes N sets its clock N minutes ahead.
+		// A server with a fresh state (a service, for tests that change it) from seed.json (or --seed FILE); address from --urls, default http://127.0.0.1:5080; --clockOffsetMinutes N sets its clock N minutes ahead.
 		public static WebApplication Build(string[] args)
 		{
 			var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
@@ -18,6 +18,7 @@ namespace QualityServer
 			builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 			State.ClockOffset = long.Parse(builder.Configuration["clockOffsetMinutes"] ?? "0") * 60000;
 			var state = new State(builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+			builder.Services.AddSingleton(state);
 			var app = builder.Build();
 			app.MapPost("/request", context => Request(state, context));
 			app.MapGet("/file/{id}", (string id) => Locked(state, () => state.Files.TryGetValue(id, out var bytes) ? Results.File(bytes, "image/jpeg") : Results.NotFound()));

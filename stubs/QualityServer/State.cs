@@ -13,7 +13,7 @@ namespace QualityServer
 		}
 	}
 
-	class State
+	public class State
 	{
 		public const string NullID = "99999999-9999-9999-9999-999999999999";
 		public const long NullTimestamp = 999999999999999;

@@ -23,6 +23,10 @@ public class ChromeTests
 		rig.Pick("Change Sorting");
 		phone.Drag("By Customer Ranking", "By Priority");
 		rig.Shows("* By Customer Ranking | {f0c9}\n* By Priority | {f0c9}");
+		phone.Drag("By Customer Ranking", "By Priority");
+		rig.Shows("* By Priority | {f0c9}\n* By Customer Ranking | {f0c9}");
+		phone.Drag("By Customer Ranking", "By Priority");
+		rig.Shows("* By Customer Ranking | {f0c9}\n* By Priority | {f0c9}");
 		phone.Tap("Save");
 		rig.Shows("[Filter Quality Orders...: ]\n* Order #1002");
 		var fetches = rig.Commands.Count(c => c == "getQualityOrdersForSiteUser");
@@ -182,6 +186,13 @@ public class ChromeTests
 		phone.Tap("Cancel");
 
 		PauseWithAPhotoAsTheNetworkDrops();
+		// a stored request that can't be read back, ahead of it, is dropped
+		var storage = App.CrossStorage.LocalMachine;
+		await storage.InsertObject("Api.RequestQueue.1", await storage.GetObject("Api.RequestQueue.0", () => ""));
+		await storage.InsertObject("Api.RequestQueue.0", "{");
+		await storage.InsertObject("Api.RequestQueue.Length", 2);
+		await storage.InsertObject("Api.RequestQueue.End", 2);
+		await storage.Flush();
 		phone = rig.Restart();
 		rig.Shows("{f111}\n1");
 		phone.Online();

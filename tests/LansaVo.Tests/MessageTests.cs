@@ -53,6 +53,16 @@ public class MessageTests
 	}
 
 	[Fact]
+	public async Task TaskQueueRunsEveryTaskEnqueuedFromManyThreads()
+	{
+		var queue = new AsyncTaskQueue<int>();
+		var lists = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Run(() => Enumerable.Range(0, 2000).Select(i => queue.Enqueue(() => Task.FromResult(i))).ToList())));
+		var all = Task.WhenAll(lists.SelectMany(list => list));
+		Assert.Same(all, await Task.WhenAny(all, Task.Delay(TimeSpan.FromSeconds(20))));
+		Assert.Equal(8 * 1999 * 1000, (await all).Sum());
+	}
+
+	[Fact]
 	public async Task QueuedUploadSurvivesSavingAndLoading()
 	{
 		var request = new UploadFileDataRequest { file_id = "file-1", fileData = new FormRequestFile { FileName = "file-1", FilePath = "file-1" } };

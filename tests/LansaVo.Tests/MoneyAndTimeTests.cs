@@ -10,7 +10,7 @@ public class MoneyAndTimeTests
 
 	[Theory]
 	[InlineData("US", 123456789, "$12,345.68")]
-	[InlineData("GB", 123456789, "£12.345,68")]
+	[InlineData("GB", 123456789, "£12,345.68")]
 	[InlineData("CA", -25000, "-$2.50")]
 	[InlineData("XX", 10000, "$1.00")]
 	public void MoneyIsFixedAmountInTheLocalesFormat(string localeCode, long amount, string expected)

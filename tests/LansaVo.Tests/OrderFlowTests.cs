@@ -53,6 +53,12 @@ public class OrderFlowTests
 		var order1002 = phone.Screen().Split('\n').Single(l => l.StartsWith("* Order #1002"));
 		Assert.Contains("Status | Available", order1002);
 		Assert.Contains("< Dock A >", order1002);
+		var state = run.ServerState;
+		lock (state) state.ByID("qualityDropLocations", "07000000-0000-4000-8000-000000000011")["name"] = "Dock A East";
+		run.Menu("Logout");
+		phone.Tap("YES");
+		run.Login("ann");
+		run.See("< Dock A East >");
 		Assert.Empty(phone.Errors);
 	}
 
@@ -93,6 +99,12 @@ public class OrderFlowTests
 			run.Gone("AlertDialog");
 			run.See("< Login >");
 		}
+		lock (run.ServerState) run.ServerState.Seed.Remove("qualityPartStatuses");
+		run.Login("ann", false);
+		run.See("--- AlertDialog ---\nError\n");
+		phone.Tap("OK");
+		run.See("< Login >");
+		Assert.False(phone.WaitFor(() => run.Commands.Contains("getQualityOrdersForSiteUser"), TimeSpan.FromSeconds(3)));
 		Assert.Empty(phone.Errors);
 	}
 
@@ -189,6 +201,7 @@ public class OrderFlowTests
 		run.See("Viewing Notes for Order #1002");
 		phone.Tap("Close");
 		run.See("Pull and Inspect Workflow");
+		Assert.DoesNotContain(phone.Run(() => Preferences.Changed.GetInvocationList()), handler => handler.Target is Modals.NoteViewerModal);
 		var screen = phone.Screen();
 		Assert.Contains("Order #1002\nPull\n[2] 2015 F-150 Transmission", screen);
 		Assert.Matches(@"(?s)\nPull\nUpdated by Ann Archer.*\nInspect\nIs the grade as ordered\?\nYes\nNo\n.*\nShip\n", screen);

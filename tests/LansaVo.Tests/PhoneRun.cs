@@ -4,6 +4,7 @@ using System.Text;
 using Android.Bluetooth;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -24,6 +25,8 @@ public sealed class PhoneRun : IAsyncDisposable
 	public Phone Phone { get; private set; }
 	public string ServerAddress { get; private set; }
 	public ConcurrentQueue<string> Commands { get; } = new();
+	/// <summary>The server's data; lock it to change it.</summary>
+	public QualityServer.State ServerState => _server.Services.GetRequiredService<QualityServer.State>();
 
 	public static async Task<PhoneRun> StartAsync(params string[] serverArgs)
 	{

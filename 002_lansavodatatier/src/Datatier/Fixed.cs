@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace LansaVo.Datatier
 {
@@ -76,7 +77,7 @@ namespace LansaVo.Datatier
         }
         public static string Format(double d, int decimalCount)
         {
-            var split = d.ToString().Split('.');
+            var split = d.ToString("0.###############", CultureInfo.InvariantCulture).Split('.');
             var len = split.Length;
             if (len == 0)
             {

@@ -12,9 +12,15 @@ namespace LansaVo
         {
             indicator.IsVisible = true;
             indicator.IsRunning = true;
-            await work();
-            indicator.IsVisible = false;
-            indicator.IsRunning = false;
+            try
+            {
+                await work();
+            }
+            finally
+            {
+                indicator.IsVisible = false;
+                indicator.IsRunning = false;
+            }
         }
     }
 }

@@ -19,6 +19,7 @@ namespace LansaVo
 
 		private readonly LinkedList<T> _linkedList;
 		private readonly Queue<ActionQueueItem> _actionQueueItemQueue = new Queue<ActionQueueItem>();
+		private readonly object _lock = new object();
 
 		/// <summary>
 		/// Returns the number of elements in the queue.
@@ -58,15 +59,18 @@ namespace LansaVo
 		{
 			var tsc = new TaskCompletionSource<T>();
 
-			if (_linkedList.Count > 0)
+			lock (_lock)
 			{
-				var lastItem = _linkedList.First.Value;
-				_linkedList.RemoveFirst();
-				tsc.SetResult(lastItem);
-			}
-			else
-			{
-				_actionQueueItemQueue.Enqueue(new ActionQueueItem { TaskCompletionSource = tsc, IsDequeue = true });
+				if (_linkedList.Count > 0)
+				{
+					var lastItem = _linkedList.First.Value;
+					_linkedList.RemoveFirst();
+					tsc.SetResult(lastItem);
+				}
+				else
+				{
+					_actionQueueItemQueue.Enqueue(new ActionQueueItem { TaskCompletionSource = tsc, IsDequeue = true });
+				}
 			}
 
 			return tsc.Task;
@@ -78,15 +82,18 @@ namespace LansaVo
 		/// <param name="item">The item to be added to the queue.</param>
 		public void Enqueue(T item)
 		{
-			while (_actionQueueItemQueue.Count > 0)
+			lock (_lock)
 			{
-				var actionQueueItem = _actionQueueItemQueue.Dequeue();
-				actionQueueItem.TaskCompletionSource.SetResult(item);
+				while (_actionQueueItemQueue.Count > 0)
+				{
+					var actionQueueItem = _actionQueueItemQueue.Dequeue();
+					actionQueueItem.TaskCompletionSource.SetResult(item);
 
-				if (actionQueueItem.IsDequeue) return;
+					if (actionQueueItem.IsDequeue) return;
+				}
+
+				_linkedList.AddLast(item);
 			}
-
-			_linkedList.AddLast(item);
 		}
 
 		/// <summary>

@@ -71,6 +71,10 @@ namespace LansaVo.Components
             {
                 Opacity = (IsEnabled ? 1.0 : 0.5);
             }
+            else if (e.PropertyName == IsToggledProperty.PropertyName)
+            {
+                _label.Opacity = (IsToggled ? 1 : 0);
+            }
         }
 
         #endregion

@@ -141,7 +141,10 @@ namespace LansaVo.Components
         void HandleChoicePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (IsMultiSelect)
+            {
+                UpdateSelectedItemsEntry();
                 return;
+            }
 
             var item = sender as ChoiceListDialogChoice;
             if (item == null || !item.Selected)

@@ -39,10 +39,12 @@ public class Separator : BoxView {
             HorizontalOptions = LayoutOptions.End;
             VerticalOptions = LayoutOptions.FillAndExpand;
             WidthRequest = _thickness;
+            HeightRequest = -1;
         } else {
             HorizontalOptions = LayoutOptions.FillAndExpand;
             VerticalOptions = LayoutOptions.End;
             HeightRequest = _thickness;
+            WidthRequest = -1;
         }
     }
 }

@@ -32,7 +32,7 @@ public static class ViewExtensions
 
         easing ??= Easing.Linear;
         var tcs = new TaskCompletionSource<bool>();
-        var sourceColor = view.BackgroundColor;
+        var sourceColor = view.BackgroundColor ?? Colors.Transparent;
         var animationName = "FadeToColor";
         
         view.Animate(animationName, d => 

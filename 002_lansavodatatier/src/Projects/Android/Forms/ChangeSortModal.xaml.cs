@@ -118,6 +118,8 @@ namespace LansaVo.Modals
                                 return;
                             }
 
+                            int indexOfDragged = _qualityOrderSorts.IndexOf(dragged);
+
                             //Remove the dragged object from the list
                             _qualityOrderSorts.Remove(dragged);
 
@@ -125,7 +127,7 @@ namespace LansaVo.Modals
 
                             //Figure out what the index of the object that was dropped on is (now that the dragged object has been removed from the list)
                             int indexOfDestination = _qualityOrderSorts.IndexOf(droppedOn);
-                            if (indexOfDestination > 0) //if its already 0, leave it. If its one or more, increment
+                            if (indexOfDestination > 0 || indexOfDragged == 0) //if it was first before the removal too, leave it. Else increment
                             {
                                 indexOfDestination++; //We want the drag source to go after the drag destination (so we add one to the index)
                             }

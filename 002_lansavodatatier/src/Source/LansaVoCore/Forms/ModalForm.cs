@@ -31,6 +31,7 @@ public abstract class ModalForm<TResult> : Form where TResult : ModalFormResult,
 
     protected void Done(TResult result)
     {
+        Preferences.Changed -= HandlePreferencesChanged;
         Utils.RunOnMainThread(() => _taskCompletionSource.SetResult(result));
     }
 

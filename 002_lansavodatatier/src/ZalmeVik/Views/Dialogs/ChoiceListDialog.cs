@@ -159,6 +159,7 @@ public class ChoiceListDialog : Dialog {
 		_filterEntry.IsVisible = options.ShowFilter;
 
 		foreach (var choice in choices) {
+			choice.PreviousSelected = null;
 			_choices.Add(choice);
 		}
 
@@ -203,7 +204,7 @@ public class ChoiceListDialog : Dialog {
 
 		var groups = new List<ChoiceListDialogChoiceGroup>();
 		foreach (var choice in filteredItems) {
-			choice.PreviousSelected = choice.Selected;
+			choice.PreviousSelected ??= choice.Selected;
 			var group = groups.Find(g => g.GroupName == choice.GroupName);
 			if (group == null) {
 				group = new ChoiceListDialogChoiceGroup(choice.GroupName);

@@ -232,15 +232,16 @@ namespace LansaVo
                 List<TType> val = (List<TType>)response.GetValue();
 
                 // 
-                //  Only records whose IDs are not in the cache yet are added to it.
+                //  Fetched records replace the cached ones with the same IDs.
                 // 
                 IEnumerable<string> ids = _cache.Select((item) => _getIDFunc(item));
                 foreach ( TType v in val )
                 {
-                    if ( !ids.Contains(_getIDFunc(v)) ) 
+                    if ( ids.Contains(_getIDFunc(v)) ) 
                     {
-                        _cache.Add(v);
+                        _cache.RemoveAll((item) => _getIDFunc(item) == _getIDFunc(v));
                     }
+                    _cache.Add(v);
                 }
 
                 foreach (string id in p.SiteIDs)
