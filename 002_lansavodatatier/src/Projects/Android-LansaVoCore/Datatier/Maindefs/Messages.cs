@@ -234,13 +234,9 @@ namespace LansaVo
                 // 
                 //  Fetched records replace the cached ones with the same IDs.
                 // 
-                IEnumerable<string> ids = _cache.Select((item) => _getIDFunc(item));
                 foreach ( TType v in val )
                 {
-                    if ( ids.Contains(_getIDFunc(v)) ) 
-                    {
-                        _cache.RemoveAll((item) => _getIDFunc(item) == _getIDFunc(v));
-                    }
+                    _cache.RemoveAll((item) => _getIDFunc(item) == _getIDFunc(v));
                     _cache.Add(v);
                 }
 
