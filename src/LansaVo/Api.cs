@@ -503,33 +503,33 @@ public static class Api
             });
     }
 
-    public static async Task<TResponse> GetXxxs<TRequest, TResponse>(List<string> siteIds)
-        where TRequest : GetXxxsRequest, new()
-        where TResponse : GetXxxsResponse, new()
+    public static async Task<TResponse> GetEntities<TRequest, TResponse>(List<string> siteIds)
+        where TRequest : GetEntitiesRequest, new()
+        where TResponse : GetEntitiesResponse, new()
     {
         var request = new TRequest();
         request.site_ids = siteIds;
         return (TResponse)await MakeJsonRequest(request);
     }
     
-    public static async Task<TResponse> GetReferencesXxx<TRequest, TResponse>(TRequest request)
+    public static async Task<TResponse> GetReferences<TRequest, TResponse>(TRequest request)
         where TRequest : Request, new()
         where TResponse : Response, new()
     {
         return (TResponse)await MakeJsonRequest(request);
     }
-    public static async Task<TResponse> GetXxx<TRequest, TResponse>(string id)
-        where TRequest : GetXxxRequest, new()
-        where TResponse : GetXxxResponse, new()
+    public static async Task<TResponse> GetEntity<TRequest, TResponse>(string id)
+        where TRequest : GetEntityRequest, new()
+        where TResponse : GetEntityResponse, new()
     {
         var request = new TRequest();
         request.SetID(id);
         return (TResponse)await MakeJsonRequest(request);
     }
     
-    public static async Task<TResponse> UpdateXxx<TRequest, TResponse>(string id, List<UpdateFieldData> fields)
-        where TRequest : UpdateXxxRequest, new()
-        where TResponse : UpdateXxxResponse, new()
+    public static async Task<TResponse> UpdateEntity<TRequest, TResponse>(string id, List<UpdateFieldData> fields)
+        where TRequest : UpdateEntityRequest, new()
+        where TResponse : UpdateEntityResponse, new()
     {
         var request = new TRequest();
         request.SetID(id);

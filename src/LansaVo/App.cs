@@ -180,7 +180,7 @@ public class App : Application
 
     RebuildRootGrid();
     InitForms();
-    InitXxx();
+    InitEntities();
     Styles.RefreshStyles();
     _contentGrid.FooterBar.SimulateScanIconButton.IsVisible = Preferences.IsDeveloperMode;
 
@@ -215,15 +215,15 @@ public class App : Application
     );
   }
 
-  static void InitXxx()
+  static void InitEntities()
   {
-    // register Xxx<T> handlers
-    Xxx.RegisterHandler(new Xxx.GetXxxHandler<GetQualityOrderRequest, GetQualityOrderResponse, QualityOrder>());
-    Xxx.RegisterHandler(new Xxx.GetXxxsHandler<GetQualityDropLocationsForMobileRequest, GetQualityDropLocationsForMobileResponse, QualityDropLocation>(item => item._id));
-    Xxx.RegisterHandler(new Xxx.GetXxxsHandler<GetQualityAlternatePartReasonsForMobileRequest, GetQualityAlternatePartReasonsForMobileResponse, QualityAlternatePartReason>(item => item._id));
-    Xxx.RegisterHandler(new Xxx.GetXxxsHandler<GetQualityPartStatusesForMobileRequest, GetQualityPartStatusesForMobileResponse, QualityPartStatus>(item => item._id));
-    Xxx.RegisterHandler(new Xxx.UpdateXxxHandler<UpdateQualityOrderRequest, UpdateQualityOrderResponse, QualityOrder>());
-    Xxx.RegisterHandler(new Xxx.UpdateXxxHandler<UpdateQualityOrderWorkflowJobRequest, UpdateQualityOrderWorkflowJobResponse, QualityOrderWorkflowJob>());
+    // register the entity handlers
+    Entities.RegisterHandler(new Entities.GetEntityHandler<GetQualityOrderRequest, GetQualityOrderResponse, QualityOrder>());
+    Entities.RegisterHandler(new Entities.GetEntitiesHandler<GetQualityDropLocationsForMobileRequest, GetQualityDropLocationsForMobileResponse, QualityDropLocation>(item => item._id));
+    Entities.RegisterHandler(new Entities.GetEntitiesHandler<GetQualityAlternatePartReasonsForMobileRequest, GetQualityAlternatePartReasonsForMobileResponse, QualityAlternatePartReason>(item => item._id));
+    Entities.RegisterHandler(new Entities.GetEntitiesHandler<GetQualityPartStatusesForMobileRequest, GetQualityPartStatusesForMobileResponse, QualityPartStatus>(item => item._id));
+    Entities.RegisterHandler(new Entities.UpdateEntityHandler<UpdateQualityOrderRequest, UpdateQualityOrderResponse, QualityOrder>());
+    Entities.RegisterHandler(new Entities.UpdateEntityHandler<UpdateQualityOrderWorkflowJobRequest, UpdateQualityOrderWorkflowJobResponse, QualityOrderWorkflowJob>());
   }
 
   void InitQualityOrderSelectionForm()
@@ -566,9 +566,9 @@ public class App : Application
 
       await InitReferences();
 
-      await Xxx.GetXxxs<QualityPartStatus                >(CurrentUserSiteIDs, false);
-      await Xxx.GetXxxs<QualityDropLocation              >(CurrentUserSiteIDs, false);
-      await Xxx.GetXxxs<QualityAlternatePartReason       >(CurrentUserSiteIDs, false);
+      await Entities.GetEntities<QualityPartStatus                >(CurrentUserSiteIDs, false);
+      await Entities.GetEntities<QualityDropLocation              >(CurrentUserSiteIDs, false);
+      await Entities.GetEntities<QualityAlternatePartReason       >(CurrentUserSiteIDs, false);
     }
     catch (Exception ex)
     {
@@ -816,7 +816,7 @@ public class App : Application
 
       LoadingOverlay.Show( "Clearing Barcode" );
 
-      var updatedQualityOrder = await Xxx.UpdateXxx<QualityOrder>( qualityOrder._id, new UpdateFieldData( nameof( QualityOrder.barcode ), qualityOrder.barcode, "" ) );
+      var updatedQualityOrder = await Entities.UpdateEntity<QualityOrder>( qualityOrder._id, new UpdateFieldData( nameof( QualityOrder.barcode ), qualityOrder.barcode, "" ) );
 
       _qualityOrderWorkflowForm.QualityOrder = updatedQualityOrder;
       _qualityOrderWorkflowForm.DrawHeader();
@@ -1482,7 +1482,7 @@ public class App : Application
 
     try
     {
-      var serverQualityOrder = await Xxx.GetXxx<QualityOrder>( qualityOrder._id, false );
+      var serverQualityOrder = await Entities.GetEntity<QualityOrder>( qualityOrder._id, false );
       const string pendingApprovalStatusID               = "e5a7e5b9-0932-482b-8f7b-70732ecc3305";
       const string outstandingFeeApprovalPendingStatusID = "4cf74759-46d1-49d6-a91e-0248d6e00a89";
 
@@ -1563,7 +1563,7 @@ public class App : Application
     {
       LoadingOverlay.Show("Loading drop locations...");
 
-      var qualityDropLocations = Xxx.GetXxxsSync<QualityDropLocation>();
+      var qualityDropLocations = Entities.GetEntitiesSync<QualityDropLocation>();
 
       LoadingOverlay.Hide();
 
@@ -1594,7 +1594,7 @@ public class App : Application
 
       LoadingOverlay.Show( "Updating drop location..." );
 
-      await Xxx.UpdateXxx<QualityOrder>( qualityOrder._id, new UpdateFieldData( nameof( QualityOrder.qualityDropLocation_id ), oldValue, newValue ) );
+      await Entities.UpdateEntity<QualityOrder>( qualityOrder._id, new UpdateFieldData( nameof( QualityOrder.qualityDropLocation_id ), oldValue, newValue ) );
 
       LoadingOverlay.Hide();
 
@@ -1615,7 +1615,7 @@ public class App : Application
     {
       LoadingOverlay.Show("Loading Alternate Part Reasons...");
 
-      var references = Xxx.GetXxxsSync<QualityAlternatePartReason>();
+      var references = Entities.GetEntitiesSync<QualityAlternatePartReason>();
 
       LoadingOverlay.Hide();
 

@@ -7,138 +7,138 @@ using LansaVo.Datatier.Messages;
 
 namespace LansaVo
 {
-    public class Xxx
+    public class Entities
     {
-        static Dictionary<Type, Handler> GetXxxHandlers = new Dictionary<Type, Handler>();
-        static Dictionary<Type, Handler> GetXxxsHandlers = new Dictionary<Type, Handler>();
-        static Dictionary<Type, Handler> UpdateXxxHandlers = new Dictionary<Type, Handler>();
+        static Dictionary<Type, Handler> GetEntityHandlers = new Dictionary<Type, Handler>();
+        static Dictionary<Type, Handler> GetEntitiesHandlers = new Dictionary<Type, Handler>();
+        static Dictionary<Type, Handler> UpdateEntityHandlers = new Dictionary<Type, Handler>();
 
         public static void RegisterHandler(Handler handler)
         {
             string name = handler.GetType().Name;
 
 
-            if (name.Contains("GetXxxHandler"))
+            if (name.Contains("GetEntityHandler"))
             {
-                GetXxxHandlers[handler.Type] = handler;
+                GetEntityHandlers[handler.Type] = handler;
                 return;
             }
 
-            if (name.Contains("GetXxxsHandler"))
+            if (name.Contains("GetEntitiesHandler"))
             {
-                GetXxxsHandlers[handler.Type] = handler;
+                GetEntitiesHandlers[handler.Type] = handler;
                 return;
             }
 
-            if (name.Contains("UpdateXxxHandler"))
+            if (name.Contains("UpdateEntityHandler"))
             {
-                UpdateXxxHandlers[handler.Type] = handler;
+                UpdateEntityHandlers[handler.Type] = handler;
                 return;
             }
         }
 
-        public static async Task<TType> GetXxx<TType>(string id, bool useCache = false) where TType : class, new()
+        public static async Task<TType> GetEntity<TType>(string id, bool useCache = false) where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!GetXxxHandlers.ContainsKey(type))
+            if (!GetEntityHandlers.ContainsKey(type))
             {
                 return new TType();
             }
 
-            GetXxxParams par = new GetXxxParams()
+            GetEntityParams par = new GetEntityParams()
             {
                 Id = id,
                 UseCache = useCache
             };
 
-            object val = await GetXxxHandlers[type].Async(par);
+            object val = await GetEntityHandlers[type].Async(par);
             return (TType)val;
         }
 
-        public static TType GetXxxSync<TType>(string id) where TType : class, new()
+        public static TType GetEntitySync<TType>(string id) where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!GetXxxHandlers.ContainsKey(type))
+            if (!GetEntityHandlers.ContainsKey(type))
             {
                 return null;
             }
 
-            GetXxxParams par = new GetXxxParams()
+            GetEntityParams par = new GetEntityParams()
             {
                 Id = id
             };
 
-            object val = GetXxxHandlers[type].Sync(par);
+            object val = GetEntityHandlers[type].Sync(par);
             return (TType)val;
         }
 
-        public static async Task<List<TType>> GetXxxs<TType>(List<string> siteIDs, bool useCache = true) where TType : class, new()
+        public static async Task<List<TType>> GetEntities<TType>(List<string> siteIDs, bool useCache = true) where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!GetXxxsHandlers.ContainsKey(type))
+            if (!GetEntitiesHandlers.ContainsKey(type))
             {
                 return new List<TType>();
             }
 
-            GetXxxsParams par = new GetXxxsParams()
+            GetEntitiesParams par = new GetEntitiesParams()
             {
                 SiteIDs = siteIDs,
                 UseCache = useCache
             };
 
-            object val = await GetXxxsHandlers[type].Async(par);
+            object val = await GetEntitiesHandlers[type].Async(par);
             return (List<TType>)val;
         }
 
 
 
-        public static List<TType> GetXxxsSync<TType>() where TType : class, new()
+        public static List<TType> GetEntitiesSync<TType>() where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!GetXxxsHandlers.ContainsKey(type))
+            if (!GetEntitiesHandlers.ContainsKey(type))
             {
                 return new List<TType>();
             }
 
-            GetXxxsParams par = new GetXxxsParams();
+            GetEntitiesParams par = new GetEntitiesParams();
 
-            return (List<TType>)GetXxxsHandlers[type].Sync(par);
+            return (List<TType>)GetEntitiesHandlers[type].Sync(par);
         }
 
 
-        public static async Task<TType> UpdateXxx<TType>(string id, List<UpdateFieldData> fields) where TType : class, new()
+        public static async Task<TType> UpdateEntity<TType>(string id, List<UpdateFieldData> fields) where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!UpdateXxxHandlers.ContainsKey(type))
+            if (!UpdateEntityHandlers.ContainsKey(type))
             {
                 return new TType();
             }
 
-            UpdateXxxParams par = new UpdateXxxParams()
+            UpdateEntityParams par = new UpdateEntityParams()
             {
                 Id = id,
                 Fields = fields
             };
 
-            object val = await UpdateXxxHandlers[type].Async(par);
+            object val = await UpdateEntityHandlers[type].Async(par);
             return (TType)val;
         }
 
-        public static async Task<TType> UpdateXxx<TType>(string id, params UpdateFieldData[] fields) where TType : class, new()
+        public static async Task<TType> UpdateEntity<TType>(string id, params UpdateFieldData[] fields) where TType : class, new()
         {
             Type type = typeof(TType);
-            if (!UpdateXxxHandlers.ContainsKey(type))
+            if (!UpdateEntityHandlers.ContainsKey(type))
             {
                 return new TType();
             }
 
-            UpdateXxxParams par = new UpdateXxxParams()
+            UpdateEntityParams par = new UpdateEntityParams()
             {
                 Id = id,
                 Fields = new List<UpdateFieldData>(fields)
             };
 
-            object val = await UpdateXxxHandlers[type].Async(par);
+            object val = await UpdateEntityHandlers[type].Async(par);
             return (TType)val;
         }
 
@@ -150,40 +150,40 @@ namespace LansaVo
             public abstract object Sync(object value);
         }
 
-        class GetXxxParams
+        class GetEntityParams
         {
             public string Id;
             public bool UseCache;
         }
 
-        class GetXxxsParams
+        class GetEntitiesParams
         {
             public List<string> SiteIDs = new List<string>();
             public bool UseCache;
         }
 
-        public class GetXxxHandler<TRequest, TResponse, TType>
+        public class GetEntityHandler<TRequest, TResponse, TType>
             : Handler
-            where TRequest : GetXxxRequest, new()
-            where TResponse : GetXxxResponse, new()
+            where TRequest : GetEntityRequest, new()
+            where TResponse : GetEntityResponse, new()
             where TType : class, new()
         {
             Dictionary<string, TType> _cache = new Dictionary<string, TType>();
 
-            public GetXxxHandler()
+            public GetEntityHandler()
             {
                 Type = typeof(TType);
             }
 
             public override async Task<object> Async(object value)
             {
-                GetXxxParams p = (GetXxxParams)value;
+                GetEntityParams p = (GetEntityParams)value;
                 if (p.UseCache && _cache.ContainsKey(p.Id))
                 {
                     return _cache[p.Id];
                 }
 
-                TResponse resp = await Api.GetXxx<TRequest, TResponse>(p.Id);
+                TResponse resp = await Api.GetEntity<TRequest, TResponse>(p.Id);
                 if (!resp.ok) throw new Exception(resp.message);
 
                 TType val = (TType)resp.GetValue();
@@ -193,15 +193,15 @@ namespace LansaVo
 
             public override object Sync(object value)
             {
-                GetXxxParams p = (GetXxxParams)value;
+                GetEntityParams p = (GetEntityParams)value;
                 return _cache.ContainsKey(p.Id) ? (TType)_cache[p.Id] : null;
             }
         }
 
-        public class GetXxxsHandler<TRequest, TResponse, TType>
+        public class GetEntitiesHandler<TRequest, TResponse, TType>
             : Handler
-            where TRequest : GetXxxsRequest, new()
-            where TResponse : GetXxxsResponse, new()
+            where TRequest : GetEntitiesRequest, new()
+            where TResponse : GetEntitiesResponse, new()
             where TType : class, new()
         {
             List<TType> _cache = new List<TType>();
@@ -209,7 +209,7 @@ namespace LansaVo
 
             Func<TType, string> _getIDFunc;
 
-            public GetXxxsHandler(Func<TType, string> getIDFunc)
+            public GetEntitiesHandler(Func<TType, string> getIDFunc)
             {
                 Type = typeof(TType);
 
@@ -218,7 +218,7 @@ namespace LansaVo
 
             public override async Task<object> Async(object value)
             {
-                GetXxxsParams p = (GetXxxsParams)value;
+                GetEntitiesParams p = (GetEntitiesParams)value;
                 if (p.UseCache && HasAllSiteIDs(p.SiteIDs))
                 {
                     //
@@ -226,7 +226,7 @@ namespace LansaVo
                     return _cache;
                 }
 
-                TResponse response = await Api.GetXxxs<TRequest, TResponse>(p.SiteIDs);
+                TResponse response = await Api.GetEntities<TRequest, TResponse>(p.SiteIDs);
                 if (!response.ok) throw new Exception(response.message);
 
                 List<TType> val = (List<TType>)response.GetValue();
@@ -262,34 +262,34 @@ namespace LansaVo
         }
 
 
-        class UpdateXxxParams
+        class UpdateEntityParams
         {
             public string Id;
             public List<UpdateFieldData> Fields;
         }
 
-        public class UpdateXxxHandler<TRequest, TResponse, TType>
+        public class UpdateEntityHandler<TRequest, TResponse, TType>
             : Handler
-            where TRequest : UpdateXxxRequest, new()
-            where TResponse : UpdateXxxResponse, new()
+            where TRequest : UpdateEntityRequest, new()
+            where TResponse : UpdateEntityResponse, new()
             where TType : class, new()
         {
-            public UpdateXxxHandler()
+            public UpdateEntityHandler()
             {
                 Type = typeof(TType);
             }
 
             public override async Task<object> Async(object value)
             {
-                UpdateXxxParams p = (UpdateXxxParams)value;
-                TResponse response = await Api.UpdateXxx<TRequest, TResponse>(p.Id, p.Fields);
+                UpdateEntityParams p = (UpdateEntityParams)value;
+                TResponse response = await Api.UpdateEntity<TRequest, TResponse>(p.Id, p.Fields);
                 if (!response.ok) throw new Exception(response.message);
                 return (TType)response.GetValue();
             }
 
             public override object Sync(object value)
             {
-                throw new Exception("No Sync method for UpdateXxx");
+                throw new Exception("No Sync method for UpdateEntity");
             }
         }
     }

@@ -25,7 +25,7 @@ namespace LansaVo
             TReq req = new();
             requestConfigurer?.Invoke(req);
 
-            TRes response = await Api.GetReferencesXxx<TReq, TRes>(req);
+            TRes response = await Api.GetReferences<TReq, TRes>(req);
 
             if (!response.ok)
                 throw new Exception("Failed to load " + typeof(TType).Name + "s: " + response.message);

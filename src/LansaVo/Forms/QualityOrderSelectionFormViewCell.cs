@@ -548,10 +548,10 @@ namespace LansaVo.Forms
                 {
                     case "order":
                     case "partCheck":
-                        var status = Xxx.GetXxxsSync<QualityPartStatus>()
+                        var status = Entities.GetEntitiesSync<QualityPartStatus>()
                             .Find(i => i._id == qualityOrder.qualityPartStatus_id);
                         var product = References.GetItem<RunnerProductReference>(i => i._id == qualityOrder.product_id);
-                        var dropLocation = Xxx.GetXxxsSync<QualityDropLocation>()
+                        var dropLocation = Entities.GetEntitiesSync<QualityDropLocation>()
                             .Find(i => i._id == qualityOrder.qualityDropLocation_id);
                         IsBarcodeVisible = !string.IsNullOrEmpty(qualityOrder.barcode);
                         var isOrder = qualityOrder.kind == "order";
@@ -585,7 +585,7 @@ namespace LansaVo.Forms
             }
             else if (this.BindingContext is AlternatePartWrapper wrapper)
             {
-                var status = Xxx.GetXxxsSync<QualityPartStatus>()
+                var status = Entities.GetEntitiesSync<QualityPartStatus>()
                     .Find(i => i._id == wrapper.alternatePart.qualityPartStatus_id);
 
                 UpdateForAlternatePart();

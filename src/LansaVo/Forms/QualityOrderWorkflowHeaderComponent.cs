@@ -30,12 +30,12 @@ public class QualityOrderWorkflowHeaderComponent : ContentView, IStyleable
 
                 // Detail Sheet
                 // populate data
-                QualityPartStatus? qualityPartStatus = Xxx.GetXxxsSync<QualityPartStatus>()
+                QualityPartStatus? qualityPartStatus = Entities.GetEntitiesSync<QualityPartStatus>()
                     .Find((i) => i._id == qualityOrder.qualityPartStatus_id);
                 RunnerProductReference? productReference =
                     References.GetItem<RunnerProductReference>((i) => i._id == qualityOrder.product_id);
                 QualityDropLocation? qualityDropLocation =
-                    Xxx.GetXxxsSync<QualityDropLocation>().Find((i) => i._id == qualityOrder.qualityDropLocation_id);
+                    Entities.GetEntitiesSync<QualityDropLocation>().Find((i) => i._id == qualityOrder.qualityDropLocation_id);
 
                 formViewCell.BarcodeValueLabel.Text = qualityOrder.barcode;
                 formViewCell.DropLocationValueLabel.Text = Utils.FirstValidString(qualityDropLocation?.name, "N/A");

@@ -348,7 +348,7 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
     private async void HandleUpdateCommission(List<UpdateFieldData> fields) {
         try {
             App.LoadingOverlay.Show("Updating Commission");
-            var updatedQualityOrderWorkflowJob = await Xxx.UpdateXxx<QualityOrderWorkflowJob>(_qualityOrderWorkflowJob._id, fields);
+            var updatedQualityOrderWorkflowJob = await Entities.UpdateEntity<QualityOrderWorkflowJob>(_qualityOrderWorkflowJob._id, fields);
             _qualityOrderWorkflowJobPenaltyComponent.UpdateJob(updatedQualityOrderWorkflowJob);
             _qualityOrderWorkflowJob.finalCommissionApproved  = updatedQualityOrderWorkflowJob.finalCommissionApproved;
             _qualityOrderWorkflowJob.finalCommissionPenalty   = updatedQualityOrderWorkflowJob.finalCommissionPenalty;

@@ -1,6 +1,6 @@
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityAlternatePartReasonsForMobileRequest : GetXxxsRequest {
+    public class GetQualityAlternatePartReasonsForMobileRequest : GetEntitiesRequest {
 
         public GetQualityAlternatePartReasonsForMobileRequest() {
 

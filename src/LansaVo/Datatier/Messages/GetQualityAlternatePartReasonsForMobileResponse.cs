@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityAlternatePartReasonsForMobileResponse : GetXxxsResponse {
+    public class GetQualityAlternatePartReasonsForMobileResponse : GetEntitiesResponse {
 
         public List<QualityAlternatePartReason> qualityAlternatePartReasons = new();
 

@@ -1,6 +1,6 @@
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityDropLocationsForMobileRequest : GetXxxsRequest {
+    public class GetQualityDropLocationsForMobileRequest : GetEntitiesRequest {
 
         public GetQualityDropLocationsForMobileRequest() {
 

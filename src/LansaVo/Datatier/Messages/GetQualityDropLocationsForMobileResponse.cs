@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityDropLocationsForMobileResponse : GetXxxsResponse {
+    public class GetQualityDropLocationsForMobileResponse : GetEntitiesResponse {
 
         public List<QualityDropLocation> qualityDropLocations = new();
 

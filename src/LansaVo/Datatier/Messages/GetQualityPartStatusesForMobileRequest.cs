@@ -1,6 +1,6 @@
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityPartStatusesForMobileRequest : GetXxxsRequest {
+    public class GetQualityPartStatusesForMobileRequest : GetEntitiesRequest {
 
         public GetQualityPartStatusesForMobileRequest() {
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace LansaVo.Datatier.Messages
 {
-    public class GetQualityPartStatusesForMobileResponse : GetXxxsResponse {
+    public class GetQualityPartStatusesForMobileResponse : GetEntitiesResponse {
 
         public List<QualityPartStatus> qualityPartStatuses = new();
 

@@ -1,5 +1,5 @@
 namespace LansaVo.Datatier.Messages {
-    public class GetQualityOrderRequest : GetXxxRequest {
+    public class GetQualityOrderRequest : GetEntityRequest {
 
         public string qualityOrder_id;
 

@@ -2,7 +2,7 @@ using LansaVo.Datatier.Maindefs;
 
 namespace LansaVo.Datatier.Messages {
 
-    public class GetQualityOrderResponse : GetXxxResponse {
+    public class GetQualityOrderResponse : GetEntityResponse {
 
         public QualityOrder qualityOrder;
 

@@ -1,5 +1,5 @@
 namespace LansaVo.Datatier.Messages {
-    public class UpdateQualityOrderRequest : UpdateXxxRequest {
+    public class UpdateQualityOrderRequest : UpdateEntityRequest {
 
         public string qualityOrder_id;
 

@@ -2,7 +2,7 @@ using LansaVo.Datatier.Maindefs;
 
 namespace LansaVo.Datatier.Messages {
 
-    public class UpdateQualityOrderResponse : UpdateXxxResponse {
+    public class UpdateQualityOrderResponse : UpdateEntityResponse {
 
         public QualityOrder qualityOrder;
 

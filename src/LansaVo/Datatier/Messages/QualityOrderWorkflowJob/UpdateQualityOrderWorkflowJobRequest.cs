@@ -1,6 +1,6 @@
 namespace LansaVo.Datatier.Messages
 {
-    public class UpdateQualityOrderWorkflowJobRequest : UpdateXxxRequest
+    public class UpdateQualityOrderWorkflowJobRequest : UpdateEntityRequest
     {
         public string qualityOrderWorkflowJob_id;
 

@@ -2,7 +2,7 @@ using LansaVo.Datatier.Maindefs;
 
 namespace LansaVo.Datatier.Messages
 {
-    public class UpdateQualityOrderWorkflowJobResponse : UpdateXxxResponse
+    public class UpdateQualityOrderWorkflowJobResponse : UpdateEntityResponse
     {
         public QualityOrderWorkflowJob qualityOrderWorkflowJob;
 

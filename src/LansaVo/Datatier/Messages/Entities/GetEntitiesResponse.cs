@@ -1,8 +1,8 @@
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class GetXxxsResponse : Response {
+    public abstract class GetEntitiesResponse : Response {
 
-        protected GetXxxsResponse() {
+        protected GetEntitiesResponse() {
         }
 
         public abstract object GetValue();

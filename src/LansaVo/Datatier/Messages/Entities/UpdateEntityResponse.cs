@@ -1,8 +1,8 @@
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class UpdateXxxResponse : Response {
+    public abstract class UpdateEntityResponse : Response {
 
-        protected UpdateXxxResponse() {
+        protected UpdateEntityResponse() {
 
         }
 

@@ -1,8 +1,8 @@
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class GetXxxResponse : Response {
+    public abstract class GetEntityResponse : Response {
 
-        protected GetXxxResponse() {
+        protected GetEntityResponse() {
         }
 
         public abstract object GetValue();

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class GetXxxsRequest : Request {
+    public abstract class GetEntitiesRequest : Request {
 
-        protected GetXxxsRequest() {
+        protected GetEntitiesRequest() {
         }
 
         public List<string> site_ids = new();

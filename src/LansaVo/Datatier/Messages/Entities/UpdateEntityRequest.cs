@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class UpdateXxxRequest : Request {
+    public abstract class UpdateEntityRequest : Request {
 
         public List<UpdateFieldData> fields = new();
 
-        protected UpdateXxxRequest() {
+        protected UpdateEntityRequest() {
         }
 
         public abstract void SetID(string id);

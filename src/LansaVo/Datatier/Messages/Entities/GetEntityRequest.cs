@@ -1,8 +1,8 @@
 namespace LansaVo.Datatier.Messages {
 
-    public abstract class GetXxxRequest : Request {
+    public abstract class GetEntityRequest : Request {
 
-        protected GetXxxRequest() {
+        protected GetEntityRequest() {
         }
 
         public abstract void SetID(string id);
