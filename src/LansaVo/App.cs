@@ -99,8 +99,8 @@ public class App : Application
     _rootGrid = new Grid
     {
       ColumnSpacing=0, RowSpacing=0,
-      ColumnDefinitions = Vtils.ColumnDefinitions( new GridLength(1, GridUnitType.Star) ),
-      RowDefinitions    = Vtils.RowDefinitions( GridLength.Star, GridLength.Auto ),
+      ColumnDefinitions = ViewUtils.ColumnDefinitions( new GridLength(1, GridUnitType.Star) ),
+      RowDefinitions    = ViewUtils.RowDefinitions( GridLength.Star, GridLength.Auto ),
       IsClippedToBounds = true,
       SafeAreaEdges = SafeAreaEdges.All
     };
@@ -196,7 +196,7 @@ public class App : Application
     InitLoginForm();
     InitQualityOrderSelectionForm();
     InitQualityOrderWorkflowForm();
-    InitSiteSelectionFormForm();
+    InitSiteSelectionForm();
   }
 
   static void InitLoginForm()
@@ -244,7 +244,7 @@ public class App : Application
     _qualityOrderWorkflowForm.UseAlternatePart = HandleQualityOrderWorkflowFormUseAlternatePart;
   }
 
-  void InitSiteSelectionFormForm()
+  void InitSiteSelectionForm()
   {
     _forms.Add( _siteSelectionForm = new SiteSelectionForm() );
 
@@ -462,7 +462,7 @@ public class App : Application
     }
     else if ( menuChoice == clearBarcode )
     {
-      await ClearCurrentQualityOrdersBarcode();
+      await ClearCurrentQualityOrderBarcode();
     }
     else if ( menuChoice == preferences )
     {
@@ -805,7 +805,7 @@ public class App : Application
     _loginForm.UpdateVersionUI( LoginForm.VersionCheckState.UpdateToDate, "" );
   }
 
-  public static async Task ClearCurrentQualityOrdersBarcode()
+  public static async Task ClearCurrentQualityOrderBarcode()
   {
     if ( !( await DisplayAlert( "Clear Barcode", "Are you sure you'd like to clear the current barcode?", "YES", "NO" ) ) )
       return;
@@ -834,7 +834,7 @@ public class App : Application
 
   public static void ClearDebugPaintUi()
   {
-    Vtils.EachView(_contentPage, element => element.BackgroundColor = Colors.Transparent );
+    ViewUtils.EachView(_contentPage, element => element.BackgroundColor = Colors.Transparent );
     Styles.RefreshStyles();
   }
 
@@ -917,13 +917,13 @@ public class App : Application
         }
       }
 
-      catch (CrossBarcode.BluetoothAdapaterNotEnabled e)
+      catch (CrossBarcode.BluetoothAdapterNotEnabled e)
       {
         await DisplayAlert("Scanner Connection Failed", $"{e.Message}\n\nPlease enable bluetooth to make use of a scanner.", "OK");
         await CrossStorage.Secure.InvalidateObject<string>( "App.ScannerDeviceName" );
       }
 
-      catch (CrossBarcode.BluetoothAdapaterNotFound e)
+      catch (CrossBarcode.BluetoothAdapterNotFound e)
       {
         await DisplayAlert("Scanner Connection Failed", $"{e.Message}\n\nA device with bluetooth is required to connect to a scanner.", "OK");
         await CrossStorage.Secure.InvalidateObject<string>( "App.ScannerDeviceName" );
@@ -944,7 +944,7 @@ public class App : Application
 
   public static void DebugPaintUi()
   {
-    Vtils.EachView(_contentPage, element => element.BackgroundColor = Utils.RandomColor());
+    ViewUtils.EachView(_contentPage, element => element.BackgroundColor = Utils.RandomColor());
   }
 
   public static List<SiteUser> GetSiteUsersWithJobKinds()
@@ -1057,15 +1057,15 @@ public class App : Application
   {
     _rootGrid.Children.Clear();
 
-    Vtils.GridAddRow( _rootGrid, 0, _contentGrid                );
-    Vtils.GridAddRow( _rootGrid, 0, ImageViewerOverlay          );
-    Vtils.GridAddRow( _rootGrid, 0, LoadingOverlay              );
-    Vtils.GridAddRow( _rootGrid, 0, _choiceListDialog           );
-    Vtils.GridAddRow( _rootGrid, 0, _entryDialog                );
-    Vtils.GridAddRow( _rootGrid, 0, PaidPerformanceAmountDialog);
-    Vtils.GridAddRow( _rootGrid, 0, _alertDialog                );
-    Vtils.GridAddRow( _rootGrid, 0, _cancelableLoadingDialog    );
-    Vtils.GridAddRow( _rootGrid, 0, _coloredAlertDialog );
+    ViewUtils.GridAddRow( _rootGrid, 0, _contentGrid                );
+    ViewUtils.GridAddRow( _rootGrid, 0, ImageViewerOverlay          );
+    ViewUtils.GridAddRow( _rootGrid, 0, LoadingOverlay              );
+    ViewUtils.GridAddRow( _rootGrid, 0, _choiceListDialog           );
+    ViewUtils.GridAddRow( _rootGrid, 0, _entryDialog                );
+    ViewUtils.GridAddRow( _rootGrid, 0, PaidPerformanceAmountDialog);
+    ViewUtils.GridAddRow( _rootGrid, 0, _alertDialog                );
+    ViewUtils.GridAddRow( _rootGrid, 0, _cancelableLoadingDialog    );
+    ViewUtils.GridAddRow( _rootGrid, 0, _coloredAlertDialog );
 
   }
 
@@ -1431,9 +1431,9 @@ public class App : Application
       return false;
     }
 
-    var currentQualityOrderWorkflowJob = persistedQualityOrderWorkflow.qualityOrderWorkflowJobs.Any( i => i._id == qualityOrder.currentQualityOrderWorkflowJob_id );
+    var hasCurrentJob = persistedQualityOrderWorkflow.qualityOrderWorkflowJobs.Any( i => i._id == qualityOrder.currentQualityOrderWorkflowJob_id );
 
-    if ( !currentQualityOrderWorkflowJob )
+    if ( !hasCurrentJob )
     {
       return false;
     }
@@ -1609,18 +1609,18 @@ public class App : Application
     }
   }
 
-  public static async Task<QualityAlternatePartReason> UpdateAlternatePartReason()
+  public static async Task<QualityAlternatePartReason> SelectAlternatePartReason()
   {
     try
     {
       LoadingOverlay.Show("Loading Alternate Part Reasons...");
 
-      var references = Entities.GetEntitiesSync<QualityAlternatePartReason>();
+      var alternatePartReasons = Entities.GetEntitiesSync<QualityAlternatePartReason>();
 
       LoadingOverlay.Hide();
 
-      references.Sort((a, b) => a.name.CompareTo(b.name));
-      var choices = references.Select(i => new ChoiceListDialogChoice { Data = i, Text = i.name }).ToList();
+      alternatePartReasons.Sort((a, b) => a.name.CompareTo(b.name));
+      var choices = alternatePartReasons.Select(i => new ChoiceListDialogChoice { Data = i, Text = i.name }).ToList();
       var result = await DisplayChoiceListDialog( choices,
                                                   new()
                                                   {
@@ -1702,7 +1702,7 @@ public class App : Application
 
     public ContentGrid()
     {
-      Vtils.AbsoluteFill( this );
+      ViewUtils.AbsoluteFill( this );
       BackgroundColor = Colors.Transparent;
 
       HeaderBar             = new HeaderBar { HeightRequest = 55 };
@@ -1716,8 +1716,8 @@ public class App : Application
         IsClippedToBounds = true,
         BackgroundColor   = Colors.Transparent,
         RowSpacing=0, ColumnSpacing=0,
-        ColumnDefinitions = Vtils.ColumnDefinitions( GridLength.Star ),
-        RowDefinitions    = Vtils.RowDefinitions( GridLength.Star )
+        ColumnDefinitions = ViewUtils.ColumnDefinitions( GridLength.Star ),
+        RowDefinitions    = ViewUtils.RowDefinitions( GridLength.Star )
       };
 
       Children.Add( HeaderBar );

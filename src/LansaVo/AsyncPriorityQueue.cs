@@ -74,10 +74,10 @@ namespace LansaVo
 
 				if (_linkedList.Count > 0)
 				{
-					var lastItem = _linkedList.First.Value;
+					var firstItem = _linkedList.First.Value;
 					_linkedList.RemoveFirst();
-					_priorityDictionary.Remove(lastItem);
-					tsc.SetResult(lastItem);
+					_priorityDictionary.Remove(firstItem);
+					tsc.SetResult(firstItem);
 				}
 				else
 				{
@@ -109,15 +109,15 @@ namespace LansaVo
 
 				while (linkedListNode != null)
 				{
-					var lowerPriority = _priorityDictionary[linkedListNode.Value];
+					var nodePriority = _priorityDictionary[linkedListNode.Value];
 
-					if (!_lowerIsHigherPriority && lowerPriority >= priority)
+					if (!_lowerIsHigherPriority && nodePriority >= priority)
 					{
 						_linkedList.AddAfter(linkedListNode, item);
 						return;
 					}
 
-					if (_lowerIsHigherPriority && lowerPriority <= priority)
+					if (_lowerIsHigherPriority && nodePriority <= priority)
 					{
 						_linkedList.AddAfter(linkedListNode, item);
 						return;
@@ -300,10 +300,10 @@ namespace LansaVo
 			lock (_lock)
 			{
 				JObject jObject = new JObject();
-				JObject jixManJObject = JObject.FromObject(item);
-				jixManJObject.AddFirst(new JProperty("__type", item.GetType().AssemblyQualifiedName));
+				JObject itemJObject = JObject.FromObject(item);
+				itemJObject.AddFirst(new JProperty("__type", item.GetType().AssemblyQualifiedName));
 
-				jObject["1"] = jixManJObject;
+				jObject["1"] = itemJObject;
 
 				return jObject.ToString(Formatting.None);
 			}

@@ -63,9 +63,9 @@ namespace LansaVo
 			{
 				if (_linkedList.Count > 0)
 				{
-					var lastItem = _linkedList.First.Value;
+					var firstItem = _linkedList.First.Value;
 					_linkedList.RemoveFirst();
-					tsc.SetResult(lastItem);
+					tsc.SetResult(firstItem);
 				}
 				else
 				{

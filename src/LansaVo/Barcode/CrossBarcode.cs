@@ -7,14 +7,14 @@ namespace LansaVo
 {
 	public abstract class CrossBarcode
 	{
-		public class BluetoothAdapaterNotEnabled : Exception
+		public class BluetoothAdapterNotEnabled : Exception
 		{
-			public BluetoothAdapaterNotEnabled() : base("Bluetooth adapater not enabled.") { }
+			public BluetoothAdapterNotEnabled() : base("Bluetooth adapater not enabled.") { }
 		}
 
-		public class BluetoothAdapaterNotFound : Exception
+		public class BluetoothAdapterNotFound : Exception
 		{
-			public BluetoothAdapaterNotFound() : base("Bluetooth adapater not found.") { }
+			public BluetoothAdapterNotFound() : base("Bluetooth adapater not found.") { }
 		}
 
 		public class BluetoothDeviceConnectionFailed : Exception

@@ -33,7 +33,7 @@ namespace LansaVo.Components
             {
                 ColumnSpacing = 0,
                 RowSpacing = 0,
-                RowDefinitions = Vtils.RowDefinitions(GridLength.Auto)
+                RowDefinitions = ViewUtils.RowDefinitions(GridLength.Auto)
             };
 
             var columnDefinitions = new ColumnDefinitionCollection();

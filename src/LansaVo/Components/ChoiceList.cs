@@ -53,7 +53,7 @@ namespace LansaVo.Components
 
             var stackLayout = new StackLayout();
 
-            stackLayout.GestureRecognizers.OnTap(HandleSelectedItemsEntryFocused);
+            stackLayout.GestureRecognizers.OnTap(HandleSelectedItemsEntryTapped);
 
             grid.Children.Add(stackLayout);
 
@@ -164,7 +164,7 @@ namespace LansaVo.Components
             ChoiceSelected?.Invoke(this, new ChoiceSelectedEventArgs { Choice = item });
         }
 
-        void HandleSelectedItemsEntryFocused()
+        void HandleSelectedItemsEntryTapped()
         {
             Device.BeginInvokeOnMainThread(async () =>
             {

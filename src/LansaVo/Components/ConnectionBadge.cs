@@ -62,9 +62,9 @@ namespace LansaVo.Components
             };
             _connectedLabel.FontFamily = FontAwesome.FontFamily;
 
-            RowDefinitions = Vtils.RowDefinitions(GridLength.Auto);
+            RowDefinitions = ViewUtils.RowDefinitions(GridLength.Auto);
 
-            ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Auto);
+            ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Auto);
 
             Children.Add(_connectedLabel);
 

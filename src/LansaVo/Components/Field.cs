@@ -18,7 +18,7 @@ namespace LansaVo.Components
 
         public Field(string labelText, string viewablePlaceholderText, T editableComponent = null)
         {
-            Init(null, null, Vtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
+            Init(null, null, ViewUtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
         }
 
         public Field(Grid parent, Point headerPoint, Point viewableEditablePoint, View headerComponent, string viewablePlaceholderText, T editableComponent = null)
@@ -28,12 +28,12 @@ namespace LansaVo.Components
 
         public Field(Grid parent, Point headerPoint, Point viewableEditablePoint, string labelText, string viewablePlaceholderText, T editableComponent = null)
         {
-            Init(parent, headerPoint, viewableEditablePoint, Vtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
+            Init(parent, headerPoint, viewableEditablePoint, ViewUtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
         }
 
         public Field(IList<IView> parent, string labelText, string viewablePlaceholderText, T editableComponent = null)
         {
-            Init(parent, parent, Vtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
+            Init(parent, parent, ViewUtils.LeftLabel(labelText), viewablePlaceholderText, editableComponent);
         }
 
         public Field(Grid parent, string labelText, T editableComponent)
@@ -41,15 +41,15 @@ namespace LansaVo.Components
             var last = parent.Children.LastOrDefault() as BindableObject;
             var column = last == null ? 0 : Grid.GetColumn(last) + 1;
             var row = last == null ? 0 : Math.Max(0, Grid.GetRow(last) - 1);
-            Init(parent, new Point(column, row), new Point(column, row + 1), Vtils.LeftLabel(labelText), null, editableComponent);
+            Init(parent, new Point(column, row), new Point(column, row + 1), ViewUtils.LeftLabel(labelText), null, editableComponent);
         }
 
         private void Init(Grid parent, Point labelPoint, Point viewableEditablePoint, View headerComponent, string viewablePlaceholderText, T editableComponent)
         {
-            var standardLabelFontSize = Vtils.StandardLabelFontSize();
+            var standardLabelFontSize = ViewUtils.StandardLabelFontSize();
 
             HeaderComponent = headerComponent;
-            ViewableComponent = viewablePlaceholderText == null ? null : Vtils.RightLabel(viewablePlaceholderText);
+            ViewableComponent = viewablePlaceholderText == null ? null : ViewUtils.RightLabel(viewablePlaceholderText);
             EditableComponent = editableComponent;
 
             if (HeaderComponent is Microsoft.Maui.Controls.Label headerLabel)
@@ -67,10 +67,10 @@ namespace LansaVo.Components
 
         private void Init(IList<IView> labelParent, IList<IView> viewableEditableParent, View headerComponent, string viewablePlaceholderText, T editableComponent)
         {
-            var standardLabelFontSize = Vtils.StandardLabelFontSize();
+            var standardLabelFontSize = ViewUtils.StandardLabelFontSize();
 
             HeaderComponent = headerComponent;
-            ViewableComponent = viewablePlaceholderText == null ? null : Vtils.RightLabel(viewablePlaceholderText);
+            ViewableComponent = viewablePlaceholderText == null ? null : ViewUtils.RightLabel(viewablePlaceholderText);
             EditableComponent = editableComponent;
 
             if (HeaderComponent is Microsoft.Maui.Controls.Label headerLabel)
@@ -107,7 +107,7 @@ namespace LansaVo.Components
 
         public void UpdateHeader(string text)
         {
-            Vtils.EachView(HeaderComponent, (view) =>
+            ViewUtils.EachView(HeaderComponent, (view) =>
             {
                 if (view is Label)
                 {

@@ -49,7 +49,7 @@ public class RequestQueueBadge : Grid, IStyleable {
     private readonly Label _countLabel;
 
     public RequestQueueBadge() {
-        Vtils.FillAndExpand(this);
+        ViewUtils.FillAndExpand(this);
 
         _queueEmptyLabel = new Label { Text = "\uF058", };
         _queueOccupiedLabel = new Label { Text = "\uF111", };
@@ -62,7 +62,7 @@ public class RequestQueueBadge : Grid, IStyleable {
             (label as Label).FontFamily = FontAwesome.FontFamily;
         }
 
-        Vtils.RotateForever(_queueBusyLabel, 1000);
+        ViewUtils.RotateForever(_queueBusyLabel, 1000);
 
         _countLabel = new Label { 
             VerticalOptions = LayoutOptions.FillAndExpand,
@@ -70,8 +70,8 @@ public class RequestQueueBadge : Grid, IStyleable {
             VerticalTextAlignment = TextAlignment.Center,
         };
 
-        RowDefinitions = Vtils.RowDefinitions(GridLength.Auto);
-        ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Auto);
+        RowDefinitions = ViewUtils.RowDefinitions(GridLength.Auto);
+        ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Auto);
 
         Children.Add(_queueEmptyLabel);
         Children.Add(_queueOccupiedLabel);

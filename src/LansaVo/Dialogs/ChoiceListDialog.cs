@@ -275,11 +275,11 @@ public class ChoiceListDialogHeaderViewCell : ContentView, IStyleable {
 		var rootLayout = new Grid {
 			RowSpacing = 0,
 			ColumnSpacing = 5,
-			ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star),
-			RowDefinitions = Vtils.RowDefinitions(GridLength.Star),
+			ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star),
+			RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star),
 			BackgroundColor = Colors.Transparent,
 		};
-		Vtils.GridAddRow(rootLayout, 0, _textLabel);
+		ViewUtils.GridAddRow(rootLayout, 0, _textLabel);
 		Content = rootLayout;
 		Styles.RegisterStylable(this);
 		RefreshStyles(Styles.CurrentTheme);
@@ -287,8 +287,8 @@ public class ChoiceListDialogHeaderViewCell : ContentView, IStyleable {
 
 	protected override void OnBindingContextChanged() {
 		base.OnBindingContextChanged();
-		var choice = BindingContext as ChoiceListDialogChoiceGroup;
-		_textLabel.Text = choice?.GroupName ?? "";
+		var group = BindingContext as ChoiceListDialogChoiceGroup;
+		_textLabel.Text = group?.GroupName ?? "";
 	}
 
 	public void RefreshStyles(Styles.Theme theme) {
@@ -347,11 +347,11 @@ public class ChoiceListDialogViewCell : ContentView, IStyleable {
 			RowSpacing = 0,
 			ColumnSpacing = 5,
 			Margin = new Thickness(0, 5),
-			ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Auto, GridLength.Star),
-			RowDefinitions = Vtils.RowDefinitions(GridLength.Star),
+			ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Auto, GridLength.Star),
+			RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star),
 			HeightRequest = heightRequest,
 		};
-		Vtils.GridAddRow(rootLayout, 0, _selectedSwitch, _textLabel);
+		ViewUtils.GridAddRow(rootLayout, 0, _selectedSwitch, _textLabel);
 		Content = rootLayout;
 		Styles.RegisterStylable(this);
 		RefreshStyles(Styles.CurrentTheme);

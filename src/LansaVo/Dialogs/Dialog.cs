@@ -108,7 +108,7 @@ namespace LansaVo.Dialogs
                             (_buttonGrid = new Grid
                             {
                                 Padding = new Thickness(0, 1, 0, 0), RowSpacing = 0, ColumnSpacing = 1, Margin = 0, BackgroundColor = Colors.Transparent,
-                                ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star, GridLength.Star), RowDefinitions = Vtils.RowDefinitions(GridLength.Star)
+                                ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star, GridLength.Star), RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star)
                             })
                         }
                     }
@@ -244,17 +244,17 @@ namespace LansaVo.Dialogs
             _buttonGrid.Children.Clear();
             if (showingNegative && showingPositive)
             {
-                _buttonGrid.ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star, GridLength.Star);
+                _buttonGrid.ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star, GridLength.Star);
                 _buttonGrid.GridAddRow(0, NegativeLabelContainer, PositiveLabelContainer);
             }
             else if (showingNegative)
             {
-                _buttonGrid.ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star);
+                _buttonGrid.ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star);
                 _buttonGrid.GridAddRow(0, NegativeLabelContainer);
             }
             else if (showingPositive)
             {
-                _buttonGrid.ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star);
+                _buttonGrid.ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star);
                 _buttonGrid.GridAddRow(0, PositiveLabelContainer);
             }
             

@@ -24,12 +24,12 @@ namespace LansaVo.Droid
             BluetoothAdapter bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
             if (bluetoothAdapter == null)
             {
-                throw new BluetoothAdapaterNotFound();
+                throw new BluetoothAdapterNotFound();
             }
 
             if (!bluetoothAdapter.IsEnabled)
             {
-                throw new BluetoothAdapaterNotEnabled();
+                throw new BluetoothAdapterNotEnabled();
             }
                 
             return bluetoothAdapter.BondedDevices.Select(device => device.Name).ToList();
@@ -54,9 +54,9 @@ namespace LansaVo.Droid
             Guid BleRxCharacteristicId = Guid.Parse("6e400003-b5a3-f393-e0a9-e50e24dcca9e");
 
             var service = await device.GetServiceAsync(BleTxServiceId);
-            var TheBarcodeCharacteristic = await service.GetCharacteristicAsync(BleRxCharacteristicId);
-            TheBarcodeCharacteristic.ValueUpdated += handleScannerInputReceieved;
-            await TheBarcodeCharacteristic.StartUpdatesAsync();
+            var barcodeCharacteristic = await service.GetCharacteristicAsync(BleRxCharacteristicId);
+            barcodeCharacteristic.ValueUpdated += handleScannerInputReceived;
+            await barcodeCharacteristic.StartUpdatesAsync();
             adapter.DeviceConnectionLost += handleDeviceDisconnected;
 
             IsConnected = true;
@@ -76,12 +76,12 @@ namespace LansaVo.Droid
                 BluetoothAdapter bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
                 if (bluetoothAdapter == null)
                 {
-					throw new BluetoothAdapaterNotFound();
+					throw new BluetoothAdapterNotFound();
                 }
 
                 if (!bluetoothAdapter.IsEnabled)
                 {
-					throw new BluetoothAdapaterNotEnabled();
+					throw new BluetoothAdapterNotEnabled();
                 }
 
 				BluetoothDevice selectedDevice =  bluetoothAdapter.BondedDevices.FirstOrDefault((device) => device.Name == deviceName);
@@ -244,7 +244,7 @@ namespace LansaVo.Droid
             ActivityManager.GetMyMemoryState(state);
             return state.Importance == Importance.Foreground || state.Importance == Importance.Visible;
         }
-        private void handleScannerInputReceieved(object o, CharacteristicUpdatedEventArgs args)
+        private void handleScannerInputReceived(object o, CharacteristicUpdatedEventArgs args)
         {
             if(!isAppInForeground())
             {

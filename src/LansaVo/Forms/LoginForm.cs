@@ -73,11 +73,11 @@ public sealed class LoginForm : Form, IStyleable
         };
         VSL.Children.Add(_updateVersionUILabel);
 
-        _signInButton = Vtils.StandardButton("Login");
+        _signInButton = ViewUtils.StandardButton("Login");
         _signInButton.Clicked += HandleSignInButtonClicked;
         VSL.Children.Add(_signInButton);
 
-        _updateVersionUIButton = Vtils.StandardButton("Try Again");
+        _updateVersionUIButton = ViewUtils.StandardButton("Try Again");
         _updateVersionUIButton.HorizontalOptions = _Maui.LayoutOptions.Center;
         _updateVersionUIButton.IsVisible = false;
         _updateVersionUIButton.Clicked += HandleUpdateVersionUIButtonClicked;
@@ -85,7 +85,7 @@ public sealed class LoginForm : Form, IStyleable
 
         Content = new _Maui.ScrollView
         {
-            Padding = Vtils.StandardFormPadding(),
+            Padding = ViewUtils.StandardFormPadding(),
             Content = VSL
         };
 
@@ -136,8 +136,8 @@ public sealed class LoginForm : Form, IStyleable
         }
         catch
         {
-            var appStoreName = DeviceInfo.Platform == DevicePlatform.Android ? "Failed To Open Play Store" : "Failed To Open App Store";
-            await App.DisplayAlert("Error", appStoreName, "OK");
+            var errorMessage = DeviceInfo.Platform == DevicePlatform.Android ? "Failed To Open Play Store" : "Failed To Open App Store";
+            await App.DisplayAlert("Error", errorMessage, "OK");
         }
     }
 

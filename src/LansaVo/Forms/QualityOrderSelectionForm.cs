@@ -135,17 +135,17 @@ public partial class QualityOrderSelectionForm : Form, IStyleable, ISorterDelega
             var createdDateMap = new Dictionary<QualityOrder, long>();
             var numberMap = new Dictionary<QualityOrder, long>();
             var processByMap = new Dictionary<QualityOrder, long>();
-            foreach (var w in qualityOrders)
+            foreach (var qualityOrder in qualityOrders)
             {
-                int.TryParse(w.number, out var number);
-                numberMap.Add(w, number);
+                int.TryParse(qualityOrder.number, out var number);
+                numberMap.Add(qualityOrder, number);
                 
-                expectedByMap.Add(w, Utils.GetTimestampFromDateStringAndTimeString(w.expectedDate, w.expectedTime,
+                expectedByMap.Add(qualityOrder, Utils.GetTimestampFromDateStringAndTimeString(qualityOrder.expectedDate, qualityOrder.expectedTime,
                     timezone));
-                createdDateMap.Add(w,
-                    Utils.GetTimestampFromDateStringAndTimeString(w.createdDate, w.createdTime, timezone));
-                processByMap.Add(w,
-                    Utils.GetTimestampFromDateStringAndTimeString(w.processByDate, w.processByTime, timezone));
+                createdDateMap.Add(qualityOrder,
+                    Utils.GetTimestampFromDateStringAndTimeString(qualityOrder.createdDate, qualityOrder.createdTime, timezone));
+                processByMap.Add(qualityOrder,
+                    Utils.GetTimestampFromDateStringAndTimeString(qualityOrder.processByDate, qualityOrder.processByTime, timezone));
             }
 
             _sortByProcessByMapAscending.processByMap = processByMap;

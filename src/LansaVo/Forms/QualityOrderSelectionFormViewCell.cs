@@ -352,8 +352,8 @@ namespace LansaVo.Forms
 
             _notesGrid = new Grid()
             {
-                ColumnDefinitions = Vtils.ColumnDefinitions(new Microsoft.Maui.GridLength[] { Microsoft.Maui.GridLength.Auto }),
-                RowDefinitions = Vtils.RowDefinitions(new Microsoft.Maui.GridLength[] { Microsoft.Maui.GridLength.Auto }),
+                ColumnDefinitions = ViewUtils.ColumnDefinitions(new Microsoft.Maui.GridLength[] { Microsoft.Maui.GridLength.Auto }),
+                RowDefinitions = ViewUtils.RowDefinitions(new Microsoft.Maui.GridLength[] { Microsoft.Maui.GridLength.Auto }),
                 ColumnSpacing = 0,
                 RowSpacing = 0
             };

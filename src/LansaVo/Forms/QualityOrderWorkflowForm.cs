@@ -143,13 +143,13 @@ namespace LansaVo.Forms
                 return true;
             }
 
-            QualityOrderWorkflowJob currentQualityOrderWorkflow = QualityOrderWorkflow.qualityOrderWorkflowJobs.Where(i => App.CurrentSiteUser.HasJobKind(i.qualityJobKind_id)).ToList().FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
+            QualityOrderWorkflowJob currentQualityOrderWorkflowJob = QualityOrderWorkflow.qualityOrderWorkflowJobs.Where(i => App.CurrentSiteUser.HasJobKind(i.qualityJobKind_id)).ToList().FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
 
             foreach (var qualityOrderWorkflowJob in QualityOrderWorkflow.qualityOrderWorkflowJobs)
             {
                 if (qualityOrderWorkflowJob.promptPaidPerformance)
                 {
-                    if (qualityOrderWorkflowJob == currentQualityOrderWorkflow)
+                    if (qualityOrderWorkflowJob == currentQualityOrderWorkflowJob)
                     {
                         break;
                     }
@@ -176,9 +176,9 @@ namespace LansaVo.Forms
                 return;
             }
 
-            var currentQualityOrderWorkflow = QualityOrderWorkflow.qualityOrderWorkflowJobs.FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
+            var currentQualityOrderWorkflowJob = QualityOrderWorkflow.qualityOrderWorkflowJobs.FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
 
-            if (currentQualityOrderWorkflow == null)
+            if (currentQualityOrderWorkflowJob == null)
             {
                 return;
             }
@@ -194,7 +194,7 @@ namespace LansaVo.Forms
             {
                 QualityOrder = QualityOrder,
                 QualityOrderWorkflow = QualityOrderWorkflow,
-                QualityOrderWorkflowJob = currentQualityOrderWorkflow,
+                QualityOrderWorkflowJob = currentQualityOrderWorkflowJob,
                 AlternatePartID = modalResult.AlternatePartID,
                 AlternatePartReasonID = alternatePartReasonID,
                 Reason = modalResult.Reason
@@ -237,18 +237,18 @@ namespace LansaVo.Forms
 
             QualityOrderWorkflow.qualityOrderWorkflowJobs.Sort((QualityOrderWorkflowJob a, QualityOrderWorkflowJob b) => a.sortOrder.CompareTo(b.sortOrder));
 
-            QualityOrderWorkflowJob currentQualityOrderWorkflow = QualityOrderWorkflow.qualityOrderWorkflowJobs.Where(i => App.CurrentSiteUser.HasJobKind(i.qualityJobKind_id)).ToList().FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
-            bool canEditClock = App.UserHasPermission("91a53841-41ef-4af3-bcb2-5b7feeac039a");
+            QualityOrderWorkflowJob currentQualityOrderWorkflowJob = QualityOrderWorkflow.qualityOrderWorkflowJobs.Where(i => App.CurrentSiteUser.HasJobKind(i.qualityJobKind_id)).ToList().FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
+            bool canEditCommissions = App.UserHasPermission("91a53841-41ef-4af3-bcb2-5b7feeac039a");
 
             string qualityOrder_id = QualityOrderWorkflow.qualityOrder_id;
             var qualityOrderApprovals = QualityOrderWorkflow.qualityOrderApprovals;
             foreach (var qualityOrderWorkflowJob in QualityOrderWorkflow.qualityOrderWorkflowJobs)
             {
-                bool isCurrent = qualityOrderWorkflowJob == currentQualityOrderWorkflow;
+                bool isCurrent = qualityOrderWorkflowJob == currentQualityOrderWorkflowJob;
 
                 if (isCurrent)
                 {
-                    canEditClock = false;
+                    canEditCommissions = false;
                 }
 
                 if (isCurrent && qualityOrderWorkflowJob.Original == null)
@@ -256,7 +256,7 @@ namespace LansaVo.Forms
                     qualityOrderWorkflowJob.Original = Utils.Clone(qualityOrderWorkflowJob);
                 }
 
-                bool showPendingCommissionsUpdate = canEditClock && qualityOrderWorkflowJob.promptPaidPerformance;
+                bool showPendingCommissionsUpdate = canEditCommissions && qualityOrderWorkflowJob.promptPaidPerformance;
 
                 var qualityOrderWorkflowJobComponent = new QualityOrderWorkflowJobComponent(qualityOrder_id, qualityOrderWorkflowJob, qualityOrderApprovals, isCurrent, showPendingCommissionsUpdate)
                 {
@@ -271,7 +271,7 @@ namespace LansaVo.Forms
                 _jobComponents.Add(qualityOrderWorkflowJobComponent);
             }
 
-            ScrollToCurrentQuestion();
+            ScrollToCurrentJob();
         }
 
         public void DrawAlerts()
@@ -307,7 +307,7 @@ namespace LansaVo.Forms
             _innerLayout.Children.Insert(0, _qualityOrderWorkflowHeaderComponent);
         }
 
-        private void ScrollToCurrentQuestion()
+        private void ScrollToCurrentJob()
         {
             Utils.RunOnMainThread(async () =>
             {

@@ -181,8 +181,8 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
             ColumnSpacing = 1,
             Margin = 0,
             Padding = 0,
-            ColumnDefinitions = Vtils.ColumnDefinitions(Microsoft.Maui.GridLength.Star, Microsoft.Maui.GridLength.Star),
-            RowDefinitions = Vtils.RowDefinitions(Microsoft.Maui.GridLength.Auto),
+            ColumnDefinitions = ViewUtils.ColumnDefinitions(Microsoft.Maui.GridLength.Star, Microsoft.Maui.GridLength.Star),
+            RowDefinitions = ViewUtils.RowDefinitions(Microsoft.Maui.GridLength.Auto),
         };
         _buttonGrid.Add(_cancelBoxedLabel, 0, 0);
         _buttonGrid.Add(_submitBoxedLabel, 1, 0);
@@ -221,13 +221,13 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
         }
 
         string GetKindText(QualityOrderApproval approval, bool isPending) {
-            var presentTense = isPending ? "Awaiting" : "Was awaiting";
-            var emphasized = $" {Formatters.FormatTimestamp(Locales.GetCurrentLocaleCode(), approval.timestamp, true)}";
+            var awaiting = isPending ? "Awaiting" : "Was awaiting";
+            var timestamp = $" {Formatters.FormatTimestamp(Locales.GetCurrentLocaleCode(), approval.timestamp, true)}";
             return approval.kind switch {
-                "brokeredTo"   => $"{presentTense} customer approval{emphasized}",
-                "partner"      => $"{presentTense} customer approval{emphasized}",
-                "salesperson"  => $"{presentTense} salesperson approval{emphasized}",
-                "role"         => $"{presentTense} role approval{emphasized}",
+                "brokeredTo"   => $"{awaiting} customer approval{timestamp}",
+                "partner"      => $"{awaiting} customer approval{timestamp}",
+                "salesperson"  => $"{awaiting} salesperson approval{timestamp}",
+                "role"         => $"{awaiting} role approval{timestamp}",
                 _              => "",
             };
         }

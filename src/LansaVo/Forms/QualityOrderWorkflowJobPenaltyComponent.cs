@@ -52,8 +52,8 @@ public class QualityOrderWorkflowJobPenaltyComponent : ContentView, IStyleable
             Padding = 10,
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
-            ColumnDefinitions = isLargeDevice ? Vtils.ColumnDefinitions(6, GridLength.Star) : Vtils.ColumnDefinitions(3, GridLength.Star),
-            RowDefinitions = isLargeDevice ? Vtils.RowDefinitions(4, GridLength.Auto) : Vtils.RowDefinitions(6, GridLength.Auto),
+            ColumnDefinitions = isLargeDevice ? ViewUtils.ColumnDefinitions(6, GridLength.Star) : ViewUtils.ColumnDefinitions(3, GridLength.Star),
+            RowDefinitions = isLargeDevice ? ViewUtils.RowDefinitions(4, GridLength.Auto) : ViewUtils.RowDefinitions(6, GridLength.Auto),
         };
 
         int column = 0;
@@ -172,8 +172,8 @@ public class QualityOrderWorkflowJobPenaltyComponent : ContentView, IStyleable
             Padding = 0,
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
-            ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star, GridLength.Star),
-            RowDefinitions = Vtils.RowDefinitions(GridLength.Auto)
+            ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star, GridLength.Star),
+            RowDefinitions = ViewUtils.RowDefinitions(GridLength.Auto)
         };
 
         _buttonGrid.Add(_resetBoxedLabel, 0, 0);

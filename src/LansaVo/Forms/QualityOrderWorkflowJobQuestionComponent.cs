@@ -123,8 +123,8 @@ namespace LansaVo.Forms
                 ColumnSpacing = 1,
                 Margin = 0,
                 Padding = 0,
-                ColumnDefinitions = Vtils.ColumnDefinitions(columnDefinitions.ToArray()),
-                RowDefinitions = Vtils.RowDefinitions(rowDefinitions.ToArray()),
+                ColumnDefinitions = ViewUtils.ColumnDefinitions(columnDefinitions.ToArray()),
+                RowDefinitions = ViewUtils.RowDefinitions(rowDefinitions.ToArray()),
             };
 
             int questionTextAndAnswerChildrenPerRow = answerCount > 3
@@ -180,8 +180,8 @@ namespace LansaVo.Forms
                 BackgroundColor = Colors.Transparent,
                 Margin = 0,
                 Padding = 0,
-                ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star),
-                RowDefinitions = Vtils.RowDefinitions(GridLength.Star),
+                ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star),
+                RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star),
             };
 
             _grid.Add(
@@ -244,7 +244,7 @@ namespace LansaVo.Forms
 
             List<KeyValuePair<string, object>> actionResult = new List<KeyValuePair<string, object>>();
             
-            bool disapprovalNeeded = false;
+            bool immediateApprovalNeeded = false;
             
             foreach (var action in actions)
             {
@@ -294,7 +294,7 @@ namespace LansaVo.Forms
                     case "45c216e8-2b06-4405-8141-fab05125471d":
                     case "e3d4798b-4d74-41fa-8c6e-0d333ce7052d":
                         {
-                            disapprovalNeeded = true;
+                            immediateApprovalNeeded = true;
                         }
                         break;
                     case "2a05e4a3-d81a-4b09-beef-a0d87d9dd72f":
@@ -305,10 +305,10 @@ namespace LansaVo.Forms
                 }
             }
 
-            if (disapprovalNeeded)
+            if (immediateApprovalNeeded)
             {
-                bool isImmediateApprovalNeeded = await GetImmediateApproval(selectedAnswer._id);
-                if (isImmediateApprovalNeeded)
+                bool isApprovalCancelled = await GetImmediateApproval(selectedAnswer._id);
+                if (isApprovalCancelled)
                 {
                     return (false, false);
                 }
@@ -322,13 +322,13 @@ namespace LansaVo.Forms
                 {
                     case "4a4000ed-6a32-4ded-9242-a3c2a2fe3d29":
                         {
-                            AddNotesPhotosActionModalResult addNotesPhotosModal = (AddNotesPhotosActionModalResult)result.Value;
+                            AddNotesPhotosActionModalResult addNotesPhotosResult = (AddNotesPhotosActionModalResult)result.Value;
                             question.notifySales = notifySales;
-                            question.notes = addNotesPhotosModal.Notes;
+                            question.notes = addNotesPhotosResult.Notes;
                             question.FileNamesToUpload.Clear();
                             question.PhotoFileIDsToRemove.Clear();
-                            question.FileNamesToUpload.AddRange(addNotesPhotosModal.FileNamesToUpload);
-                            question.PhotoFileIDsToRemove.AddRange(addNotesPhotosModal.PhotoFileIDsToRemove);
+                            question.FileNamesToUpload.AddRange(addNotesPhotosResult.FileNamesToUpload);
+                            question.PhotoFileIDsToRemove.AddRange(addNotesPhotosResult.PhotoFileIDsToRemove);
                         }
                         break;
                     case "008ba0ed-59c6-4e7b-9163-34c71ac59ee4":
@@ -362,7 +362,7 @@ namespace LansaVo.Forms
                 }
             }
 
-            return (true, disapprovalNeeded);
+            return (true, immediateApprovalNeeded);
         }
 
         private async void DoActionsForSelectedAnswer()
@@ -387,7 +387,7 @@ namespace LansaVo.Forms
                 string questionID = _qualityOrderWorkflowJobQuestion._id;
                 var thisQuestionApprovals = _qualityOrderApprovals.Where(i => i.qualityOrderWorkflowJobQuestion_ids.Contains(questionID));
 
-                _actionsStackLayout.IsVisible = Vtils.Any(ve => ve.IsVisible,
+                _actionsStackLayout.IsVisible = ViewUtils.Any(ve => ve.IsVisible,
                     _notesBoxedLabel,
                     _imageList
                 );
@@ -397,7 +397,7 @@ namespace LansaVo.Forms
                     thisQuestionApprovals.Any() &&
                     thisQuestionApprovals.All(i => !Maindefs.isIDNull(i._id));
 
-                List<UniqueImage> uploadImages = new List<UniqueImage>();
+                List<UniqueImage> images = new List<UniqueImage>();
 
                 foreach (var photoFileID in question.photoFile_ids)
                 {
@@ -407,36 +407,36 @@ namespace LansaVo.Forms
                     }
                     else
                     {
-                        UniqueImage? index = _imageList.Find(photoFileID);
-                        if (index != null)
+                        UniqueImage? image = _imageList.Find(photoFileID);
+                        if (image != null)
                         {
-                            uploadImages.Add(index);
+                            images.Add(image);
                         }
                         else
                         {
-                            index = UniqueImage.FromLocalOrRemote(photoFileID);
-                            index.GestureRecognizers.OnTap(DoActionsForSelectedAnswer);
-                            uploadImages.Add(index);
+                            image = UniqueImage.FromLocalOrRemote(photoFileID);
+                            image.GestureRecognizers.OnTap(DoActionsForSelectedAnswer);
+                            images.Add(image);
                         }
                     }
                 }
 
                 foreach (var fileName in question.FileNamesToUpload)
                 {
-                    UniqueImage? index = _imageList.Find(fileName);
-                    if (index != null)
+                    UniqueImage? image = _imageList.Find(fileName);
+                    if (image != null)
                     {
-                        uploadImages.Add(index);
+                        images.Add(image);
                     }
                     else
                     {
-                        index = UniqueImage.FromLocal(fileName);
-                        index.GestureRecognizers.OnTap(DoActionsForSelectedAnswer);
-                        uploadImages.Add(index);
+                        image = UniqueImage.FromLocal(fileName);
+                        image.GestureRecognizers.OnTap(DoActionsForSelectedAnswer);
+                        images.Add(image);
                     }
                 }
 
-                await _imageList.Patch(uploadImages);
+                await _imageList.Patch(images);
             });
         }
 

@@ -53,7 +53,7 @@ namespace LansaVo.Modals
                     _collectionView,
                     ActionBar
                 },
-                RowDefinitions = Vtils.RowDefinitions(GridLength.Star, GridLength.Auto)
+                RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star, GridLength.Auto)
             };
             Content = grid;
 
@@ -153,7 +153,7 @@ namespace LansaVo.Modals
         {
             Label _titleLabel;
             Label _dragHandle;
-            Grid _someGrid;
+            Grid _rowGrid;
 
 
             public Cell(ChangeSortModal parent)
@@ -177,9 +177,9 @@ namespace LansaVo.Modals
                     HeightRequest = 55,
                     Children =
                     {
-                        (_someGrid = new Grid
+                        (_rowGrid = new Grid
                         {
-                            ColumnDefinitions = Vtils.ColumnDefinitions(GridLength.Star, GridLength.Auto),
+                            ColumnDefinitions = ViewUtils.ColumnDefinitions(GridLength.Star, GridLength.Auto),
                         }),
                         new Separator
                         {
@@ -187,10 +187,10 @@ namespace LansaVo.Modals
                             IsVertical = false
                         }
                     },
-                    RowDefinitions = Vtils.RowDefinitions(GridLength.Star, GridLength.Auto)
+                    RowDefinitions = ViewUtils.RowDefinitions(GridLength.Star, GridLength.Auto)
                 };
                 Content = grid;
-                Vtils.GridAddRow(_someGrid, 0,
+                ViewUtils.GridAddRow(_rowGrid, 0,
                     _titleLabel,
                     _dragHandle
                 );
@@ -223,10 +223,10 @@ namespace LansaVo.Modals
             {
                 base.OnBindingContextChanged();
 
-                ITitled? nextTemplateType = BindingContext as ITitled;
-                if (nextTemplateType != null)
+                ITitled? titledSort = BindingContext as ITitled;
+                if (titledSort != null)
                 {
-                    this._titleLabel.Text = nextTemplateType.Title;
+                    this._titleLabel.Text = titledSort.Title;
                 }
             }
 

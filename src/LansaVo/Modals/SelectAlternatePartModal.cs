@@ -123,7 +123,7 @@ namespace LansaVo.Modals
 
         async void HandleReasonBoxedLabelTapped()
         {
-            var alternatePartReason = await App.UpdateAlternatePartReason();
+            var alternatePartReason = await App.SelectAlternatePartReason();
 
             if (alternatePartReason._id.isIDNull()) return;
 

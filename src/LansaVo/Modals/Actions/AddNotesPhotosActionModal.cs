@@ -117,12 +117,12 @@ public class AddNotesPhotosActionModal : ModalForm<AddNotesPhotosActionModalResu
                 changeCount++;
         }
 
-        var options = $"Are you sure you'd like to discard {changeCount} change{(changeCount == 1 ? "" : "s")}?";
+        var message = $"Are you sure you'd like to discard {changeCount} change{(changeCount == 1 ? "" : "s")}?";
 
         if (changeCount > 0)
         {
             // use native APIs to confirm user wants to close modal form
-            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", options, "YES", "NO"));
+            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", message, "YES", "NO"));
             if (!answer) return;
         }
         
@@ -217,9 +217,9 @@ public class AddNotesPhotosActionModal : ModalForm<AddNotesPhotosActionModalResu
     private async void HandleImageListImageTapped(string? id, bool isPending, bool isQueued, UniqueImage image)
     {
         // prompt user to see if they want to remove photo
-        var options = "Are you sure you'd like to delete this photo?";
+        var message = "Are you sure you'd like to delete this photo?";
             
-        if (!(bool)(await App.DisplayAlert("Confirm Deletion", options, "YES", "NO")))
+        if (!(bool)(await App.DisplayAlert("Confirm Deletion", message, "YES", "NO")))
             return;
 
         _imageList.Images.Remove(image);
@@ -358,12 +358,12 @@ public class NotifySalesActionModal : ModalForm<NotifySalesActionModalResult>, I
 
         changeCount += _notesAutoHeightEditor.Text != _originalNotes ? 1 : 0;
 
-        var options = $"Are you sure you'd like to discard {changeCount} change{(changeCount == 1 ? "" : "s")}?";
+        var message = $"Are you sure you'd like to discard {changeCount} change{(changeCount == 1 ? "" : "s")}?";
 
         if (changeCount > 0)
         {
             // use native APIs to confirm user wants to close modal form
-            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", options, "YES", "NO"));
+            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", message, "YES", "NO"));
             if (!answer) return;
         }
         

@@ -10,7 +10,7 @@ using Microsoft.Maui.Layouts;
 /// <summary>
 /// View Utilities
 /// </summary>
-public static class Vtils
+public static class ViewUtils
 {
     public static T AbsoluteFill<T>(this T view)
     {
