@@ -99,7 +99,7 @@ public class App : Application
     _rootGrid = new Grid
     {
       ColumnSpacing=0, RowSpacing=0,
-      ColumnDefinitions = ViewUtils.ColumnDefinitions( new GridLength(1, GridUnitType.Star) ),
+      ColumnDefinitions = ViewUtils.ColumnDefinitions( GridLength.Star ),
       RowDefinitions    = ViewUtils.RowDefinitions( GridLength.Star, GridLength.Auto ),
       IsClippedToBounds = true,
       SafeAreaEdges = SafeAreaEdges.All
@@ -490,7 +490,7 @@ public class App : Application
 
     var signInResult = await Api.SignIn( e.Identifier, e.Password );
 
-    if ( !signInResult.ok && signInResult.code == 2 )
+    if ( !signInResult.ok && signInResult.code == ErrorCode.clientTimestampOutOfSync )
     {
       LoadingOverlay.Hide();
 
@@ -1631,14 +1631,14 @@ public class App : Application
 
       var selectedReason = result.FirstOrDefault( i => i.Selected );
 
-      return selectedReason?.Data is QualityAlternatePartReason qualityAlternatePartReason ? qualityAlternatePartReason : new QualityAlternatePartReason { _id = "99999999-9999-9999-9999-999999999999" };
+      return selectedReason?.Data is QualityAlternatePartReason qualityAlternatePartReason ? qualityAlternatePartReason : new QualityAlternatePartReason { _id = Maindefs.NullID };
     }
 
     catch (Exception e)
     {
       LoadingOverlay.Hide();
       await DisplayAlert( "Error", e.Message, "OK" );
-      return new QualityAlternatePartReason { _id = "99999999-9999-9999-9999-999999999999" };
+      return new QualityAlternatePartReason { _id = Maindefs.NullID };
     }
   }
 

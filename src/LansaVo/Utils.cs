@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using LansaVo.Datatier;
+using LansaVo.Datatier.Maindefs;
 using Newtonsoft.Json;
 
 namespace LansaVo
@@ -55,13 +56,13 @@ namespace LansaVo
 		}
 
 		/// <summary>
-		/// A local date and time in the given timezone as a UTC timestamp; 999999999999999 when there is no valid date.
+		/// A local date and time in the given timezone as a UTC timestamp; the null timestamp when there is no valid date.
 		/// </summary>
 		public static long GetTimestampFromDateStringAndTimeString(string date, string time, Timezones.Timezone timezone)
 		{
 			if (string.IsNullOrWhiteSpace(date) || !DateTime.TryParse($"{date} {time}".Trim(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
 			{
-				return 999999999999999;
+				return Maindefs.NullTimestamp;
 			}
 			return timezone.GetUtcTime(DateTimeToTimestamp(dateTime));
 		}

@@ -28,7 +28,7 @@ namespace LansaVo.Datatier {
         /// </summary>
         public static string FormatTimestamp(string localeCode, long timestamp, bool includeTime) {
 
-            if (timestamp == 999999999999999) {
+            if (timestamp == Maindefs.Maindefs.NullTimestamp) {
                 return "";
             }
 

@@ -138,8 +138,8 @@ namespace LansaVo.Datatier {
             _timezones = new Dictionary<string, Timezone>();
 
             Dst DST_USA = new Dst {
-                StartDstDate = DstDate.FromSunday(Months.March, 2, 0, 2),
-                EndDstDate = DstDate.FromSunday(Months.November, 2, 0, 1),
+                StartDstDate = DstDate.FromSunday(Months.March, 2, 0, DstSunday.Second),
+                EndDstDate = DstDate.FromSunday(Months.November, 2, 0, DstSunday.First),
                 AdjustmentMilliseconds = Utils.TimePartsToMilliseconds(1, null, null, null)
             };
 

@@ -138,7 +138,7 @@ namespace LansaVo.Forms
 
         private async Task<bool> HandleEnsureCommissionsUpdated()
         {
-            if (!App.UserHasPermission("91a53841-41ef-4af3-bcb2-5b7feeac039a"))
+            if (!App.UserHasPermission(PermissionID.orderManagerCommissions))
             {
                 return true;
             }
@@ -183,7 +183,7 @@ namespace LansaVo.Forms
                 return;
             }
 
-            string alternatePartReasonID = "99999999-9999-9999-9999-999999999999";
+            string alternatePartReasonID = Maindefs.NullID;
 
             if (modalResult.AlternatePartReason != null)
             {
@@ -238,7 +238,7 @@ namespace LansaVo.Forms
             QualityOrderWorkflow.qualityOrderWorkflowJobs.Sort((QualityOrderWorkflowJob a, QualityOrderWorkflowJob b) => a.sortOrder.CompareTo(b.sortOrder));
 
             QualityOrderWorkflowJob currentQualityOrderWorkflowJob = QualityOrderWorkflow.qualityOrderWorkflowJobs.Where(i => App.CurrentSiteUser.HasJobKind(i.qualityJobKind_id)).ToList().FirstOrDefault(i => i._id == QualityOrder.currentQualityOrderWorkflowJob_id);
-            bool canEditCommissions = App.UserHasPermission("91a53841-41ef-4af3-bcb2-5b7feeac039a");
+            bool canEditCommissions = App.UserHasPermission(PermissionID.orderManagerCommissions);
 
             string qualityOrder_id = QualityOrderWorkflow.qualityOrder_id;
             var qualityOrderApprovals = QualityOrderWorkflow.qualityOrderApprovals;

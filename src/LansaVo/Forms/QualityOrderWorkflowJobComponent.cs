@@ -104,7 +104,7 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
         if (IsCurrent) _addNotesAndImagesIconButton.GestureRecognizers.OnTap(async () => { await UpdateNotesAndPhotos(); });
 
         var lastUpdated = "";
-        if (qualityOrderWorkflowJob.lastUpdatedTimestamp != 999999999999999L) {
+        if (qualityOrderWorkflowJob.lastUpdatedTimestamp != Maindefs.NullTimestamp) {
             lastUpdated += qualityOrderWorkflowJob.isComplete ? "Completed by " : "Updated by ";
             lastUpdated += $"{qualityOrderWorkflowJob.lastUpdatedSiteUserName} ";
             lastUpdated += Formatters.FormatTimestamp(Locales.GetCurrentLocaleCode(), qualityOrderWorkflowJob.lastUpdatedTimestamp, true);

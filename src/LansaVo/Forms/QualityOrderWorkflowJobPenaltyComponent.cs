@@ -245,7 +245,7 @@ public class QualityOrderWorkflowJobPenaltyComponent : ContentView, IStyleable
 
         long payout = approved - penalty;
 
-        long timestamp = _completeField.EditableComponent.IsToggled ? Utils.NowMilliseconds() : 999999999999999;
+        long timestamp = _completeField.EditableComponent.IsToggled ? Utils.NowMilliseconds() : Maindefs.NullTimestamp;
 
         string notes = _notesField.EditableComponent.Text;
 
@@ -332,7 +332,7 @@ public class QualityOrderWorkflowJobPenaltyComponent : ContentView, IStyleable
 
         _penaltyField.UpdateEditable(Fixed.Unscale(_qualityOrderWorkflowJob.finalCommissionPenalty).ToString());
 
-        _completeField.UpdateEditable(_qualityOrderWorkflowJob.finalCommissionTimestamp != 999999999999999);
+        _completeField.UpdateEditable(_qualityOrderWorkflowJob.finalCommissionTimestamp != Maindefs.NullTimestamp);
 
         _notesField.UpdateHeader("Notes: " + _qualityOrderWorkflowJob.commissionNotes);
 

@@ -252,7 +252,7 @@ namespace LansaVo.Forms
 
                 switch(qualityResponseActionKind_id)
                 {
-                    case "4a4000ed-6a32-4ded-9242-a3c2a2fe3d29":
+                    case QualityResponseActionKind.addNotesPhotos:
                         {
                             AddNotesPhotosActionModal addNotesPhotosModal = new AddNotesPhotosActionModal();
                             addNotesPhotosModal.Notes = question.notes;
@@ -273,7 +273,7 @@ namespace LansaVo.Forms
                             }
                         }
                         break;
-                    case "008ba0ed-59c6-4e7b-9163-34c71ac59ee4":
+                    case QualityResponseActionKind.notifySalesperson:
                         {
                             NotifySalesActionModal notifySalesModal = new NotifySalesActionModal();
                             notifySalesModal.Notes = question.notes;
@@ -291,13 +291,13 @@ namespace LansaVo.Forms
                             ));
                         }
                         break;
-                    case "45c216e8-2b06-4405-8141-fab05125471d":
-                    case "e3d4798b-4d74-41fa-8c6e-0d333ce7052d":
+                    case QualityResponseActionKind.getApprovalRoleAndPause:
+                    case QualityResponseActionKind.getApprovalSalespersonAndPause:
                         {
                             immediateApprovalNeeded = true;
                         }
                         break;
-                    case "2a05e4a3-d81a-4b09-beef-a0d87d9dd72f":
+                    case QualityResponseActionKind.stop:
                         {
                             actionResult.Add(new KeyValuePair<string, object>(qualityResponseActionKind_id, null));
                         }
@@ -320,7 +320,7 @@ namespace LansaVo.Forms
             {
                 switch (result.Key)
                 {
-                    case "4a4000ed-6a32-4ded-9242-a3c2a2fe3d29":
+                    case QualityResponseActionKind.addNotesPhotos:
                         {
                             AddNotesPhotosActionModalResult addNotesPhotosResult = (AddNotesPhotosActionModalResult)result.Value;
                             question.notifySales = notifySales;
@@ -331,7 +331,7 @@ namespace LansaVo.Forms
                             question.PhotoFileIDsToRemove.AddRange(addNotesPhotosResult.PhotoFileIDsToRemove);
                         }
                         break;
-                    case "008ba0ed-59c6-4e7b-9163-34c71ac59ee4":
+                    case QualityResponseActionKind.notifySalesperson:
                         {
                             NotifySalesActionModalResult notifySalesActionModalResult = (NotifySalesActionModalResult)result.Value;
                             notifySales = true;
@@ -339,7 +339,7 @@ namespace LansaVo.Forms
                             question.notifySales = notifySales;
                         }
                         break;
-                    case "2a05e4a3-d81a-4b09-beef-a0d87d9dd72f":
+                    case QualityResponseActionKind.stop:
                         {
                             int count = App.CurrentAlternateParts.Count;
                             if(count == 0)
