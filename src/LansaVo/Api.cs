@@ -263,9 +263,8 @@ public static class Api
             }
 
             // send it
-            var sentRequest = request;
             var responseMessage = await httpClient.PostAsync(RequestEndpoint, requestContent);
-            var response = await ProcessResponseMessage(sentRequest, responseMessage);
+            var response = await ProcessResponseMessage(request, responseMessage);
 
             if (!response.ok)
             {
@@ -320,9 +319,8 @@ public static class Api
             request.sessionToken = _sessionToken;
             var content = new StringContent(JsonConvert.SerializeObject(request, Formatting.None, new RequestConverter()));
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-            var sentRequest = request;
             var responseMessage = await httpClient.PostAsync(RequestEndpoint, content);
-            return await ProcessResponseMessage(sentRequest, responseMessage);
+            return await ProcessResponseMessage(request, responseMessage);
         }
         catch (WebException e)
         {

@@ -117,7 +117,7 @@ public class App : Application
     CrossStorage  = new CrossStorage();
 
     Api.ServerAddress  = await CrossStorage.Secure.GetObject<string>("Api.ServerAddress", () => Api.ServerAddress);
-    CrossBarcode       = new Droid.CrossBarcodeImpl() as CrossBarcode;
+    CrossBarcode       = new Droid.CrossBarcodeImpl();
     await CrossStorage.Vacuum();
 
     Init();
@@ -497,7 +497,7 @@ public class App : Application
       var dateTimeSettingsMessage = DeviceInfo.Platform == DevicePlatform.Android ? "Would you like to open the date and time settings to adjust this?"
                                     : "Would you like to open settings to adjust this? You'll need to go to \"General > Date & Time\" then ensure either \"Set Automatically\" is turned on, or that the time is set correctly.";
 
-      var result = await DisplayAlert( "Login Failed", $"{signInResult.message}\n\n{dateTimeSettingsMessage}", "YES", "NO" );
+      await DisplayAlert( "Login Failed", $"{signInResult.message}\n\n{dateTimeSettingsMessage}", "YES", "NO" );
       return;
     }
 
@@ -1152,7 +1152,7 @@ public class App : Application
         while ( step < steps && !cancellationToken.IsCancellationRequested )
         {
           step++;
-          await form.FadeTo( (float)step / (float)steps, stepLength );
+          await form.FadeTo( (float)step / steps, stepLength );
         }
 
         return;

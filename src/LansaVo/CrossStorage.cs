@@ -65,9 +65,7 @@ namespace LansaVo
 		/// <param name="name">Name of the file.</param>
 		public async Task<byte[]> LoadFile(string name)
 		{
-			var file = await LocalMachine.GetObject("Files." + name, () => (byte[])null);
-
-			return file;
+			return await LocalMachine.GetObject("Files." + name, () => (byte[])null);
 		}
 
 		/// <summary>

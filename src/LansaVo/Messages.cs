@@ -51,8 +51,7 @@ namespace LansaVo
                 UseCache = useCache
             };
 
-            object val = await GetEntityHandlers[type].Async(par);
-            return (TType)val;
+            return (TType)await GetEntityHandlers[type].Async(par);
         }
 
         public static TType GetEntitySync<TType>(string id) where TType : class, new()
@@ -68,8 +67,7 @@ namespace LansaVo
                 Id = id
             };
 
-            object val = GetEntityHandlers[type].Sync(par);
-            return (TType)val;
+            return (TType)GetEntityHandlers[type].Sync(par);
         }
 
         public static async Task<List<TType>> GetEntities<TType>(List<string> siteIDs, bool useCache = true) where TType : class, new()
@@ -86,8 +84,7 @@ namespace LansaVo
                 UseCache = useCache
             };
 
-            object val = await GetEntitiesHandlers[type].Async(par);
-            return (List<TType>)val;
+            return (List<TType>)await GetEntitiesHandlers[type].Async(par);
         }
 
 
@@ -120,8 +117,7 @@ namespace LansaVo
                 Fields = fields
             };
 
-            object val = await UpdateEntityHandlers[type].Async(par);
-            return (TType)val;
+            return (TType)await UpdateEntityHandlers[type].Async(par);
         }
 
         public static async Task<TType> UpdateEntity<TType>(string id, params UpdateFieldData[] fields) where TType : class, new()
@@ -138,8 +134,7 @@ namespace LansaVo
                 Fields = new List<UpdateFieldData>(fields)
             };
 
-            object val = await UpdateEntityHandlers[type].Async(par);
-            return (TType)val;
+            return (TType)await UpdateEntityHandlers[type].Async(par);
         }
 
         public abstract class Handler
@@ -194,7 +189,7 @@ namespace LansaVo
             public override object Sync(object value)
             {
                 GetEntityParams p = (GetEntityParams)value;
-                return _cache.ContainsKey(p.Id) ? (TType)_cache[p.Id] : null;
+                return _cache.ContainsKey(p.Id) ? _cache[p.Id] : null;
             }
         }
 

@@ -69,14 +69,13 @@ namespace LansaVo.Components
 
         public ExtendedFrame()
         {
-            Border frame;
-            _subFrame = frame = new Border
+            _subFrame = new Border
             {
                 Padding = 0,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
             };
-            base.Content = frame;
+            base.Content = _subFrame;
             Padding = 0;
             BackgroundColor = Colors.Transparent;
             BorderColor = Colors.Transparent;

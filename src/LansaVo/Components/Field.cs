@@ -109,9 +109,9 @@ namespace LansaVo.Components
         {
             ViewUtils.EachView(HeaderComponent, (view) =>
             {
-                if (view is Label)
+                if (view is Label label)
                 {
-                    ((Label)view).Text = text;
+                    label.Text = text;
                     return true;
                 }
                 return false;

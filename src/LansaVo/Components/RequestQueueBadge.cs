@@ -55,11 +55,11 @@ public class RequestQueueBadge : Grid, IStyleable {
         _queueOccupiedLabel = new Label { Text = "\uF111", };
         _queueBusyLabel = new Label { Text = "\uF1CE", };
 
-        foreach (var label in new View[] { _queueEmptyLabel, _queueOccupiedLabel, _queueBusyLabel, }) {
+        foreach (var label in new Label[] { _queueEmptyLabel, _queueOccupiedLabel, _queueBusyLabel, }) {
             label.VerticalOptions = LayoutOptions.FillAndExpand;
-            (label as Label).HorizontalTextAlignment = TextAlignment.Center;
-            (label as Label).VerticalTextAlignment = TextAlignment.Center;
-            (label as Label).FontFamily = FontAwesome.FontFamily;
+            label.HorizontalTextAlignment = TextAlignment.Center;
+            label.VerticalTextAlignment = TextAlignment.Center;
+            label.FontFamily = FontAwesome.FontFamily;
         }
 
         ViewUtils.RotateForever(_queueBusyLabel, 1000);

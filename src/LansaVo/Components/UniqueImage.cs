@@ -34,7 +34,7 @@ public class UniqueImage : Image {
 		using (SKBitmap bitmap = SKBitmap.Decode(bytes)) {
 			double density = DeviceDisplay.Current.MainDisplayInfo.Density;
 			float HEIGHT_PIXELS = 80;
-			int newWidth = (int)(((HEIGHT_PIXELS * bitmap.Width) / (float)(bitmap.Height)) * density);
+			int newWidth = (int)(((HEIGHT_PIXELS * bitmap.Width) / bitmap.Height) * density);
 			int newHeight = (int)(HEIGHT_PIXELS * density);
 			SKImageInfo newImageInfo = new SKImageInfo(newWidth, newHeight);
 			SKBitmap newBitmap = bitmap.Resize(newImageInfo, SKFilterQuality.High);

@@ -18,7 +18,7 @@ namespace LansaVo.Dialogs
 
         public PaidPerformanceAmountDialog()
         {
-            StackLayout stackLayout = new StackLayout()
+            _stackLayout = new StackLayout()
             {
                 Spacing = 10,
                 Children =
@@ -34,8 +34,7 @@ namespace LansaVo.Dialogs
                     })
                 }
             };
-            _stackLayout = stackLayout;
-            Content = stackLayout;
+            Content = _stackLayout;
             _inputEntry.TextChanged += (s, e) =>
             {
                 var amount = GetAmount();

@@ -127,17 +127,17 @@ public static class ViewUtils
                     Utils.Log(e.Message);
                 }
             }
-            else if (viewItem is StackLayout)
+            else if (viewItem is StackLayout stackLayout)
             {
-                children = (viewItem as StackLayout).Children.Cast<VisualElement>().ToList();
+                children = stackLayout.Children.Cast<VisualElement>().ToList();
             }
-            else if (viewItem is AbsoluteLayout)
+            else if (viewItem is AbsoluteLayout absoluteLayout)
             {
-                children = (viewItem as AbsoluteLayout).Children.Cast<VisualElement>().ToList();
+                children = absoluteLayout.Children.Cast<VisualElement>().ToList();
             }
-            else if (viewItem is Grid)
+            else if (viewItem is Grid grid)
             {
-                children = (viewItem as Grid).Children.Cast<VisualElement>().ToList();
+                children = grid.Children.Cast<VisualElement>().ToList();
             }
             if (children != null)
             {
@@ -204,8 +204,7 @@ public static class ViewUtils
     {
         for (var i = 0; i < views.Length; i++)
         {
-            var view = views[i];
-            grid.Add(view, i, index);
+            grid.Add(views[i], i, index);
         }
     }
 
@@ -245,7 +244,7 @@ public static class ViewUtils
 
     public static PlaceholderLabel RightLabel(string placeholderText, string text = "")
     {
-        var label = new PlaceholderLabel()
+        return new PlaceholderLabel()
         {
             Text = text,
             PlaceholderText = placeholderText,
@@ -256,7 +255,6 @@ public static class ViewUtils
             FontAttributes = FontAttributes.None,
             HorizontalTextAlignment = TextAlignment.Start,
         };
-        return label;
     }
 
     /// <summary>
@@ -327,7 +325,7 @@ public static class ViewUtils
     /// <returns></returns>
     public static PaddingButton StandardButton(string text)
     {
-        var button = new PaddingButton()
+        return new PaddingButton()
         {
             HorizontalOptions = LayoutOptions.Center,
             VerticalOptions = LayoutOptions.End,
@@ -338,7 +336,6 @@ public static class ViewUtils
                 VerticalOptions = LayoutOptions.Center
             }
         };
-        return button;
     }
 
     public static double StandardLabelFontSize()

@@ -41,7 +41,7 @@ namespace LansaVo.Forms
                 innerStackLayout.Children.Add(_completionNotesBoxedLabel = new BoxedLabel("Completion Notes: " + completionNotes));
             }
 
-            Content = (View)innerStackLayout;
+            Content = innerStackLayout;
 
             Styles.RegisterStylable(this);
             Styles.RefreshStyles(this);

@@ -257,8 +257,7 @@ public partial class QualityOrderSelectionForm : Form, IStyleable, ISorterDelega
                         SelectionMode = SelectionMode.Single,
                         ItemTemplate = new DataTemplate(() =>
                         {
-                            var viewCell = new QualityOrderSelectionFormViewCell(false, false);
-                            return viewCell;
+                            return new QualityOrderSelectionFormViewCell(false, false);
                         }),
                     },
                     Command = new Microsoft.Maui.Controls.Command(() =>

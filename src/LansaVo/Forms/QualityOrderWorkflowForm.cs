@@ -156,7 +156,7 @@ namespace LansaVo.Forms
 
                     if (!qualityOrderWorkflowJob.finalCommissionUpdated)
                     {
-                        return (bool)await App.DisplayAlert("Notice", "You have commissions that need updated. Would you like to continue anyways?", "YES", "NO");
+                        return await App.DisplayAlert("Notice", "You have commissions that need updated. Would you like to continue anyways?", "YES", "NO");
                     }
                 }
             }

@@ -317,10 +317,7 @@ public class QualityOrderWorkflowJobComponent : LansaVo.Components.ExtendedFrame
             }
         }
         if (finalAction == null) return (null,null,null);
-        var k = Constants.QualityResponseActionKindToQualityOrderApprovalKindMap[finalAction.qualityResponseActionKind_id];
-        var r = finalAction.role_id;
-        var l = ids.ToList();
-        return (k,r,l);
+        return (Constants.QualityResponseActionKindToQualityOrderApprovalKindMap[finalAction.qualityResponseActionKind_id], finalAction.role_id, ids.ToList());
     }
 
     private Task<bool> HandleGetImmediateApproval(string forQualityOrderWorkflowJobQuestionAnswerID) {

@@ -75,8 +75,7 @@ namespace LansaVo.Modals
 
             try
             {
-                var requestedCommission = Fixed.Scale(double.Parse(requestedCommissionString));
-                return requestedCommission;
+                return Fixed.Scale(double.Parse(requestedCommissionString));
             }
             catch
             {

@@ -30,7 +30,7 @@ public class ImageService : IImageService
         int height = bitmap.Height;
         int targetHeight = Math.Min(height, 1080);
         int targetWidth = width * targetHeight / height;
-        matrix.PostScale((float)targetWidth / (float)width, (float)targetHeight / (float)height);
+        matrix.PostScale((float)targetWidth / width, (float)targetHeight / height);
 
         switch (imageOrientation)
         {

@@ -122,7 +122,7 @@ public class AddNotesPhotosActionModal : ModalForm<AddNotesPhotosActionModalResu
         if (changeCount > 0)
         {
             // use native APIs to confirm user wants to close modal form
-            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", message, "YES", "NO"));
+            var answer = await App.DisplayAlert("Confirm Cancel", message, "YES", "NO");
             if (!answer) return;
         }
         
@@ -219,7 +219,7 @@ public class AddNotesPhotosActionModal : ModalForm<AddNotesPhotosActionModalResu
         // prompt user to see if they want to remove photo
         var message = "Are you sure you'd like to delete this photo?";
             
-        if (!(bool)(await App.DisplayAlert("Confirm Deletion", message, "YES", "NO")))
+        if (!await App.DisplayAlert("Confirm Deletion", message, "YES", "NO"))
             return;
 
         _imageList.Images.Remove(image);
@@ -363,7 +363,7 @@ public class NotifySalesActionModal : ModalForm<NotifySalesActionModalResult>, I
         if (changeCount > 0)
         {
             // use native APIs to confirm user wants to close modal form
-            var answer = (bool)(await App.DisplayAlert("Confirm Cancel", message, "YES", "NO"));
+            var answer = await App.DisplayAlert("Confirm Cancel", message, "YES", "NO");
             if (!answer) return;
         }
         
