@@ -4,7 +4,7 @@ using Plugin.Firebase.Analytics;
 
 namespace LansaVo.Tests;
 
-// issue 8: the global menu, preferences, scanner, server address, offline queue, restart and analytics, each through the app on the stand-in phone
+// The global menu, preferences, scanner, server address, offline queue, restart and analytics, each through the app on the stand-in phone
 public class ChromeTests
 {
 	static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);

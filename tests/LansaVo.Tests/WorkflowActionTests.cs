@@ -3,7 +3,7 @@ using SkiaSharp;
 
 namespace LansaVo.Tests;
 
-// Issue 7: notes and photos, answer actions, approvals, commissions, alternate parts, order header and documents.
+// Notes and photos, answer actions, approvals, commissions, alternate parts, order header and documents.
 public class WorkflowActionTests
 {
 	const string Stalled = "e5a7e5b9-0932-482b-8f7b-70732ecc3305";
