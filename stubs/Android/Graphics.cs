@@ -3,7 +3,7 @@ using SkiaSharp;
 
 namespace Android.Graphics
 {
-	public class Bitmap
+	public class Bitmap : IDisposable
 	{
 		internal readonly SKBitmap Sk;
 
@@ -36,6 +36,8 @@ namespace Android.Graphics
 		}
 
 		public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) => Task.FromResult(Sk.Encode(stream, format.Format, quality));
+
+		public void Dispose() => Sk.Dispose();
 
 		public sealed class CompressFormat
 		{

@@ -24,7 +24,7 @@ public class ImageService : IImageService
             inStream.Position = 0;
             var imageOrientation = this.GetImageOrientation(inStream);
         inStream.Position = 0;
-        var bitmap = await BitmapFactory.DecodeStreamAsync(inStream);
+        using var bitmap = await BitmapFactory.DecodeStreamAsync(inStream);
         Matrix matrix = new Matrix();
         int width = bitmap.Width;
         int height = bitmap.Height;
@@ -48,9 +48,9 @@ public class ImageService : IImageService
                 break;
         }
 
-        bitmap = Bitmap.CreateBitmap(bitmap, 0, 0, width, height, matrix, true);
+        using var transformedBitmap = Bitmap.CreateBitmap(bitmap, 0, 0, width, height, matrix, true);
         using MemoryStream outStream = new MemoryStream();
-        await bitmap.CompressAsync(Bitmap.CompressFormat.Jpeg, 85, outStream);
+        await transformedBitmap.CompressAsync(Bitmap.CompressFormat.Jpeg, 85, outStream);
         outStream.Position = 0;
         var jpegFilename = Path.Combine(FileSystem.CacheDirectory, $"{Guid.NewGuid()}.jpg");
         await File.WriteAllBytesAsync(jpegFilename, outStream.ToArray());
