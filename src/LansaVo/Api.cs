@@ -313,7 +313,7 @@ public static class Api
 
         try
         {
-            ActiveApiCalls++;
+            lock (ActiveApiCallsLock) ActiveApiCalls++;
             using var httpClient = new HttpClient();
             httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
             request.sessionToken = _sessionToken;
@@ -336,7 +336,7 @@ public static class Api
         }
         finally
         {
-            ActiveApiCalls--;
+            lock (ActiveApiCallsLock) ActiveApiCalls--;
         }
     }
 

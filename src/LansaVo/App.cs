@@ -372,7 +372,7 @@ public class App : Application
 
   static async void HandleFooterBarConnectionBadgeTapped( object sender, EventArgs e )
   {
-    if ( Preferences.IsDeveloperMode )
+    if ( !Preferences.IsDeveloperMode )
     {
       return;
     }

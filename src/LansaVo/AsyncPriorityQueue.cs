@@ -76,7 +76,8 @@ namespace LansaVo
 				{
 					var firstItem = _linkedList.First.Value;
 					_linkedList.RemoveFirst();
-					_priorityDictionary.Remove(firstItem);
+					// an item enqueued twice keeps its priority until its last copy leaves
+					if (!_linkedList.Contains(firstItem)) _priorityDictionary.Remove(firstItem);
 					tsc.SetResult(firstItem);
 				}
 				else
@@ -184,11 +185,14 @@ namespace LansaVo
 		{
 			var i = 0;
 
-			foreach (var item in _priorityDictionary)
+			lock (_lock)
 			{
-				if (item.Value == priority)
+				foreach (var item in _priorityDictionary)
 				{
-					i++;
+					if (item.Value == priority)
+					{
+						i++;
+					}
 				}
 			}
 
@@ -202,7 +206,7 @@ namespace LansaVo
 		{
 			lock (_lock)
 			{
-				return _linkedList.GetEnumerator();
+				return new List<T>(_linkedList).GetEnumerator();
 			}
 		}
 
@@ -210,7 +214,7 @@ namespace LansaVo
 		{
 			lock (_lock)
 			{
-				return _linkedList.GetEnumerator();
+				return new List<T>(_linkedList).GetEnumerator();
 			}
 		}
 
@@ -287,8 +291,9 @@ namespace LansaVo
 		{
 			lock (_lock)
 			{
-				_priorityDictionary.Remove(item);
-				return _linkedList.Remove(item);
+				var removed = _linkedList.Remove(item);
+				if (!_linkedList.Contains(item)) _priorityDictionary.Remove(item);
+				return removed;
 			}
 		}
 

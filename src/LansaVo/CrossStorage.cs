@@ -54,7 +54,7 @@ namespace LansaVo
 		/// <param name="message">The message to be logged</param>
 		public async Task Log(string message)
 		{
-			await LocalMachine.InsertObject($"Log.{DateTime.Now}", message);
+			await LocalMachine.InsertObject($"Log.{DateTime.Now:O}", message);
 			await LocalMachine.Flush();
 		}
 
@@ -80,6 +80,9 @@ namespace LansaVo
 
 			if (file == null)
 				return false;
+
+			if (currentName == newName)
+				return true;
 
 			await SaveFile(newName, file);
 			await DeleteFile(currentName);

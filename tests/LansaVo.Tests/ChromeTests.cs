@@ -92,6 +92,15 @@ public class ChromeTests
 		phone.Tap("OK");
 		rig.Menu("Disconnect Scanner");
 		rig.Shows("Scanner not connected, tap to connect");
+		// connected again, the scanner's one scan opens the order once
+		phone.Tap("Scanner not connected, tap to connect");
+		rig.Pick("LE Scanner");
+		rig.Gone("Scanner not connected");
+		phone.Scan("1001");
+		rig.Shows("Order #1001\nPull");
+		Assert.Equal(1, rig.Commands.Count(c => c == "startQualityOrderWorkflowJob"));
+		phone.Tap("Cancel");
+		rig.Menu("Disconnect Scanner");
 
 		phone.Tap("Scanner not connected, tap to connect");
 		rig.Pick("Classic Scanner");
@@ -99,6 +108,8 @@ public class ChromeTests
 		rig.Login("ann");
 		rig.Shows("[Filter Quality Orders...: ]");
 		Assert.DoesNotContain("Scanner not connected", phone.Screen());
+		// two barcodes in one read of the classic scanner are two scans
+		BluetoothAdapter.StandIn.Scan("77");
 		phone.Scan("1001");
 		rig.Shows("Order #1001\nPull");
 	}
@@ -139,6 +150,8 @@ public class ChromeTests
 		phone.Tap("ACCEPT");
 		rig.Shows("Invalid Server Address");
 		phone.Tap("OK");
+		phone.Tap("Version");
+		Assert.DoesNotContain("EntryDialog", phone.Screen());
 		var address = rig.ServerAddress.Replace("127.0.0.1", "localhost");
 		for (var i = 0; i < 8 && !phone.Screen().Contains("EntryDialog"); i++) phone.Tap("Version");
 		phone.Type("Enter Server Address", address);
@@ -159,6 +172,14 @@ public class ChromeTests
 		await using var rig = await PhoneRun.StartAsync();
 		var phone = rig.Phone;
 		rig.Login("ann");
+		// the connection badge fakes a lost connection in developer mode only
+		phone.Tap("{f1eb}");
+		rig.Menu("Refresh Orders");
+		rig.See("[Filter Quality Orders...: ]");
+		Assert.DoesNotContain("AlertDialog", phone.Screen());
+		rig.Menu("Preferences");
+		phone.Tap("Developer Mode");
+		phone.Tap("Save");
 		phone.Tap("{f1eb}");
 		rig.Menu("Refresh Orders");
 		rig.Shows("Unable to connect to remote host, please check your internet connection.");

@@ -63,6 +63,33 @@ public class MessageTests
 	}
 
 	[Fact]
+	public async Task PriorityQueueKeepsAnItemQueuedTwiceAndCanBeReadWhileItChanges()
+	{
+		var queue = new AsyncPriorityQueue<string>();
+		queue.Enqueue("a", 1);
+		queue.Enqueue("a", 2);
+		Assert.Equal("a", await queue.Dequeue());
+		queue.Enqueue("b", 3);
+		Assert.Equal(["b", "a"], queue);
+
+		var busy = Task.Run(async () =>
+		{
+			for (var i = 0; i < 20000; i++)
+			{
+				queue.Enqueue("c" + i, i % 3);
+				await queue.Dequeue();
+			}
+		});
+		// read while another thread changes it
+		while (!busy.IsCompleted)
+		{
+			Assert.NotEmpty(queue);
+			Assert.InRange(queue.GetCountWithPriority(2), 0, 3);
+		}
+		await busy;
+	}
+
+	[Fact]
 	public async Task QueuedUploadSurvivesSavingAndLoading()
 	{
 		var request = new UploadFileDataRequest { file_id = "file-1", fileData = new FormRequestFile { FileName = "file-1", FilePath = "file-1" } };

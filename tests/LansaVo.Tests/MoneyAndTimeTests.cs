@@ -40,6 +40,10 @@ public class MoneyAndTimeTests
 		Assert.Equal(Utc(2024, 1, 15, 11, 0), Timezones.GetTimezone("ET").GetLocalizedTime(winter));
 		Assert.Equal(Utc(2024, 7, 1, 8, 0), Timezones.GetTimezone("PT_NO").GetLocalizedTime(summer));
 		Assert.Equal(Utc(2024, 1, 15, 12, 30), Timezones.GetTimezone("NT").GetLocalizedTime(winter));
+		// the switch is at 2:00 local time: 22:00 on the evening before it is still standard time, 1:30 before the end still daylight time
+		Assert.Equal(Utc(2024, 3, 9, 22, 0), Timezones.GetTimezone("ET").GetLocalizedTime(Utc(2024, 3, 10, 3, 0)));
+		Assert.Equal(Utc(2024, 11, 3, 1, 30), Timezones.GetTimezone("ET").GetLocalizedTime(Utc(2024, 11, 3, 5, 30)));
+		Assert.False(Timezones.IsDst(Timezones.TimezoneCode.Utc, summer));
 		// GMT: last Sunday of March to last Sunday of October
 		Assert.True(Timezones.IsDst("GMT", Utc(2024, 10, 26, 12, 0)));
 		Assert.False(Timezones.IsDst("GMT", Utc(2024, 10, 28, 12, 0)));
@@ -70,6 +74,7 @@ public class MoneyAndTimeTests
 		var et = Timezones.GetTimezone("ET");
 		Assert.Equal(Utc(2024, 7, 1, 16, 5), Utils.GetTimestampFromDateStringAndTimeString("2024-07-01", "12:05", et));
 		Assert.Equal(Utc(2024, 1, 15, 5, 0), Utils.GetTimestampFromDateStringAndTimeString("2024-01-15", "", et));
+		Assert.Equal(Utc(2024, 3, 10, 7, 30), Utils.GetTimestampFromDateStringAndTimeString("2024-03-10", "03:30", et));
 		Assert.Equal(Maindefs.NullTimestamp, Utils.GetTimestampFromDateStringAndTimeString("", "12:05", et));
 	}
 

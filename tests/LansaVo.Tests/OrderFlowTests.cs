@@ -52,13 +52,16 @@ public class OrderFlowTests
 		run.See("Select Order");
 		var order1002 = phone.Screen().Split('\n').Single(l => l.StartsWith("* Order #1002"));
 		Assert.Contains("Status | Available", order1002);
-		Assert.Contains("< Dock A >", order1002);
+		Assert.Contains("| Drop | Dock A |", order1002);
 		var state = run.ServerState;
 		lock (state) state.ByID("qualityDropLocations", "07000000-0000-4000-8000-000000000011")["name"] = "Dock A East";
 		run.Menu("Logout");
 		phone.Tap("YES");
 		run.Login("ann");
-		run.See("< Dock A East >");
+		run.See("| Dock A East |");
+		// the list's drop location is no button of its own: a tap on it opens the order
+		phone.Tap("Dock A East");
+		run.See("Viewing Notes for Order #1002");
 		Assert.Empty(phone.Errors);
 	}
 

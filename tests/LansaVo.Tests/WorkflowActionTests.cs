@@ -46,9 +46,11 @@ public class WorkflowActionTests
 	{
 		await using var run = await PhoneRun.SignedInAsync("ann");
 		var phone = run.Phone;
+		// a stored photo that is no picture shows as the missing image
+		lock (run.ServerState) run.ServerState.Files["03000000-0000-4000-8000-000000000001"] = "no picture"u8.ToArray();
 		run.Open("Order #1002", "Bin was blocked, resumed later");
 		phone.Tap("{f030}");
-		run.Shows("Add note and photos", "1 photo");
+		run.Shows("Add note and photos", "1 photo", "(image 210x210)");
 		phone.Photo(Jpeg(2000, 1500, 6));
 		phone.Tap("{f030}");
 		phone.Photo(Jpeg(2000, 1500, 1));
@@ -184,6 +186,10 @@ public class WorkflowActionTests
 		phone.Tap("NO");
 		run.Shows("< Complete >");
 
+		phone.Type("Approved", "six");
+		phone.Tap("Update");
+		run.Shows("Please enter a valid number.");
+		phone.Tap("OK");
 		phone.Type("Approved", "6");
 		phone.Type("Penalty", "1.5");
 		phone.Tap("Complete");
@@ -300,6 +306,12 @@ public class WorkflowActionTests
 			phone.Tap("Close");
 			run.Shows(link);
 		}
+		lock (run.ServerState) run.ServerState.ByID("qualityOrders", Order1001)["workOrderPDF_id"] = "02000000-0000-4000-8000-000000009999";
+		phone.Tap("View work order");
+		run.Shows("Error\nResponse status code does not indicate success: 404 (Not Found).");
+		phone.Tap("OK");
+		run.Shows("View work order");
+		Assert.DoesNotContain("(pdf)", phone.Screen());
 		phone.Tap("Cancel");
 		run.Open("Order #1002", "View cut sheet");
 		phone.Tap("View cut sheet");

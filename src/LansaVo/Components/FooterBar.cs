@@ -142,6 +142,8 @@ namespace LansaVo.Components
             if (_labelTaps < taps)
                 return;
 
+            _labelTaps = 0;
+
             if (!(App.CurrentForm is LoginForm))
             {
                 await App.DisplayAlert("Error", "You can only change the server from the login screen.", "OK");

@@ -31,13 +31,14 @@ public class UniqueImage : Image {
 	}
 
 	private static ImageSource GetScaledImageSourceFromBytes(byte [] bytes) {
-		using (SKBitmap bitmap = SKBitmap.Decode(bytes)) {
+		// bytes that are no picture decode to null: the missing image stands in for them
+		using (SKBitmap bitmap = SKBitmap.Decode(new MemoryStream(bytes)) ?? SKBitmap.Decode(Images.MissingImage.Bytes)) {
 			double density = DeviceDisplay.Current.MainDisplayInfo.Density;
 			float HEIGHT_PIXELS = 80;
 			int newWidth = (int)(((HEIGHT_PIXELS * bitmap.Width) / bitmap.Height) * density);
 			int newHeight = (int)(HEIGHT_PIXELS * density);
 			SKImageInfo newImageInfo = new SKImageInfo(newWidth, newHeight);
-			SKBitmap newBitmap = bitmap.Resize(newImageInfo, SKFilterQuality.High);
+			using SKBitmap newBitmap = bitmap.Resize(newImageInfo, SKFilterQuality.High);
 			bytes = ImageUtils.BitmapToJPEG(newBitmap, 100);
 
 			return ImageSource.FromStream(() => {

@@ -32,7 +32,7 @@ namespace LansaVo.Datatier
             }
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                return HashCode.Combine(Neg, Int, Frac);
             }
             public override string ToString()
             {

@@ -125,7 +125,7 @@ namespace LansaVo.Datatier {
 
             public long GetUtcTime(long timestamp) {
 
-                return timestamp - UtcOffsetMilliseconds - (Dst != null && IsDst(Code, timestamp) ? Dst.AdjustmentMilliseconds : 0);
+                return timestamp - UtcOffsetMilliseconds - (Dst != null && IsDst(Code, timestamp - UtcOffsetMilliseconds) ? Dst.AdjustmentMilliseconds : 0);
             }
         }
 
@@ -319,12 +319,17 @@ namespace LansaVo.Datatier {
 
             var timezone = GetTimezone(timezoneCode);
 
+            if (timezone.Dst == null) {
+                return false;
+            }
+
             // get the timestamps for the start and end of DST for the year of the given timestamp.
+            // the DST dates are local times: standard time at the start, daylight time at the end.
 
             int year = Utils.TimestampToDateTime(timestamp).Year;
 
-            long start = GetTimestampFromDstDate(year, timezone.Dst.StartDstDate);
-            long end = GetTimestampFromDstDate(year, timezone.Dst.EndDstDate);
+            long start = GetTimestampFromDstDate(year, timezone.Dst.StartDstDate) - timezone.UtcOffsetMilliseconds;
+            long end = GetTimestampFromDstDate(year, timezone.Dst.EndDstDate) - timezone.UtcOffsetMilliseconds - timezone.Dst.AdjustmentMilliseconds;
 
             return start <= timestamp && timestamp <= end;
         }

@@ -19,6 +19,7 @@ public class ChoiceListDialog : Dialog {
 	private ObservableCollection<ChoiceListDialogChoice> _choices = new();
 	private readonly CollectionView _choicesCollectionView;
 	private int _groupCount;
+	private int _itemCount;
 	private readonly List<ChoiceListDialogViewCell> _itemViews = new();
 	private ChoiceListDialogShowOptions _showOptions;
 	private readonly StackLayout _content;
@@ -90,6 +91,10 @@ public class ChoiceListDialog : Dialog {
 
 	protected override void Closed() {
 		base.Closed();
+		// clearing raises a reset that names no old items: let go of them here
+		foreach (var choice in _choices) {
+			choice.PropertyChanged -= HandleChoicePropertyChanged;
+		}
 		_choices.Clear();
 	}
 
@@ -186,7 +191,7 @@ public class ChoiceListDialog : Dialog {
 				}
 
 				if (a.Text == "") {
-					return -1;
+					return b.Text == "" ? 0 : -1;
 				}
 
 				if (b.Text == "") {
@@ -215,6 +220,7 @@ public class ChoiceListDialog : Dialog {
 		}
 
 		_groupCount = groups.Count;
+		_itemCount = filteredItems.Count;
 		if (groups.Count == 0) {
 			_choicesCollectionView.ItemsSource = null;
 			_choicesCollectionView.HeightRequest = 0;
@@ -229,7 +235,7 @@ public class ChoiceListDialog : Dialog {
 	}
 
 	public void UpdateListViewHeight() {
-		var itemsCount = _choices.Count + (_groupCount > 1 ? _groupCount : 0);
+		var itemsCount = _itemCount + (_groupCount > 1 ? _groupCount : 0);
 		var maxVisibleItems = Utils.IsLargeDevice() ? 14 : 10;
 		var visibleItemsMaxHeight = (Utils.IsLargeDevice() ? 50 : 40) * Math.Min(itemsCount, maxVisibleItems) + 5;
 		var screenHeightMax = App.Height * 0.65;

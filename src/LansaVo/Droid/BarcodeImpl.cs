@@ -55,8 +55,10 @@ namespace LansaVo.Droid
 
             var service = await device.GetServiceAsync(BleTxServiceId);
             var barcodeCharacteristic = await service.GetCharacteristicAsync(BleRxCharacteristicId);
+            barcodeCharacteristic.ValueUpdated -= handleScannerInputReceived;
             barcodeCharacteristic.ValueUpdated += handleScannerInputReceived;
             await barcodeCharacteristic.StartUpdatesAsync();
+            adapter.DeviceConnectionLost -= handleDeviceDisconnected;
             adapter.DeviceConnectionLost += handleDeviceDisconnected;
 
             IsConnected = true;
@@ -110,10 +112,19 @@ namespace LansaVo.Droid
 					throw new BluetoothDeviceSocketCreationFailed();
 				}
 
-                await socket.ConnectAsync();
+                try
+                {
+                    await socket.ConnectAsync();
+                }
+                catch
+                {
+                    socket.Close();
+                    throw;
+                }
 
                 if (!socket.IsConnected)
                 {
+                    socket.Close();
 					throw new BluetoothDeviceConnectionFailed();
                 }
 
@@ -164,6 +175,7 @@ namespace LansaVo.Droid
 
         void StartLoop(BluetoothSocket socket)
         {
+            var loopCancellationTokenSource = _loopCancellationTokenSource;
             System.Threading.Tasks.Task.Factory.StartNew(async () =>
             {
                 using (socket)
@@ -173,7 +185,7 @@ namespace LansaVo.Droid
                     string barcodeString = "";
                     bool gotR = false;
                     bool gotN = false;
-                    while (!_loopCancellationTokenSource.IsCancellationRequested)
+                    while (!loopCancellationTokenSource.IsCancellationRequested)
                     {
                         await System.Threading.Tasks.Task.Delay(250);
                         try
@@ -207,17 +219,18 @@ namespace LansaVo.Droid
                                 else if (nextChar == '\n')
                                 {
                                     gotN = true;
+                                    // each barcode ends at its line break, also when the next one came in the same read
+                                    if (gotR && gotN)
+                                    {
+                                        string localBarcodeString = barcodeString;
+                                        Device.BeginInvokeOnMainThread(() => Scan?.Invoke(this, new ScanEventArgs { Barcode = localBarcodeString }));
+                                        gotR = false;
+                                        gotN = false;
+                                        barcodeString = "";
+                                    }
                                     continue;
                                 }
                                 barcodeString += nextChar;
-                            }
-                            if (gotR && gotN)
-                            {
-                                string localBarcodeString = barcodeString;
-                                Device.BeginInvokeOnMainThread(() => Scan?.Invoke(this, new ScanEventArgs { Barcode = localBarcodeString }));
-                                gotR = false;
-                                gotN = false;
-                                barcodeString = "";
                             }
                             if(!socket.IsConnected)
                             {
@@ -229,9 +242,9 @@ namespace LansaVo.Droid
                         }
                     }
                     socket.Close();
-                    _loopCancellationTokenSource = null;
+                    Interlocked.CompareExchange(ref _loopCancellationTokenSource, null, loopCancellationTokenSource);
                 }
-            }, _loopCancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, loopCancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         private void handleDeviceDisconnected(object o, EventArgs args)

@@ -106,7 +106,7 @@ namespace LansaVo.Forms
 
         public bool NotesScrollable
         {
-            get => _scrollableNotesMultilineLabel.IsVisible;
+            get => _notesScrollView.IsVisible;
 
             set
             {
@@ -139,8 +139,6 @@ namespace LansaVo.Forms
 
         public QualityOrderSelectionFormViewCell(bool dropLocationTappable = false, bool notesTappable = false)
         {
-            dropLocationTappable = true;
-
             PriorityLabel = new Label()
             {
                 Padding = new Thickness(4, 4, 4, 4),

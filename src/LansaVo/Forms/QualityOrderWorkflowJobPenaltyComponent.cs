@@ -235,13 +235,27 @@ public class QualityOrderWorkflowJobPenaltyComponent : ContentView, IStyleable
         {
             approved = Fixed.Scale(double.Parse(_approvedField.EditableComponent.Text));
         }
-        catch { }
+        catch
+        {
+            if (!string.IsNullOrWhiteSpace(_approvedField.EditableComponent.Text))
+            {
+                await App.DisplayAlert("Error", "Please enter a valid number.", "OK");
+                return;
+            }
+        }
 
         try
         {
             penalty = Fixed.Scale(double.Parse(_penaltyField.EditableComponent.Text));
         }
-        catch { }
+        catch
+        {
+            if (!string.IsNullOrWhiteSpace(_penaltyField.EditableComponent.Text))
+            {
+                await App.DisplayAlert("Error", "Please enter a valid number.", "OK");
+                return;
+            }
+        }
 
         long payout = approved - penalty;
 

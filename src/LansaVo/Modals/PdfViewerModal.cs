@@ -76,6 +76,8 @@ namespace LansaVo.Modals
             catch(Exception e)
             {
                 Utils.Log(e.Message);
+                await App.DisplayAlert("Error", e.Message, "OK");
+                HandleActionBarLeftTapped(this, EventArgs.Empty);
             }
         }
     }

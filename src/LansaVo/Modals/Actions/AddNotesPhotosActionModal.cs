@@ -185,7 +185,7 @@ public class AddNotesPhotosActionModal : ModalForm<AddNotesPhotosActionModalResu
             
         var data = new byte[stream.Length];
             
-        stream.Read(data, 0, data.Length);
+        stream.ReadExactly(data, 0, data.Length);
 
         // save photo to cross-platform storage engine and add to FileNamesToUpload
         var fileName = Guid.NewGuid().ToString();

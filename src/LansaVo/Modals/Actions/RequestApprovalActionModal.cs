@@ -147,7 +147,7 @@ public class RequestApprovalActionModal : ModalForm<RequestApprovalActionModalRe
 
         using var stream = await photo.OpenReadAsync();
         var data = new byte[stream.Length];
-        stream.Read(data, 0, data.Length);
+        stream.ReadExactly(data, 0, data.Length);
         var fileName = Guid.NewGuid().ToString();
         await App.CrossStorage.SaveFile(fileName, data);
 
